@@ -1,0 +1,7 @@
+/// <summary>
+/// This contract puts no range on Volume; any clamping is left to implementers.
+/// </summary>
+public interface ISoundProps
+{
+    float Volume { get; set; }
+}
