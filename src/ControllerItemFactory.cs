@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// Clones hidden template children of this object into menu items; the templates stay inactive and

@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
-using StereoLabs;
-using Valve.VR;
 
 /// <summary>
 /// Captures the current view onto the six faces of CrossCube, then plays Animation from that

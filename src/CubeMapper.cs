@@ -7,6 +7,7 @@ using Microsoft.Win32.SafeHandles;
 using System.Runtime.InteropServices;
 using ImageMagick;
 using AssemblyCSharp;
+using System.ComponentModel;
 using UnityEngine.Events;
 
 /// <summary>

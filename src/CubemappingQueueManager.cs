@@ -1,4 +1,5 @@
 using AssemblyCSharp;
+using System.ComponentModel;
 using SampleClassLibrary;
 using System;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using SquiggleUtils;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using KetosGames.SceneTransition;
 using SampleClassLibrary;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,3 @@
-using GracesGames.Common.Scripts;
-using Icons;
-using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;

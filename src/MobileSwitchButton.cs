@@ -1,8 +1,6 @@
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using ViewScript;
 
 /// <summary>
 /// Button that sits at the bottom centre of the view and, in mobile touch mode, is split in two:

@@ -3,9 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SharpVR;
 using System.IO;
-using VR;
 
 
 /// <summary>

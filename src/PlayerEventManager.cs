@@ -1,6 +1,4 @@
-using GracesGames.Common.Scripts;
 using UnityEngine;
-using Icons;
 
 /// <summary>
 /// Event manager for buttons in the player build.

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts;
 using UnityEngine;
 using UnityEngine.UI;
 

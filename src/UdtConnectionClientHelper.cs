@@ -6,6 +6,7 @@ using LiteNetLib;
 using LiteNetLib.Utils;
 using System.Threading;
 using AssemblyCSharp;
+using System.ComponentModel;
 
 public class UdtConnectionClientHelper : MonoBehaviour, INetEventListener
 {

@@ -4,6 +4,7 @@ using System;
 using LiteNetLib;
 using LiteNetLib.Utils;
 using AssemblyCSharp;
+using System.ComponentModel;
 using System.Collections.Generic;
 
 public class UdtConnectionServerHelper : MonoBehaviour, INetEventListener

@@ -2,11 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using Commons;
-using QuaderenLibraries.MPMPFramework.UnityScene;
-using QuaderenLibraries.MPMPFramework.Enrichment;
-using QuaderenLibraries.MPMPFramework.Enrichment.MediaPlayer;
-using org.misatec.mpmp.base_data;
 using monoflow;
 
 public class VideoPlayerManager : PlayerManager

@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using AssemblyCSharp;
+using System.ComponentModel;
 using UnityEngine;
 using UnityEngine.Events;
 

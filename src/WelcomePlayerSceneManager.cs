@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using SimpleFileBrowser;
 
 /// <summary>
 /// Builds the welcome menu of recent projects and media files and routes each chosen item into the

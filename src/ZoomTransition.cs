@@ -4,8 +4,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Rendering;
-using StereoLabs;
-using Valve.VR;
 
 /// <summary>
 /// Same capture as the crossfade. In HMD and mobile-touch modes it also turns the cube by a share

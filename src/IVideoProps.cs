@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the enrichment data of its kind; callers only test for it.
+/// </summary>
+public interface IVideoProps
+{
+}

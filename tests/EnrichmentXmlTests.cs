@@ -1,0 +1,30 @@
+using System;
+using System.IO;
+using System.Xml.Serialization;
+using UnityEngine;
+using Xunit;
+
+public class EnrichmentXmlTests
+{
+    [Fact]
+    public void TextEnrichmentSurvivesItsXmlRoundTrip()
+    {
+        TestEnv.Fresh();
+        TextEnrichment text = new TextEnrichment();
+        text.Position = new Vector3(1f, 2f, 3f);
+        text.Name = "Greeting";
+        text.Content = "Hello room";
+        text.FontSize = 42;
+        text.Alignment = TextAnchor.LowerRight;
+
+        string xml = text.SerializeToXml();
+        TextEnrichment read = (TextEnrichment)new XmlSerializer(typeof(TextEnrichment)).Deserialize(new StringReader(xml));
+
+        Assert.Equal(new Vector3(1f, 2f, 3f), read.Position);
+        Assert.Equal("Greeting", read.Name);
+        Assert.Equal("Hello room", read.Content);
+        Assert.Equal(42, read.FontSize);
+        Assert.Equal(TextAnchor.LowerRight, read.Alignment);
+        Assert.Empty(Engine.Exceptions);
+    }
+}
