@@ -529,7 +529,7 @@ public class ControllerManager : Singleton<ControllerManager>
     /// Creates (and attatches a Visual Experience Controller
     /// and returns the instance)
     /// </summary>
-    public ControllerItem AddVRXControl(string id, ExperienceManager.UserExperience uExp, VRXControlCallback callback, bool isCreate)
+    public ControllerItem AddVRXControl(string id, ExperienceManager.UserExperience uExp, VRXControlCallback callback, bool isCreate = false)
     {
         if (!_currentItems.ContainsKey(id))
         {

@@ -278,8 +278,8 @@ public class CubeMapper : MonoBehaviour
             if (image != null)
             {
                 _previewImageString = String.Empty;
-                _sourceImageWidth = image.Width;
-                _sourceImageHeight = image.Height;
+                _sourceImageWidth = (int)image.Width;
+                _sourceImageHeight = (int)image.Height;
 
                 // Auto-Detection of side-by-side or top-bottom panoramas
                 if (!ForceCameraMode)
@@ -307,7 +307,7 @@ public class CubeMapper : MonoBehaviour
                     {
                         // Cropping to half size yields the two eye images in order, so tile 0 and
                         // tile 1 can be compared.
-                        var images = image.CropToTiles(halfWidth, halfHeight);
+                        var images = image.CropToTiles((uint)halfWidth, (uint)halfHeight);
                         var imageList = new List<IMagickImage>();
                         foreach (var image0 in images)
                         {
@@ -349,7 +349,7 @@ public class CubeMapper : MonoBehaviour
 
                 // In mono mode this yields one tile. In stereo it yields two tiles, left eye
                 // first, and each is mapped in turn with _actualSubPano as the eye index.
-                var images2 = image.CropToTiles(_sourceImageWidth, _sourceImageHeight);
+                var images2 = image.CropToTiles((uint)_sourceImageWidth, (uint)_sourceImageHeight);
 
                 bool previewGenerated = false;
                 foreach (var imageTile in images2)
@@ -360,7 +360,7 @@ public class CubeMapper : MonoBehaviour
                     {
                         using (IMagickImage clone = imageTile.Clone())
                         {
-                            clone.Resize(_previewWidth, _previewHeight);
+                            clone.Resize((uint)_previewWidth, (uint)_previewHeight);
                             _previewImageString = clone.ToBase64(MagickFormat.Jpeg);
                             previewGenerated = true;
                             if(PreviewGeneratedAction != null)
@@ -370,13 +370,13 @@ public class CubeMapper : MonoBehaviour
                         }
                     }
 
-                    using (IPixelCollection pixelCollection = imageTile.GetPixels())
+                    using (IPixelCollection<byte> pixelCollection = imageTile.GetPixels())
                     {
                         // CubeMapperData must be created on the main thread, so this worker flags
                         // the request and waits for Update to build it.
                         while (_cubeMapperData == null)
                         {
-                            _channels = pixelCollection.Channels;
+                            _channels = (int)pixelCollection.Channels;
                             _isInitiatingCubeMapperData = true;
                             Thread.Sleep(100);
                         }
@@ -389,7 +389,7 @@ public class CubeMapper : MonoBehaviour
                         }
 
                         List<BackgroundWorker> workerList = new List<BackgroundWorker>();
-                        using (PictureData inputData = new PictureData(imageTile.Width, imageTile.Height, pixelCollection.Channels, pixelCollection.GetValues()))
+                        using (PictureData inputData = new PictureData((int)imageTile.Width, (int)imageTile.Height, (int)pixelCollection.Channels, pixelCollection.GetValues()))
                         {
                             foreach (eFace actualFace in Enum.GetValues(typeof(eFace)))
                             {
@@ -435,8 +435,8 @@ public class CubeMapper : MonoBehaviour
                                             // as RGB and with 4 as RGBA. The width and height must
                                             // match the stored face size.
                                             settings.Format = imagePictureData.Channels < 4 ? MagickFormat.Rgb : MagickFormat.Rgba;
-                                            settings.Width = (int)imagePictureData.Width;
-                                            settings.Height = (int)imagePictureData.Height;
+                                            settings.Width = (uint)imagePictureData.Width;
+                                            settings.Height = (uint)imagePictureData.Height;
 
                                             try
                                             {

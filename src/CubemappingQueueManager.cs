@@ -201,10 +201,7 @@ public class CubemappingQueueManager : MonoBehaviour
         Guid   BackgroundGuid = Room.BackgroundMediaID;
         PictureEnrichment picEnr = Singleton<Experience>.Instance.GetEnrichment(BackgroundGuid) as PictureEnrichment;
 
-        // The duplicate check tests the background id, but entries are keyed by room id, so the
-        // same room id can only be added once; Add on an existing key is left to
-        // BlockingDictionary.
-        if ((picEnr != null) && (!picEnr.IsCubeMapped) && !_cubemappingList.ContainsKey(BackgroundGuid))
+        if ((picEnr != null) && (!picEnr.IsCubeMapped) && !_cubemappingList.ContainsKey(RoomGuid))
         {
             _cubemappingList.Add(RoomGuid, new CubemappingQueueManager.sCubemapperListItem(Room));
             return true;

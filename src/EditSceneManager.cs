@@ -98,13 +98,13 @@ public class EditSceneManager : Singleton<EditSceneManager> {
                     graphicalEnrichment = new MPMPVideoPlayerEnrichment();
                     (graphicalEnrichment as MPMPVideoPlayerEnrichment).MediaPath = file.FullPath;
                     graphicalEnrichmentDisplayMode = graphicalEnrichment as IMediaDisplayMode;
-                    enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(CurrentRoomID, graphicalEnrichment);
+                    enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(CurrentRoomID, graphicalEnrichment, Guid.Empty);
                 }
                 else if (file.MediaType == MediaType.Picture) {
                     graphicalEnrichment = new PictureEnrichment();
                     (graphicalEnrichment as PictureEnrichment).MediaPath = file.FullPath;
                     graphicalEnrichmentDisplayMode = graphicalEnrichment as IMediaDisplayMode;
-                    enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom (CurrentRoomID, graphicalEnrichment);
+                    enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom (CurrentRoomID, graphicalEnrichment, Guid.Empty);
                 } 
                 if (graphicalEnrichment != null) {
                     if (graphicalEnrichmentDisplayMode != null) {
@@ -576,7 +576,7 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     /// the VRS object and not to the scene's enrichment sphere.
     /// </summary>
     private void InitVRSMode(System.Guid VrsEnrichment) {
-        _vrsBackground = Singleton<TemplateFactory>.Instance.CreateTemplateInstance(VrsEnrichment);
+        _vrsBackground = Singleton<TemplateFactory>.Instance.CreateTemplateInstance(VrsEnrichment, null);
 
         Player_Vrs vrsPlayerObject = EnrichmentPlayerFactory.CreateEnrichmentPlayer(VrsEnrichment, _vrsBackground)as Player_Vrs;
         if (vrsPlayerObject != null) 
@@ -831,7 +831,7 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     public GameObject AddContainerToScene(out Guid NewContainerGuid)
 	{
         ContainerEnrichment newContainer = new ContainerEnrichment ();
-        NewContainerGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom (CurrentRoomID, newContainer);
+        NewContainerGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom (CurrentRoomID, newContainer, Guid.Empty);
         
         GameObject EnrichmentContainerObject = Singleton<TemplateFactory>.Instance.CreateTemplateInstance (NewContainerGuid, _EnrichmentSphere.transform);
         EnrichmentPlayerFactory.CreateEnrichmentPlayer(NewContainerGuid, EnrichmentContainerObject);
@@ -915,7 +915,7 @@ public class EditSceneManager : Singleton<EditSceneManager> {
         Singleton<UATracker>.Instance.Track_Project_AddEnrichment(enrichment.Type);
         Guid containerGuid = System.Guid.Empty;
         GameObject EnrichmentContainerObject = AddContainerToScene (out containerGuid);
-        Guid enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToContainer (containerGuid, enrichment);
+        Guid enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToContainer (containerGuid, enrichment, Guid.Empty);
         if (EnrichmentContainerObject != null && containerGuid != System.Guid.Empty && enrichmentGuid != System.Guid.Empty) {
             if(Singleton<Experience>.Instance.GetEnrichment(enrichmentGuid) is TextEnrichment) {
                 // Text gets a white background at 0.6 alpha so it can be read over the panorama.
@@ -1064,12 +1064,12 @@ public class EditSceneManager : Singleton<EditSceneManager> {
             {
                 graphicalEnrichment = new MPMPVideoPlayerEnrichment();
                 (graphicalEnrichment as MPMPVideoPlayerEnrichment).MediaPath = file.FullPath;
-                enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(backgroundRoom, graphicalEnrichment);
+                enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(backgroundRoom, graphicalEnrichment, Guid.Empty);
             }
             else if (file.MediaType == MediaType.Picture) {
                 graphicalEnrichment = new PictureEnrichment();
                 (graphicalEnrichment as PictureEnrichment).MediaPath = file.FullPath;
-                enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(backgroundRoom, graphicalEnrichment);
+                enrichmentGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(backgroundRoom, graphicalEnrichment, Guid.Empty);
             }
             if (graphicalEnrichment != null) {
                 graphicalEnrichmentDisplayMode = graphicalEnrichment as IMediaDisplayMode;

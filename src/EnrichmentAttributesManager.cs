@@ -180,9 +180,9 @@ public class EnrichmentAttributesManager : MonoBehaviour, IContainerChildEvent {
                 AutoHide = graphicalProp.AutoHideOffscreen;
             }
 
-            // Hidden maps to invisible and minimized, Visible to shown and expanded, InVisible to
-            // shown but minimized; other modes leave the flags unchanged.
-            if (Enrichment.VisibilityMode == VisibilityMode.Hidden) {
+            // InVisible maps to invisible and minimized, Visible to shown and expanded (the second
+            // InVisible test below is not reached); other modes leave the flags unchanged.
+            if (Enrichment.VisibilityMode == VisibilityMode.InVisible) {
                 Visible = false;
                 Minimized = true;
             }

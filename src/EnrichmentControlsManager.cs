@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Colors = SampleClassLibrary.GraphicsUIHelper.Colors;
 using Diagnostics = System.Diagnostics;
 
 /// <summary>

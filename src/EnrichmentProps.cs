@@ -10,7 +10,7 @@ using UnityEngine;
 /// filters, an optional mono cube map, optional left and right eye cube maps, and click behaviour.
 /// </summary>
 [XmlRoot("Enrichment")]
-public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IXmlSerializable
+public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IMediaLoaderProps, IXmlSerializable
 {
     private bool _cubeMapped = false;
 
@@ -486,7 +486,7 @@ public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IXmlSeriali
 /// the file also stores colour, transition and the usual placement data.
 /// </summary>
 [XmlRoot("Enrichment")]
-public class RoomConnectorEnrichment : EnrichmentPropsImpl, IRoomConnectorProps, IXmlSerializable
+public class RoomConnectorEnrichment : EnrichmentPropsImpl, IRoomConnectorProps, IEnrichmentProps, IXmlSerializable
 {
     private Guid _enrichmentGuid = Guid.Empty;
 	private Guid _connectedRoomID = Guid.Empty;
@@ -581,8 +581,8 @@ public class RoomConnectorEnrichment : EnrichmentPropsImpl, IRoomConnectorProps,
     }
 
     /// <summary>
-    /// Hides the base Name. Code that reaches this object through the base type sees the base
-    /// property, not this fallback.
+    /// Hides the base Name. The class lists IEnrichmentProps again, so callers through that
+    /// interface see this property; code that reaches it as EnrichmentPropsImpl sees the base one.
     /// </summary>
     public new string Name
     {

@@ -36,12 +36,12 @@ public class ExperienceSourceMemory : IExperienceSource
                 List<string> replacementFiles = new List<string>();
                 PictureEnrichment pictureEnrichment = enrichmentProps as PictureEnrichment;
                 // Single-file media is renamed to its GUID under content/. Example:
-                // "C:/media/g.mp4", where g is a GUID, becomes "content/g.mp4". Forward slashes
-                // are turned into backslashes before the Path calls split the name.
+                // "C:/media/g.mp4", where g is a GUID, becomes "content/g.mp4". Backslashes are
+                // turned into forward slashes, which the Path calls split on every system.
                 if ( mediaProps != null && ! string.IsNullOrEmpty( mediaProps.MediaPath ) )
                 {
                     originalMediaPath = mediaProps.MediaPath;
-                    originalMediaPath = originalMediaPath.Replace("/", "\\");
+                    originalMediaPath = originalMediaPath.Replace("\\", "/");
                     Guid mediaId = Guid.Empty;
                     try 
                     {
@@ -129,7 +129,7 @@ public class ExperienceSourceMemory : IExperienceSource
                     foreach ( string item in mediaFiles )
                     {
                         filepath = item;
-                        filepath = filepath.Replace("/", "\\");
+                        filepath = filepath.Replace("\\", "/");
                         string mediaExt = Path.GetExtension( filepath );
                         string mediaFilename = Path.GetFileNameWithoutExtension( filepath );
                         string mediaSubFilepath = mediaFilename + (string.IsNullOrEmpty(mediaExt) ? string.Empty : mediaExt);

@@ -148,7 +148,7 @@ public class FileManager : Singleton<FileManager>
 
             VRMediaItem vrItem = new VRMediaItem(path);
 
-            if (vrItem.Type == VRMediaItem.ItemType.FOLDER)
+            if (vrItem.Type == VRMediaItem.MediaItemType.FOLDER)
             {
                 vrItem.FolderItem.FillFiles(filter, canvasFilter);
 
@@ -311,7 +311,7 @@ public class FileManager : Singleton<FileManager>
                 // Files go through the single-file cache so metadata already read is reused.
                 // Folders are built fresh each time.
                 VRMediaItem vrItem = GetVRMediaItemFromPath(file.FullName);
-                if (vrItem != null && !vrItem.IsHiddenOrSystem && vrItem.FileItem != null && vrItem.FileItem.Type != VRMediaFile.MediaType.FOLDER)
+                if (vrItem != null && !vrItem.IsHiddenOrSystem && vrItem.FileItem != null && vrItem.Type != VRMediaItem.MediaItemType.FOLDER)
                 {
                     vrItems.Add(vrItem);
                 }

@@ -1,4 +1,3 @@
-using Assets.SharedElements.Localisation;
 using Assets.SharedElements.Scripts.Helper;
 using System.Collections;
 using UnityEngine;
@@ -8,7 +7,7 @@ using UnityEngine.UI;
 
 public class InputManager : Singleton<InputManager>
 {
-    public enum InputMode { MouseMode, VRLookMode, VRRemoteMode, VRControllerMode, MobileTouchMode };
+    public enum InputMode { MouseMode, VRLookMode, VRRemoteMode, VRControllerMode, MobileTouchMode, CandangModeMagicLeap };
     public enum MouseMode { LookAround, GrabAndMove };
     public class UnityEventCameraReset : UnityEvent<Vector3> { }
 

@@ -387,6 +387,7 @@ public class MPMPVideoPlayerEnrichment
         writer.WriteElementString("includeLanguage", IncludeLanguage);
         writer.WriteElementString("excludeLanguage", ExcludeLanguage);
         // End i18n support
+        writer.WriteElementString("is_stabilized", (Stabilized == true ? "1" : "0"));
         writer.WriteElementString("transparency", Transparency.ToString());
         writer.WriteElementString("sortingOrder", SortingOrder.ToString());
         writer.WriteElementString("requiredSortingOrderLayers", RequiredSortingOrderLayers.ToString());

@@ -150,7 +150,7 @@ public class MediaFileButton : ControllerItemWithText
 
     private void Start()
     {
-        _type = ItemType.Button;
+        _type = ItemType.MediaFile;
     }
 
     /// <summary>

@@ -172,7 +172,7 @@ public abstract class OffscreenMarker : MonoBehaviour, IOffscreenMarker
         
         // On the desktop the margins are zero, so markers go right to the viewport edge. In other
         // modes they are inset by 15% at the sides and 20% at the top and bottom.
-        if (InputManager.Instance.GetInputMode() == InputManager.InputMode.Desktop)
+        if (InputManager.Instance.GetInputMode() == InputManager.InputMode.MouseMode)
         {
             heightMarginSides = 0f;
             heightMarginVertical = 0f;

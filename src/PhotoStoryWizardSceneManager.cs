@@ -101,7 +101,7 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
 
     private void FileBrowser_OnVRXSubmit(List<VRMediaItem> items) {
 
-        if (items.Count > 0 && items[0].Type != VRMediaItemType.NEW_FOLDER_ITEM)
+        if (items.Count > 0 && items[0].Type != VRMediaItem.MediaItemType.FOLDER)
         {
             string fileName = System.IO.Path.GetFileNameWithoutExtension(items[0].FileItem.FullPath);
 

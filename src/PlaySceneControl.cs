@@ -180,7 +180,7 @@ public class PlaySceneControl : SphereButton
     public SphereSubButton AddPlaySceneSubButton(int btnPosition)
     {
         string subButtonId = GetBtnId(btnPosition);
-        AddSubButton(subButtonId, btnPosition);
+        AddSubButton(subButtonId, btnPosition, null, null);
         return GetSubButton(subButtonId);
     }
 

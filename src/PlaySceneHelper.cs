@@ -1,9 +1,3 @@
-using Assets.SharedElements.Models.Scripts;
-using Assets.SharedElements.Scripts.Editor;
-using SharedElements.Scripts.Helper;
-using SharedElements.Scripts.Manager;
-using SharedElements.Scripts.Manager.GUI;
-using SharedElements.Scripts.Manager.Settings;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;

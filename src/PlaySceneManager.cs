@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.SharedElements.Models.Scripts;
 using Assets.SharedElements.Scripts.Helper;
-using Assets.SharedElements.Scripts.Manager.GUI;
-using SharedElements.Scripts.Manager;
-using SharedElements.Scripts.Manager.GUI;
 using UnityEngine;
 using UnityEngine.Events;
 

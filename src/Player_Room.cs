@@ -41,7 +41,7 @@ public class Player_Room : Player_Enrichment, IRoom, IContainer, IEnrichmentPlay
 		if (UpdateRoomRotation)
 		{
 			UpdateRoomRotation = false;
-			if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.Desktop || Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode) //Desktop
+			if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MouseMode || Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode) //Desktop
 			{
 				if (BuildProductInfo.ProductType == BuildProductInfo.eProductType.vrxplayer)
 				{
@@ -126,7 +126,7 @@ public class Player_Room : Player_Enrichment, IRoom, IContainer, IEnrichmentPlay
 	/// </summary>
 	public bool IsLoading()
 	{
-		return StateMachine.PlayState != PlayMachine.PlayState.Unloaded && StateMachine.PlayState != PlayMachine.PlayState.Unset && StateMachine.PlayState != PlayMachine.PlayState.ChangingState ? false : true;
+		return StateMachine.PlayState != PlayMachine.PlayState.Unloaded && StateMachine.PlayState != PlayMachine.PlayState.Undefined && StateMachine.PlayState != PlayMachine.PlayState.ChangingState ? false : true;
 	}
 
 	public override void Load()

@@ -225,7 +225,7 @@ public class RoomConnectorViewModel
             {
                 // Only the Invisible mode shows the disabled background; every other mode shows
                 // the normal one.
-                if (connectorEnrichment.VisibilityMode == RoomConnectorEnrichment.BackgroundColorMode.Invisible)
+                if (connectorEnrichment.VisibilityMode == VisibilityMode.InVisible)
                 {
                     enabledBackground.SetActive(false);
                     disabledBackground.SetActive(true);

@@ -376,6 +376,10 @@ public class RoomControl : SphereButton
 			if ((UnityEngine.Object)_roomNameField != (UnityEngine.Object)null)
 			{
 				_roomNameField.text = _enrichment.Name;
+				_roomNameField.onEndEdit.AddListener(delegate
+				{
+					UpdateRoomName();
+				});
 				InputItem nameInputItem = _roomNameField.GetComponent<InputItem>();
 				if ((UnityEngine.Object)nameInputItem != (UnityEngine.Object)null)
 				{
@@ -399,7 +403,7 @@ public class RoomControl : SphereButton
 		base.OnHoverSubButton.AddListener(OnHoverSubButtons);
 		base.OnHover.AddListener(OnHoverRoomControl);
 		base.ButtonActiveMovementZ = 10f;
-		if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputModes.VR)
+		if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VRControllerMode)
 		{
 			base.OnClick.AddListener(InternalOnSubEditClick);
 		}

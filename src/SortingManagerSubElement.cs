@@ -44,7 +44,7 @@ public class SortingManagerSubElement
 		}
 	}
 
-	public SortingManagerSubElement(GameObject elementGameObject, int subSortingOrder)
+	public SortingManagerSubElement(GameObject elementGameObject, int subSortingOrder = 0)
 	{
 		ElementGameObject = elementGameObject;
 		SubSortingOrder = subSortingOrder;

@@ -2,32 +2,6 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Call back function when scroll value has changed.
-/// <param name="scrollValue"> New scroll value.</param>
-/// </summary>
-public delegate void ScrollValueCallbackDelegate(float scrollValue);
-
-/// <summary>
-/// Delegate function for converting scroll value on circle to ??.
-/// Value is in range <0,1>
-/// </summary>
-/// <param name="scrollValue"> Input scroll value.</param>
-/// <returns> An integer to convert to.</returns>
-public delegate int ConvertToScrollValueDelegate(float scrollValue);
-
-/// <summary>
-/// Delegate function for converting from ?? to scroll value range <0,1>
-/// </summary>
-/// <param name="value"> Input ??.</param>
-/// <returns> A scroll value range <0,1>.</returns>
-public delegate float ConvertToScrollTextDelegate(int value);
-
-/// <summary>
-/// Call back function when handle is released.
-/// </summary>
-public delegate void LeaveScrollControllerDelegate();
-
-/// <summary>
 /// Class representing ScrollValueController.
 /// </summary>
 public class SphereScrollControllerData

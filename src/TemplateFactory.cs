@@ -18,7 +18,7 @@ public class TemplateFactory : Singleton<TemplateFactory>
     const string _templateNamePicture   = "PictureEnrichment";
     const string _templateNameAudio     = "AudioEnrichment";
     const string _templateNameVideo     = "VideoEnrichment";
-    const string _templateNameVRS       = "VRSEnrichment";
+    const string _templateNameVRS       = "EnrichmentVRS";
     const string _templateNameOrientationMarker = "OrientationMarker";
 
     /// <summary>

@@ -220,9 +220,7 @@ public class TextEnrichment : EnrichmentPropsImpl, ITextProps, IXmlSerializable
                         this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
                         break;
 
-                    // Read as "initial_visibility", while WriteXml writes "visibility"; a file
-                    // written by this class does not restore this value through this case.
-                    case "initial_visibility":
+                    case "visibility":
                         reader.Read();
                         this.VisibilityMode = (VisibilityMode)Convert.ToInt32(reader.Value);
                         break;

@@ -602,8 +602,8 @@ public class VRMediaFile
                 MagickImage previewImage = new MagickImage(fiCache.FullName);
 
                 ReadPictureMetadataThread(previewImage);
-                _thumbWidth = previewImage.Width;
-                _thumbHeight = previewImage.Height;
+                _thumbWidth = (int)previewImage.Width;
+                _thumbHeight = (int)previewImage.Height;
                 // On a cache hit only the small cached image is known, so the texture size is the
                 // thumbnail size until LoadTexture measures the full picture.
                 _textureWidth = _thumbWidth;
@@ -614,7 +614,7 @@ public class VRMediaFile
                 float minSize = Math.Min(previewImage.Width, previewImage.Height);
                 _thumbSquareSize = (int) minSize;
                 previewImage.Crop(new MagickGeometry((int) (previewImage.Width - minSize) / 2,
-                    (int) (previewImage.Height - minSize) / 2, (int) minSize, (int) minSize));
+                    (int) (previewImage.Height - minSize) / 2, (uint) minSize, (uint) minSize));
                 ThreadSafeSquarePreviewImage = previewImage.ToByteArray();
                 _thumbLoaded = true;
 
@@ -628,8 +628,8 @@ public class VRMediaFile
         
         MagickImage sourceImage = new MagickImage(_fullPath);
         sourceImage.Format = MagickFormat.Jpg;
-        _textureWidth = sourceImage.Width;
-        _textureHeight = sourceImage.Height;
+        _textureWidth = (int)sourceImage.Width;
+        _textureHeight = (int)sourceImage.Height;
 
         ReadPictureMetadataThread(sourceImage);
 
@@ -638,15 +638,15 @@ public class VRMediaFile
         if (_mediaCameraMode == MediaCameraMode.TopBottom)
         {
             sourceImage.Crop(new MagickGeometry(0, 0, sourceImage.Width, (sourceImage.Height / 2)));
-            _textureWidth = sourceImage.Width;
-            _textureHeight = sourceImage.Height;
+            _textureWidth = (int)sourceImage.Width;
+            _textureHeight = (int)sourceImage.Height;
             ReadPictureMetadataThread(sourceImage);
         }
         else if (_mediaCameraMode == MediaCameraMode.SideBySide)
         {
             sourceImage.Crop(new MagickGeometry(0, 0, (sourceImage.Width / 2), sourceImage.Height));
-            _textureWidth = sourceImage.Width;
-            _textureHeight = sourceImage.Height;
+            _textureWidth = (int)sourceImage.Width;
+            _textureHeight = (int)sourceImage.Height;
             ReadPictureMetadataThread(sourceImage);
         }
 
@@ -667,7 +667,7 @@ public class VRMediaFile
         float destWidth = (aspect * destHeight);
         _thumbWidth = (int) destWidth;
         _thumbHeight = (int) destHeight;
-        sourceImage.Resize((int) destWidth, (int) destHeight);
+        sourceImage.Resize((uint) destWidth, (uint) destHeight);
         
         ThreadSafePreviewImage = sourceImage.ToByteArray();
 
@@ -686,7 +686,7 @@ public class VRMediaFile
         // now create square thumb preview image with cropping
         float squareSize = Math.Min(destHeight, destWidth);
         _thumbSquareSize = (int) squareSize;
-        sourceImage.Crop(new MagickGeometry((int) ((destWidth - squareSize) / 2), (int) ((destHeight - squareSize) / 2), (int) squareSize, (int) squareSize));
+        sourceImage.Crop(new MagickGeometry((int) ((destWidth - squareSize) / 2), (int) ((destHeight - squareSize) / 2), (uint) squareSize, (uint) squareSize));
         ThreadSafeSquarePreviewImage = sourceImage.ToByteArray();
 
         // Set last. The ThreadSafe preview getters return null until this flag is true, so the
@@ -846,13 +846,13 @@ public class VRMediaFile
                     fiCache.LastAccessTime = System.DateTime.Now;
 
                     MagickImage previewImage = new MagickImage(fiCache.FullName);
-                    _thumbWidth = previewImage.Width;
-                    _thumbHeight = previewImage.Height;
+                    _thumbWidth = (int)previewImage.Width;
+                    _thumbHeight = (int)previewImage.Height;
                     ThreadSafePreviewImage = previewImage.ToByteArray();
                     float minSize = Math.Min(previewImage.Width, previewImage.Height);
                     _thumbSquareSize = (int) minSize;
                     previewImage.Crop(new MagickGeometry((int) (previewImage.Width - minSize) / 2,
-                        (int) (previewImage.Height - minSize) / 2, (int) minSize, (int) minSize));
+                        (int) (previewImage.Height - minSize) / 2, (uint) minSize, (uint) minSize));
                     ThreadSafeSquarePreviewImage = previewImage.ToByteArray();
 
                     _thumbLoaded = true;
@@ -907,8 +907,8 @@ public class VRMediaFile
             // The raw frame is read as BGRA with the given size, because a raw buffer carries no
             // header to describe itself.
             MagickReadSettings settings = new MagickReadSettings();
-            settings.Width = pictureProperties.Width;
-            settings.Height = pictureProperties.Height;
+            settings.Width = (uint)pictureProperties.Width;
+            settings.Height = (uint)pictureProperties.Height;
             settings.Format = MagickFormat.Bgra;
             settings.ColorType = ColorType.TrueColorAlpha;
             MagickImage image = new MagickImage(bmp, settings);
@@ -916,11 +916,11 @@ public class VRMediaFile
 
             if (_mediaCameraMode == MediaCameraMode.TopBottom)
             {
-                image.Crop(new MagickGeometry(0, 0, pictureProperties.Width, (pictureProperties.Height / 2)));
+                image.Crop(new MagickGeometry(0, 0, (uint)pictureProperties.Width, (uint)(pictureProperties.Height / 2)));
             }
             else if (_mediaCameraMode == MediaCameraMode.SideBySide)
             {
-                image.Crop(new MagickGeometry(0, 0, (pictureProperties.Width / 2), pictureProperties.Height));
+                image.Crop(new MagickGeometry(0, 0, (uint)(pictureProperties.Width / 2), (uint)pictureProperties.Height));
             }
 
             // Only bytes are stored here. The texture is filled later on the main thread by
@@ -942,8 +942,8 @@ public class VRMediaFile
         try
         {
             settings = new MagickReadSettings();
-            settings.Width = pictureProperties.Width;
-            settings.Height = pictureProperties.Height;
+            settings.Width = (uint)pictureProperties.Width;
+            settings.Height = (uint)pictureProperties.Height;
             settings.Format = MagickFormat.Bgra;
             settings.ColorType = ColorType.TrueColorAlpha;
         }
@@ -964,11 +964,11 @@ public class VRMediaFile
 
         if (_mediaCameraMode == MediaCameraMode.TopBottom)
         {
-            image.Crop(new MagickGeometry(0, 0, pictureProperties.Width, (pictureProperties.Height / 2)));
+            image.Crop(new MagickGeometry(0, 0, (uint)pictureProperties.Width, (uint)(pictureProperties.Height / 2)));
         }
         else if (_mediaCameraMode == MediaCameraMode.SideBySide)
         {
-            image.Crop(new MagickGeometry(0, 0, (pictureProperties.Width / 2), pictureProperties.Height));
+            image.Crop(new MagickGeometry(0, 0, (uint)(pictureProperties.Width / 2), (uint)pictureProperties.Height));
         }
 
         ThreadSafePreviewImage = image.ToByteArray();
@@ -978,8 +978,8 @@ public class VRMediaFile
         string filename360 = Singleton<FileManager>.Instance.CachePath + fiSource.Name + ".jpg";
 
         FileInfo fiThumb = new FileInfo(filename360);
-        _thumbHeight = image.Height;
-        _thumbWidth = image.Width;
+        _thumbHeight = (int)image.Height;
+        _thumbWidth = (int)image.Width;
         image.Write(fiThumb);
         fiThumb.LastWriteTime = fiSource.LastWriteTime;
         fiThumb.LastAccessTime = System.DateTime.Now;
@@ -988,7 +988,7 @@ public class VRMediaFile
         float minSize = Math.Min(image.Width, image.Height);
         _thumbSquareSize = (int) minSize;
         image.Crop(new MagickGeometry((int) ((image.Width - minSize) / 2), (int) ((image.Height - minSize) / 2),
-            (int) minSize, (int) minSize));
+            (uint) minSize, (uint) minSize));
         ThreadSafeSquarePreviewImage = image.ToByteArray();
         _thumbLoaded = true;
 
@@ -1032,17 +1032,17 @@ public class VRMediaFile
             if (image.Width > image.Height)
             {
                 p = new Percentage(((float) maxTextureSize / (float) image.Width) * 100);
-                image.Resize(maxTextureSize, (int) (p.ToDouble() * image.Height));
+                image.Resize((uint)maxTextureSize, (uint) (p.ToDouble() * image.Height));
             }
             else
             {
                 p = new Percentage(((float) maxTextureSize / (float) image.Height) * 100);
-                image.Resize((int) (p.ToDouble() * image.Width), maxTextureSize);
+                image.Resize((uint) (p.ToDouble() * image.Width), (uint)maxTextureSize);
             }
         }
 
-        _textureWidth = image.Width;
-        _textureHeight = image.Height;
+        _textureWidth = (int)image.Width;
+        _textureHeight = (int)image.Height;
 
         // Runs after the resize, so the size-based mode tests see the scaled dimensions, which
         // keep the same aspect.

@@ -75,8 +75,8 @@ public class VRMediaFolder
 				return item.FileItem.MediaType == MediaType.Video && (canvasFilter == MediaCanvasMode.None || !item.FileItem.IsInitialized () || item.FileItem.MediaCanvasMode == canvasFilter);
 			} else if (filter == FileManager.FileBrowserFilter.VIDEOANDPICTURES) {
 				return IsInFilter (item, FileManager.FileBrowserFilter.VIDEOONLY, canvasFilter) || IsInFilter (item, FileManager.FileBrowserFilter.PICTUREONLY, canvasFilter);
-			} else if (filter == FileManager.FileBrowserFilter.ALL) {
-				// ALL covers video, picture and VRX only; audio never matches it.
+			} else if (filter == FileManager.FileBrowserFilter.ALLVISUALMEDIAS) {
+				// ALLVISUALMEDIAS covers video, picture and VRX only; audio never matches it.
 				return IsInFilter (item, FileManager.FileBrowserFilter.VIDEOANDPICTURES, canvasFilter) || IsInFilter (item, FileManager.FileBrowserFilter.VRXONLY, canvasFilter);
 			} else if (filter == FileManager.FileBrowserFilter.VRXONLY) {
 				return item.FileItem.Type == VRMediaFile.VRMediaFileType.VRX;
@@ -166,7 +166,7 @@ public class VRMediaFolder
 				cnt+= _di.GetFiles ("*.jpg", SearchOption.TopDirectoryOnly).Length;
 				cnt+= _di.GetFiles ("*.jpeg", SearchOption.TopDirectoryOnly).Length;
 				cnt+= _di.GetFiles ("*.png", SearchOption.TopDirectoryOnly).Length;
-			} else if (currentFilter == FileManager.FileBrowserFilter.ALL) {
+			} else if (currentFilter == FileManager.FileBrowserFilter.ALLVISUALMEDIAS) {
 				cnt+= _di.GetFiles ("*.vrx", SearchOption.TopDirectoryOnly).Length;
 				cnt+= _di.GetFiles ("*.mp4", SearchOption.TopDirectoryOnly).Length;
 				cnt+= _di.GetFiles ("*.jpg", SearchOption.TopDirectoryOnly).Length;

@@ -362,7 +362,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             var transitionData = new TransitionData();
 
             // outside virtual reality only BW-Fade transitions are allowed
-            if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VR)
+            if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VRControllerMode)
             {
                 transitionData.TransitionType = transitionType;
             }
@@ -439,7 +439,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
     public override void SetPlaySceneControllerIcon()
     {
-        if (PlaySceneController.CurrentMenu == PlaySceneController.SubMenu.None)
+        if (PlaySceneController.CurrentMenu == PlaySceneControl.ControllerMenu.Play)
         {
             if (this._networkingMode == PlaySceneManager.NetworkingMode.Client)
             {
@@ -570,7 +570,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
                     SeekToPosition(0.0, PlayMachine.PlayState.Playing);
                 }
             }
-            else if (eAction == eFinalRoomAction.ActionPause)
+            else if (eAction == eFinalRoomAction.ActionStop)
             {
                 // The pause action rewinds to the start and leaves the room paused there.
                 this._isPlaying = false;
@@ -1274,7 +1274,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
     {
         // In VR and mobile touch modes the left camera and left player are hidden and the right
         // camera's viewport is reset, so one camera renders the stereoscopic setup.
-        if ((Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VR) || (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode))
+        if ((Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VRControllerMode) || (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode))
         {
             Singleton<GUIHelper>.Instance.HideGameObject(_guiComponents[PlaySceneManager.MainCameraLeftName]);
             Singleton<GUIHelper>.Instance.HideGameObject(_guiComponents[PlaySceneManager.FullPlayerLeftName]);
@@ -1317,7 +1317,8 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
     private void SetNextAndLastRoomButtons()
     {
-        if (PlaySceneController.CurrentMenu == PlaySceneController.SubMenu.None)
+        // In the main menu, sub-button 3 opens the next room and sub-button 6 the previous one.
+        if (PlaySceneController.CurrentMenu == PlaySceneControl.ControllerMenu.Play)
         {
             // Only the next room is checked; any room other than the first is taken to have a
             // previous room.
@@ -1327,29 +1328,29 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             // the previous button is hidden only while on the first room.
             if ((!nextRoomAvailable && (this._currentRoomId == this._firstRoomId)) || this._networkingMode == PlaySceneManager.NetworkingMode.Client) // room has no next or last sibling or we are on live presentation client
             {
-                PlaySceneController.HideSubButton(PlaySceneController.SubMenu.OpenNextRoom);
-                PlaySceneController.HideSubButton(PlaySceneController.SubMenu.OpenLastRoom);
+                PlaySceneController.HideSubButton(3);
+                PlaySceneController.HideSubButton(6);
             }
             else if (this._currentRoomId == this._firstRoomId)
             {
                 // room has no sibling before
-                PlaySceneController.AddPlaySceneSubButton(PlaySceneController.SubMenu.OpenNextRoom);
-                PlaySceneController.ChangeSubButton(PlaySceneController.SubMenu.OpenNextRoom, Resources.Load("Drawable/Controller/ic_quaderen_end") as Texture2D, OnOpenNextRoom);
-                PlaySceneController.HideSubButton(PlaySceneController.SubMenu.OpenLastRoom);
+                PlaySceneController.AddPlaySceneSubButton(3);
+                PlaySceneController.ChangeSubButton(3, Resources.Load("Drawable/Controller/ic_quaderen_end") as Texture2D, OnOpenNextRoom);
+                PlaySceneController.HideSubButton(6);
             }
             else if (!nextRoomAvailable)
             {
                 // room has no sibling after
-                PlaySceneController.HideSubButton(PlaySceneController.SubMenu.OpenNextRoom);
-                PlaySceneController.AddPlaySceneSubButton(PlaySceneController.SubMenu.OpenLastRoom);
-                PlaySceneController.ChangeSubButton(PlaySceneController.SubMenu.OpenLastRoom, Resources.Load("Drawable/Controller/ic_quaderen_start") as Texture2D, OnOpenLastRoom);
+                PlaySceneController.HideSubButton(3);
+                PlaySceneController.AddPlaySceneSubButton(6);
+                PlaySceneController.ChangeSubButton(6, Resources.Load("Drawable/Controller/ic_quaderen_start") as Texture2D, OnOpenLastRoom);
             }
             else
             {
-                PlaySceneController.AddPlaySceneSubButton(PlaySceneController.SubMenu.OpenNextRoom);
-                PlaySceneController.ChangeSubButton(PlaySceneController.SubMenu.OpenNextRoom, Resources.Load("Drawable/Controller/ic_quaderen_end") as Texture2D, OnOpenNextRoom);
-                PlaySceneController.AddPlaySceneSubButton(PlaySceneController.SubMenu.OpenLastRoom);
-                PlaySceneController.ChangeSubButton(PlaySceneController.SubMenu.OpenLastRoom, Resources.Load("Drawable/Controller/ic_quaderen_start") as Texture2D, OnOpenLastRoom);
+                PlaySceneController.AddPlaySceneSubButton(3);
+                PlaySceneController.ChangeSubButton(3, Resources.Load("Drawable/Controller/ic_quaderen_end") as Texture2D, OnOpenNextRoom);
+                PlaySceneController.AddPlaySceneSubButton(6);
+                PlaySceneController.ChangeSubButton(6, Resources.Load("Drawable/Controller/ic_quaderen_start") as Texture2D, OnOpenLastRoom);
             }
         }
 
@@ -1389,7 +1390,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
         if (roomGameObject != null)
         {
             Singleton<GUIHelper>.Instance.HideGameObject(roomGameObject);
-            Destroy(roomGameObject);
+            GameObject.Destroy(roomGameObject);
         }
 
         if (this._roomGameObjectList.ContainsKey(this._oldRoomId))

@@ -52,7 +52,7 @@ public class VideoBuilder : Builder
         // A fresh 256 by 256 texture with a 24-bit depth buffer is made on each call, so calling
         // this twice gives the player and the object a new texture each time.
         var newRenderTexure = new RenderTexture(256, 256, 24);
-        var newMaterial = Singleton<GUIHelper>.Instance.SetRenderTextureToGameObject(_creationObject.EnrichmentGameObject, newRenderTexure);
+        Singleton<GUIHelper>.Instance.SetRenderTextureToGameObject(_creationObject.EnrichmentGameObject, newRenderTexure);
         // The texture is handed to the player only when the player is a Player_UnityVideoPlayer;
         // other players keep whatever texture they had.
         SetRenderTextureToPlayer(newRenderTexure);

@@ -184,7 +184,7 @@ public class VideoPlayerManager : PlayerManager
 
 	public override void SetPlaySceneControllerIcon()
 	{
-		if(PlaySceneController.CurrentMenu == PlaySceneControllerMenu.PlaySceneController)
+		if(PlaySceneController.CurrentMenu == PlaySceneControl.ControllerMenu.Play)
 		{
 			if(!_isPlaying)
 			{

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
@@ -69,7 +68,7 @@ public class ZoomTransition : TransitionBase
 
         // The flag is set after the capture, so Update first rotates using the angles computed
         // there.
-        if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.HMDMode || Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode)
+        if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VRControllerMode || Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode)
         {
             _rotate = true;
         }

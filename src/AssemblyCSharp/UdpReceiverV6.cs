@@ -66,7 +66,16 @@ namespace AssemblyCSharp
             bool bStop = receiveState.StopListening;
             bool bReceiveSingleMessage = receiveState.ReceiveSingleMessage;
             BlockingDictionary<IPAddress, RawMessageItem> messageMap = receiveState.MessageMap;
-            byte[] receivedBytes = udpClient.EndReceive(transferResult, ref tmpEndPoint);
+            byte[] receivedBytes;
+            try
+            {
+                receivedBytes = udpClient.EndReceive(transferResult, ref tmpEndPoint);
+            }
+            catch (ObjectDisposedException)
+            {
+                // Close ends the pending receive this way; there is nothing left to read.
+                return;
+            }
             RawMessageItem blockItem = new RawMessageItem();
             blockItem.MessageArrivalTime = DateTime.Now;
             blockItem.MessageRawData = receivedBytes;

@@ -164,7 +164,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs one frame: a pending scene load, Start, Update, Invoke timers, coroutines, LateUpdate, the end of the frame and Destroy.</summary>
+        /// <summary>Runs one frame: a pending scene load, Start, FixedUpdate (once), Update, Invoke timers, coroutines, LateUpdate, the end of the frame and Destroy.</summary>
         public static void Step()
         {
             Time.Advance(FrameSeconds);
@@ -174,6 +174,7 @@ namespace UnityEngine
                 LifeState s = State(b);
                 if (b.m_Enabled && s.Awoken && !s.Started) { s.Started = true; Send(b, "Start"); }
             }
+            foreach (MonoBehaviour b in LiveBehaviours()) if (b.m_Enabled && State(b).Started) Send(b, "FixedUpdate");
             foreach (MonoBehaviour b in LiveBehaviours()) if (b.m_Enabled && State(b).Started) Send(b, "Update");
             foreach (MonoBehaviour b in LiveBehaviours())
             {

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the player of an orientation marker.
+/// </summary>
+public interface IOrientationMarker
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the player of a room connector.
+/// </summary>
+public interface IRoomConnector
+{
+}
