@@ -39,7 +39,7 @@ public class CubemappingQueueManager : MonoBehaviour
 
     private bool _cubemappingRunning = false;
     private bool _cubemappingDone = false;
-    private BackgroundWorker _queueWorker = new BackgroundWorker();
+    private BackgroundWorker _queueWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
     private CubeMapper _cubeMapper = null;
     private string _cubeMapperText = string.Empty;
     private string _cubeMapperMultiText = string.Empty;
@@ -91,7 +91,7 @@ public class CubemappingQueueManager : MonoBehaviour
     {
         _actualEnrichmentGuid = Guid.Empty;
         _queueWorker.CancelAsync();
-        _queueWorker = new BackgroundWorker();
+        _queueWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
         _queueWorker.DoWork += (object o, DoWorkEventArgs a) =>
         {
             // Works on a snapshot of the keys, so rooms added after the worker starts are not
