@@ -75,9 +75,9 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateSeparator == null && TeamplatesParentObject != null)
             {
                 _templateSeparator = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateSeparator", false);
-				// FindInactiveObject can return null when the named child is absent, and SetActive
-				// would then throw; each template getter below has the same order.
-				_templateSeparator.SetActive(false);
+				// FindInactiveObject returns null when the named child is absent; the getter then
+				// gives null, and so does CreateItemInstance. Each template getter below does the same.
+				if (_templateSeparator != null) _templateSeparator.SetActive(false);
             }
 
             return _templateSeparator;
@@ -91,7 +91,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateStaticButton == null && TeamplatesParentObject != null)
             {
                 _templateStaticButton = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateStaticButton", false);
-                _templateStaticButton.SetActive(false);
+                if (_templateStaticButton != null) _templateStaticButton.SetActive(false);
             }
 
             return _templateStaticButton;
@@ -105,7 +105,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateVRXControl == null && TeamplatesParentObject != null)
             {
                 _templateVRXControl = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateVRXControl", false);
-                _templateVRXControl.SetActive(false);
+                if (_templateVRXControl != null) _templateVRXControl.SetActive(false);
             }
 
             return _templateVRXControl;
@@ -119,7 +119,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateRoomControl == null && TeamplatesParentObject != null)
             {
                 _templateRoomControl = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateRoomControl", false);
-                _templateRoomControl.SetActive(false);
+                if (_templateRoomControl != null) _templateRoomControl.SetActive(false);
             }
 
             return _templateRoomControl;
@@ -133,7 +133,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateRoomEditControl == null && TeamplatesParentObject != null)
             {
                 _templateRoomEditControl = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateRoomEditControl", false);
-                _templateRoomEditControl.SetActive(false);
+                if (_templateRoomEditControl != null) _templateRoomEditControl.SetActive(false);
             }
 
             return _templateRoomEditControl;
@@ -147,7 +147,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateMediaFileButton == null && TeamplatesParentObject != null)
             {
                 _templateMediaFileButton = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateMediaFileButton", false);
-                _templateMediaFileButton.SetActive(false);
+                if (_templateMediaFileButton != null) _templateMediaFileButton.SetActive(false);
             }
 
             return _templateMediaFileButton;
@@ -161,7 +161,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templatePlaySceneControl == null && TeamplatesParentObject != null)
             {
                 _templatePlaySceneControl = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplatePlaySceneControl", false);
-                _templatePlaySceneControl.SetActive(false);
+                if (_templatePlaySceneControl != null) _templatePlaySceneControl.SetActive(false);
             }
 
             return _templatePlaySceneControl;
@@ -175,7 +175,7 @@ public class ControllerItemFactory : MonoBehaviour
             if (_templateSettingsControl == null && TeamplatesParentObject != null)
             {
                 _templateSettingsControl = Singleton<GUIHelper>.Instance.FindInactiveObject(TeamplatesParentObject, "TemplateSettingsControl", false);
-                _templateSettingsControl.SetActive(false);
+                if (_templateSettingsControl != null) _templateSettingsControl.SetActive(false);
             }
 
             return _templateSettingsControl;

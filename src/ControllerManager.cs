@@ -11,6 +11,7 @@ using System;
 /// A Wrapper for the Visual Controller
 /// Offers helpers for common operations related to the controller
 /// </summary>
+[RequireComponent(typeof(ControllerItemFactory))]
 public class ControllerManager : Singleton<ControllerManager>
 {
     #region Structs for callbacks 
@@ -435,7 +436,7 @@ public class ControllerManager : Singleton<ControllerManager>
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
 
-        return _currentItems[id];
+        return GetItem(id);
     }
 
     /// <summary> 
@@ -471,7 +472,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id] as PlaySceneControl;
+        return GetItem(id) as PlaySceneControl;
     }
 
     /// <summary> 
@@ -500,7 +501,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
 
     /// <summary> 
@@ -588,7 +589,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
 
     /// <summary> 
@@ -623,7 +624,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
 
     /// <summary> 
@@ -697,7 +698,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
 
     /// <summary> 
@@ -746,7 +747,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
     #endregion Specific Object Generation 
 
@@ -822,7 +823,7 @@ public class ControllerManager : Singleton<ControllerManager>
 
         // Put it to the end (as it's enabled, the rebuild implicitly orderes it right)
         MoveItemToEnd(id);
-        return _currentItems[id];
+        return GetItem(id);
     }
     /// <summary> 
     /// Reorders the items to push the item to an adjacent position right or left from the provided item 
@@ -975,13 +976,14 @@ public class ControllerManager : Singleton<ControllerManager>
     /// </summary>
     void MoveItemToEnd(string id)
     {
-        // Removal happens only when the id is also cached. The append below runs in every case, so
-        // the id always ends up last.
+        // Removal happens only when the id is also cached. A cached id always ends up last; an id
+        // the factory made no item for is not added, as the layout needs an item per id.
         if (_orderedItems.Contains(id) && _currentItems.ContainsKey(id))
         {
             _orderedItems.Remove(id);
         }
-        _orderedItems.Add(id);
+        if (_currentItems.ContainsKey(id))
+            _orderedItems.Add(id);
     }
 
     /// <summary> 

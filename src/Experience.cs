@@ -125,9 +125,9 @@ public class Experience : Singleton<Experience>, IXmlSerializable
         }
         else
         {
-            // Local paths are normalised to backslash separators, whatever separators the caller
-            // used.
-            filePath = Path.Combine(RootPath, Filename).Replace("/", "\\");
+            // Local paths are normalised to the platform's separator (a backslash on Windows),
+            // whatever separators the caller used.
+            filePath = Path.Combine(RootPath, Filename).Replace('/', Path.DirectorySeparatorChar);
             return filePath;
         }
     }

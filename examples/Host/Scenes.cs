@@ -1,0 +1,116 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    /// <summary>
+    /// The engine's part of the scenes: for each scene name that LevelManager and the scene managers
+    /// load and that has a program class to hold, the root objects and program components the
+    /// scene needs to start. No scene content: no templates, prefabs, canvases or art.
+    /// </summary>
+    public static class Scenes
+    {
+        /// <summary>The player's first scene: its start check, then PlayerWelcome or PlayerPlay.</summary>
+        public const string PlayerStart = "PlayerInitialize";
+        /// <summary>The editor's first scene (named here; LevelManager loads none for it): its start check, then Welcome.</summary>
+        public const string EditorStart = "Initialize";
+
+        /// <summary>Registers every scene with the engine stand-in.</summary>
+        public static void RegisterAll()
+        {
+            SceneManager.RegisterScene(PlayerStart, () => BuildStart("PlayerInitChecker", string.Empty));
+            SceneManager.RegisterScene(EditorStart, () => BuildStart("InitChecker", "Create"));
+
+            // The editor's scenes.
+            SceneManager.RegisterScene("Intro", () => Root<IntroSceneManager>("IntroSceneManager"));
+            SceneManager.RegisterScene("Welcome", BuildWelcome);
+            SceneManager.RegisterScene("PhotoWizard", () => Root<PhotoStoryWizardSceneManager>("PhotoWizard"));
+            SceneManager.RegisterScene("WorldEdit", BuildWorldEdit);
+            SceneManager.RegisterScene("Edit", BuildEdit);
+
+            // The player's scenes.
+            SceneManager.RegisterScene("PlayerIntro", () => Root<IntroSceneHelper>("IntroSceneHelper"));
+            SceneManager.RegisterScene("PlayerWelcome", BuildPlayerWelcome);
+            SceneManager.RegisterScene("PlayerPlay", BuildPlayerPlay);
+        }
+
+        /// <summary>
+        /// A start scene: the InitCheck object, named as InitCheck tells the editor from the player,
+        /// with its Host field, and the LevelManager that InitCheck finds with FindObjectOfType.
+        /// </summary>
+        static void BuildStart(string checkerName, string host)
+        {
+            Root<InitCheck>(checkerName, check => SetField(check, "Host", host));
+            Root<LevelManager>("LevelManager");
+        }
+
+        /// <summary>The start menu; its child "PhotoWizard" holds the wizard that the menu and the command line open.</summary>
+        static void BuildWelcome()
+        {
+            WelcomeSceneManager manager = Root<WelcomeSceneManager>("WelcomeSceneManager");
+            Child<PhotoStoryWizardSceneManager>(manager.gameObject, "PhotoWizard");
+        }
+
+        /// <summary>The room overview, with the cube-mapping queue it finds with FindObjectOfType.</summary>
+        static void BuildWorldEdit()
+        {
+            Root<WorldSceneManager>("WorldSceneManager");
+            Root<CubemappingQueueManager>("CubemappingQueueManager");
+        }
+
+        /// <summary>
+        /// The room editor. EditSceneManager is a Singleton that WorldEdit makes and that builds the
+        /// room when this scene loads; it parents the room's containers under the object tagged
+        /// "EnrichmentSphere" without a null check, so a blank one is here.
+        /// </summary>
+        static void BuildEdit()
+        {
+            Root<EditEventManager>("EditEventManager");
+            new GameObject("EnrichmentSphere").tag = "EnrichmentSphere";
+        }
+
+        /// <summary>The player's start menu, with the live-presentation listener that ExperienceManager finds with FindObjectOfType.</summary>
+        static void BuildPlayerWelcome()
+        {
+            Root<WelcomePlayerSceneManager>("WelcomePlayerSceneManager");
+            Root<PlayerEventManager>("PlayerEventManager");
+            Root<PresentationListener>("PresentationListener");
+        }
+
+        /// <summary>The play scene's entry, with the live-presentation notifier that PlaySceneManager finds with FindObjectOfType.</summary>
+        static void BuildPlayerPlay()
+        {
+            Root<PlaySceneHelper>("PlaySceneHelper");
+            Root<PresentationNotifier>("PresentationNotifier");
+        }
+
+        static T Root<T>(string name, Action<T> serializedFields = null) where T : MonoBehaviour
+        {
+            return Child(null, name, serializedFields);
+        }
+
+        /// <summary>
+        /// An object with one component. As the engine does when it loads a scene, the component's
+        /// serialized fields are set before its Awake: the object is activated only afterwards.
+        /// </summary>
+        static T Child<T>(GameObject parent, string name, Action<T> serializedFields = null) where T : MonoBehaviour
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null)
+                go.transform.SetParent(parent.transform, false);
+            T component = go.AddComponent<T>();
+            if (serializedFields != null)
+                serializedFields(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        static void SetField(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+        }
+    }
+}
