@@ -23,14 +23,3 @@ public class Colors
     public static readonly Color ScrollControllerHandleColor = Color.white;
     public static readonly Color ScrollControllerOverheadColor = new Color(1f, 0.4f, 0.1f, 1f);
 }
-
-namespace SampleClassLibrary
-{
-    public class GraphicsUIHelper
-    {
-        /// <summary>The same colours under the name some files import.</summary>
-        public class Colors : global::Colors
-        {
-        }
-    }
-}

@@ -1,6 +1,5 @@
 using AssemblyCSharp;
 using System.ComponentModel;
-using SampleClassLibrary;
 using System;
 using UnityEngine;
 

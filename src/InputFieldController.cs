@@ -1,4 +1,3 @@
-using SampleClassLibrary;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -79,7 +79,8 @@ namespace UnityEngine
                 {
                     bool engineField = t.Assembly == typeof(Object).Assembly;
                     if (!engineField && !Serialized(f)) continue;
-                    if (engineField && (f.IsInitOnly || f.Name.StartsWith("m_GameObject"))) continue;
+                    // The copy's place in the hierarchy is its own (set by CopyTree and SetParent), not the source's.
+                    if (engineField && (f.IsInitOnly || f.Name.StartsWith("m_GameObject") || f.Name == "m_Parent" || f.Name == "m_Children")) continue;
                     object value = f.GetValue(from);
                     if (value is Events.UnityEventBase || value is Delegate) continue;
                     f.SetValue(to, Remap(value, map));

@@ -66,6 +66,12 @@ namespace UnityEngine
         {
             c.m_GameObject = this;
             m_Components.Add(c);
+            // As the engine's serializer does, a serialized UnityEvent field (public or [SerializeField]) is never null.
+            for (Type t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType)
+                        && !f.FieldType.IsAbstract && f.FieldType.GetConstructor(Type.EmptyTypes) != null && f.GetValue(c) == null)
+                        f.SetValue(c, Activator.CreateInstance(f.FieldType));
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

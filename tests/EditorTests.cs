@@ -1,0 +1,277 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The editor: the world scene lays the rooms out as RoomControls, the edit scene builds one room
+/// with its containers. The scene content the code expects (the controller with its item
+/// templates, the enrichment templates, the tagged sphere) is built here as the scenes hold it.
+/// </summary>
+public class EditorTests
+{
+    [Fact]
+    public void TextAddedInTheEditSceneGoesIntoANewContainerAndIntoTheVrx()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = StartProject(root);
+        Guid room = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
+        Load("Edit");
+        List<Guid> before = experience.EnumerateEnrichments(room, MediaType.EnrichmentContainer);
+
+        UnityEngine.Object.FindObjectOfType<EditEventManager>().AddTextEnrichment();
+        Step(5);
+
+        List<Guid> after = experience.EnumerateEnrichments(room, MediaType.EnrichmentContainer);
+        Assert.Equal(before.Count + 1, after.Count);
+        Guid container = after.Find(id => !before.Contains(id));
+        List<Guid> texts = experience.EnumerateEnrichments(container, MediaType.Text);
+        Assert.Single(texts);
+
+        // Back to the world scene, and back from there, which saves the tour.
+        ((RoomEditControl)ControllerManager.Instance.GetItem("EDIT_" + room)).OnBack.Invoke();
+        Step(5);
+        WaitForCubemapping();
+        ControllerManager.Instance.GetItem("WorldEdit_CT_Back").OnClick.Invoke();
+        StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
+
+        Assert.True(File.Exists(Path.Combine(root, "Tour.vrx")));
+        ExperienceSourceTar saved = new ExperienceSourceTar();
+        saved.Init(Path.Combine(root, "Tour.vrx"));
+        Assert.Contains(texts[0], saved.GetEnrichmentRawData().Keys);
+        Assert.Contains(container, saved.GetEnrichmentRawData().Keys);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RoomAddedInTheWorldSceneIsConnectedAndRemovedConsistently()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = StartProject(root);
+        Guid hall = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
+        Directory.CreateDirectory(Path.Combine(root, "Pictures"));
+        MediaFile(root, "Pictures/Garden.jpg");
+        // The folder the browser opened last for pictures and videos.
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VIDEOANDPICTURES.ToString(), Path.Combine(root, "Pictures"));
+        Load("WorldEdit");
+        WaitForCubemapping();
+
+        // The add button opens the file browser; the picture is picked and submitted.
+        ControllerManager.Instance.GetItem("WorldEdit_CT_AddRoom").OnClick.Invoke();
+        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        Step(2);
+        browser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
+        browser.OnSubmit();
+        Step(2);
+        WaitForCubemapping();
+        List<Guid> rooms = experience.GetRoomIDs();
+        Assert.Equal(2, rooms.Count);
+        Guid garden = rooms.Find(id => id != hall);
+        Assert.Equal("Garden", experience.GetEnrichment(garden).Name);
+        Assert.Equal(garden, ((IRoomProps)experience.GetEnrichment(hall)).NextRoomID);
+
+        // The garden is activated and set to connect mode; the hall's connect button links it.
+        RoomControl gardenControl = (RoomControl)ControllerManager.Instance.GetItem(garden.ToString());
+        gardenControl.OnActivated.Invoke();
+        gardenControl.OnSubConnectClick.Invoke();
+        ((RoomControl)ControllerManager.Instance.GetItem(hall.ToString())).OnConnect.Invoke();
+        Step(2);
+        Assert.Equal(new List<Guid> { garden }, experience.GetConnectedRooms(hall));
+        Assert.Equal(new List<Guid> { hall }, experience.GetConnectedRooms(garden));
+        Assert.Equal(2, experience.EnumerateAllEnrichments(MediaType.RoomConnector).Count);
+
+        // Removing the garden takes its connectors with it.
+        gardenControl.OnSubRemoveClick.Invoke();
+        Step(2);
+        Assert.Equal(new List<Guid> { hall }, experience.GetRoomIDs());
+        Assert.Null(experience.GetEnrichment(garden));
+        Assert.Empty(experience.EnumerateAllEnrichments(MediaType.RoomConnector));
+        Assert.Equal(Guid.Empty, ((IRoomProps)experience.GetEnrichment(hall)).NextRoomID);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void EditingARoomsNameRenamesTheRoomAndTheConnectorsCarryingItsOldName()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = StartProject(root);
+        Guid hall = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
+        Guid garden = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Garden.jpg"));
+        Guid toGarden, toHall;
+        experience.ConnectRooms(hall, garden, out toGarden, out toHall);
+        // The hall's door shows the garden's name, the garden's door a name of its own.
+        RoomConnectorEnrichment hallDoor = (RoomConnectorEnrichment)experience.GetEnrichment(experience.EnumerateEnrichments(toGarden, MediaType.RoomConnector)[0]);
+        RoomConnectorEnrichment gardenDoor = (RoomConnectorEnrichment)experience.GetEnrichment(experience.EnumerateEnrichments(toHall, MediaType.RoomConnector)[0]);
+        hallDoor.Name = "Garden";
+        gardenDoor.Name = "Back inside";
+        Load("WorldEdit");
+        WaitForCubemapping();
+
+        RoomControl gardenControl = (RoomControl)ControllerManager.Instance.GetItem(garden.ToString());
+        gardenControl.OnSphereButtonActivated.Invoke();
+        InputField nameField = gardenControl.transform.Find("ButtonSubDescription/NameEdit").GetComponent<InputField>();
+        Assert.Equal("Garden", nameField.text);
+        nameField.ActivateInputField();
+        Step(1);
+        nameField.text = "Rose garden";
+        nameField.DeactivateInputField();
+
+        Assert.Equal("Rose garden", experience.GetEnrichment(garden).Name);
+        Assert.Equal("Rose garden", hallDoor.Name);
+        Assert.Equal("Back inside", gardenDoor.Name);
+        Assert.Equal("Hall", experience.GetEnrichment(hall).Name);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    /// <summary>A new project, saved empty first as the welcome scene does.</summary>
+    private static Experience StartProject(string root)
+    {
+        BuildScenes();
+        Experience experience = Singleton<Experience>.Instance;
+        experience.FilePath = Path.Combine(root, "Tour.vrx");
+        ExperienceSerializer.SaveExperience(experience);
+        // The folder cube faces go to is made by the experience loading that comes first in the
+        // program.
+        Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
+        return experience;
+    }
+
+    /// <summary>The world scene cube-maps picture rooms in the background.</summary>
+    private static void WaitForCubemapping()
+    {
+        StepUntil(() => !UnityEngine.Object.FindObjectOfType<CubemappingQueueManager>().Running);
+    }
+
+    private static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            Engine.Step();
+        }
+    }
+
+    private static void StepUntil(Func<bool> done)
+    {
+        for (int i = 0; i < 3000 && !done(); i++)
+        {
+            Engine.Step();
+            System.Threading.Thread.Sleep(1);
+        }
+        Assert.True(done());
+    }
+
+    private static void Load(string scene)
+    {
+        SceneManager.LoadScene(scene);
+        Step(3);
+    }
+
+    private static VRMediaFile MediaFile(string root, string name)
+    {
+        // A coloured 2:1 panorama.
+        Texture2D picture = new Texture2D(256, 128);
+        Color[] pixels = new Color[256 * 128];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            pixels[i] = new Color((i % 256) / 255f, 0.5f, 1f - (i % 256) / 255f, 1f);
+        }
+        picture.SetPixels(pixels);
+        string path = Path.Combine(root, name);
+        File.WriteAllBytes(path, picture.EncodeToJPG());
+        return Singleton<FileManager>.Instance.GetVRMediaFileFromPath(path);
+    }
+
+    /// <summary>
+    /// The scenes hold their managers; the controller (kept over scene loads) holds the item
+    /// templates its factory clones.
+    /// </summary>
+    private static void BuildScenes()
+    {
+        GameObject controller = new GameObject("Controller");
+        UnityEngine.Object.DontDestroyOnLoad(controller);
+        controller.AddComponent<ControllerItemFactory>();
+        controller.AddComponent<ControllerManager>();
+        Child(SphereTemplate<StaticButton>("TemplateStaticButton", controller), "Sphere").AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+        GameObject roomControl = SphereTemplate<RoomControl>("TemplateRoomControl", controller);
+        Child(roomControl, "ButtonSubDescription/NameEdit").AddComponent<InputField>();
+        SphereTemplate<RoomEditControl>("TemplateRoomEditControl", controller);
+        SphereTemplate<SettingsControl>("TemplateSettingsControl", controller);
+        SphereTemplate<VRXControl>("TemplateVRXControl", controller);
+        SphereTemplate<Separator>("TemplateSeparator", controller);
+
+        GameObject fileManager = new GameObject("FileManager");
+        UnityEngine.Object.DontDestroyOnLoad(fileManager);
+        fileManager.AddComponent<FileManager>();
+        GameObject browser = Child(fileManager, "FileBrowser");
+        browser.SetActive(false);
+        browser.AddComponent<FileBrowser>();
+        Child(browser, "Headline_Area");
+        Child(browser, "FileBrowser_Buttons");
+        GameObject items = Child(browser, "FileBrowser_Items");
+        items.AddComponent<RectTransform>().sizeDelta = new Vector2(900, 600);
+        GameObject cell = Child(items, "Template_VRMediaitem");
+        cell.AddComponent<RectTransform>().sizeDelta = new Vector2(300, 200);
+        cell.AddComponent<InputItem>();
+        cell.AddComponent<VRMediaItemButton>();
+        foreach (string mover in new[] { "Button_MoverLeft", "Button_MoverRight" })
+        {
+            Child(items, mover).AddComponent<RectTransform>();
+            Child(items, mover).AddComponent<InputItem>();
+        }
+
+        SceneManager.RegisterScene("Welcome", () => new GameObject("WelcomeSceneManager").AddComponent<WelcomeSceneManager>());
+        SceneManager.RegisterScene("WorldEdit", () =>
+        {
+            new GameObject("WorldSceneManager").AddComponent<WorldSceneManager>();
+            new GameObject("CubemappingQueueManager").AddComponent<CubemappingQueueManager>();
+            GameObject camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+        });
+        SceneManager.RegisterScene("Edit", () =>
+        {
+            new GameObject("EditEventManager").AddComponent<EditEventManager>();
+            new GameObject("EnrichmentSphere").tag = "EnrichmentSphere";
+            GameObject templates = new GameObject("Templates");
+            GameObject container = Child(templates, "EnrichmentContainer");
+            SphereTemplate<EnrichmentControl>("Ctrls_Enrichment", container).AddComponent<EnrichmentContainerDragController>();
+            Child(container, "ChildContainer");
+            Child(container, "ContainerBackground").AddComponent<RawImage>();
+            Child(templates, "TextEnrichment/InputField").AddComponent<InputField>();
+            Child(templates, "OrientationMarker");
+            foreach (Transform template in templates.transform)
+            {
+                template.gameObject.SetActive(false);
+            }
+        });
+    }
+
+    /// <summary>A sphere-button item, inactive as the scenes keep their templates.</summary>
+    private static GameObject SphereTemplate<T>(string name, GameObject parent) where T : Component
+    {
+        GameObject template = Child(parent, name);
+        template.SetActive(false);
+        template.AddComponent<RectTransform>();
+        template.AddComponent<InputItem>();
+        Child(template, "ActiveSphereButtonBackground").AddComponent<Image>();
+        Child(template, "Icon").AddComponent<RawImage>();
+        template.AddComponent<T>();
+        return template;
+    }
+
+    /// <summary>Creates the path of named children under parent, and returns the last.</summary>
+    private static GameObject Child(GameObject parent, string path)
+    {
+        foreach (string name in path.Split('/'))
+        {
+            Transform existing = parent.transform.Find(name);
+            GameObject child = existing != null ? existing.gameObject : new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            parent = child;
+        }
+        return parent;
+    }
+}
