@@ -71,7 +71,7 @@ namespace AssemblyCSharp
             {
                 receivedBytes = udpClient.EndReceive(transferResult, ref tmpEndPoint);
             }
-            catch (ObjectDisposedException)
+            catch (Exception e) when (e is ObjectDisposedException || (e as SocketException)?.SocketErrorCode == SocketError.OperationAborted)
             {
                 // Close ends the pending receive this way; there is nothing left to read.
                 return;
