@@ -404,11 +404,10 @@ public class CubeMapper : MonoBehaviour
                                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                                         delegate (object o, RunWorkerCompletedEventArgs args)
                                         {
-                                            // RunWorkerCompleted runs here on the same loop that
-                                            // waits below. It saves the face to a unique file name
-                                            // and releases the raw face data afterwards.
+                                            // RunWorkerCompleted runs on a pool thread. It saves the
+                                            // face to a unique file name, releases the raw face data
+                                            // and then leaves the list that the loop below waits on.
                                             var guid = Guid.NewGuid();
-                                            workerList.Remove(worker);
                                             string filename = _cachePath + "/Temp/" + guid + ".jpg";
                                             PictureData imagePictureData = null;
                                             if (_isStereoscopic)
@@ -449,6 +448,7 @@ public class CubeMapper : MonoBehaviour
                                             {
                                             }
                                             imagePictureData.Dispose();
+                                            lock (workerList) { workerList.Remove(worker); }
                                         }
                                     );
                                 
@@ -458,22 +458,17 @@ public class CubeMapper : MonoBehaviour
                                     Thread.Sleep(50);
                                 }
                                 
+                                lock (workerList) { workerList.Add(worker); }
                                 worker.RunWorkerAsync(actualFace.ToString());
-                                workerList.Add(worker);
                                 
                             }
                             bool isBusy = false;
                             do
                             {
-                                isBusy = false;
-                                foreach (BackgroundWorker worker in workerList)
+                                lock (workerList) { isBusy = workerList.Count > 0; }
+                                if (isBusy)
                                 {
-                                    if (worker.IsBusy)
-                                    {
-                                        Thread.Sleep(100);
-                                        isBusy = true;
-                                        break;
-                                    }
+                                    Thread.Sleep(100);
                                 }
                             } while (isBusy);
                             // Face percentages are reset so the second eye starts its progress
