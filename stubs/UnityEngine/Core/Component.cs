@@ -60,11 +60,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
         public void StopCoroutine(Coroutine routine)
         {
             if (routine == null) return;
@@ -82,11 +77,5 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) { m_Invokes.Add(new Engine.InvokeTimer(methodName, Time.time + time, -1f)); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { m_Invokes.Add(new Engine.InvokeTimer(methodName, Time.time + time, repeatRate)); }
-        public void CancelInvoke() { m_Invokes.Clear(); }
-        public void CancelInvoke(string methodName) { m_Invokes.RemoveAll(i => i.Method == methodName); }
-        public bool IsInvoking(string methodName) { return m_Invokes.Exists(i => i.Method == methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

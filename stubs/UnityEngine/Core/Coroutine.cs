@@ -13,15 +13,7 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float m_Until;
-        public WaitForSecondsRealtime(float time) { m_Until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < m_Until; } }
-    }
-
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -51,10 +43,6 @@ namespace UnityEngine
         internal Func<float> m_Progress;
         public bool isDone { get { return m_IsDone(); } }
         public float progress { get { return m_Progress != null ? m_Progress() : (isDone ? 1f : 0f); } }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        internal void RaiseCompleted() { completed?.Invoke(this); }
     }
 
     public sealed class Coroutine : YieldInstruction
