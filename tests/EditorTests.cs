@@ -8,8 +8,7 @@ using Xunit;
 
 /// <summary>
 /// The editor: the world scene lays the rooms out as RoomControls, the edit scene builds one room
-/// with its containers. The scene content the code expects (the controller with its item
-/// templates, the enrichment templates, the tagged sphere) is built here as the scenes hold it.
+/// with its containers, in the host's scenes.
 /// </summary>
 public class EditorTests
 {
@@ -64,7 +63,7 @@ public class EditorTests
         FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
         Step(2);
         browser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
-        browser.OnSubmit();
+        browser.transform.Find("FileBrowser_Buttons/Button_Submit").GetComponent<InputItem>().Invoke_ClickExtern();
         Step(2);
         WaitForCubemapping();
         List<Guid> rooms = experience.GetRoomIDs();
@@ -126,10 +125,11 @@ public class EditorTests
         Assert.Empty(Engine.Exceptions);
     }
 
-    /// <summary>A new project, saved empty first as the welcome scene does.</summary>
+    /// <summary>A new project from the welcome scene, saved empty first as the welcome scene does.</summary>
     private static Experience StartProject(string root)
     {
-        BuildScenes();
+        Host.Scenes.RegisterAll();
+        Load("Welcome");
         Experience experience = Singleton<Experience>.Instance;
         experience.FilePath = Path.Combine(root, "Tour.vrx");
         ExperienceSerializer.SaveExperience(experience);
@@ -182,96 +182,5 @@ public class EditorTests
         string path = Path.Combine(root, name);
         File.WriteAllBytes(path, picture.EncodeToJPG());
         return Singleton<FileManager>.Instance.GetVRMediaFileFromPath(path);
-    }
-
-    /// <summary>
-    /// The scenes hold their managers; the controller (kept over scene loads) holds the item
-    /// templates its factory clones.
-    /// </summary>
-    private static void BuildScenes()
-    {
-        GameObject controller = new GameObject("Controller");
-        UnityEngine.Object.DontDestroyOnLoad(controller);
-        controller.AddComponent<ControllerItemFactory>();
-        controller.AddComponent<ControllerManager>();
-        Child(SphereTemplate<StaticButton>("TemplateStaticButton", controller), "Sphere").AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
-        GameObject roomControl = SphereTemplate<RoomControl>("TemplateRoomControl", controller);
-        Child(roomControl, "ButtonSubDescription/NameEdit").AddComponent<InputField>();
-        SphereTemplate<RoomEditControl>("TemplateRoomEditControl", controller);
-        SphereTemplate<SettingsControl>("TemplateSettingsControl", controller);
-        SphereTemplate<VRXControl>("TemplateVRXControl", controller);
-        SphereTemplate<Separator>("TemplateSeparator", controller);
-
-        GameObject fileManager = new GameObject("FileManager");
-        UnityEngine.Object.DontDestroyOnLoad(fileManager);
-        fileManager.AddComponent<FileManager>();
-        GameObject browser = Child(fileManager, "FileBrowser");
-        browser.SetActive(false);
-        browser.AddComponent<FileBrowser>();
-        Child(browser, "Headline_Area");
-        Child(browser, "FileBrowser_Buttons");
-        GameObject items = Child(browser, "FileBrowser_Items");
-        items.AddComponent<RectTransform>().sizeDelta = new Vector2(900, 600);
-        GameObject cell = Child(items, "Template_VRMediaitem");
-        cell.AddComponent<RectTransform>().sizeDelta = new Vector2(300, 200);
-        cell.AddComponent<InputItem>();
-        cell.AddComponent<VRMediaItemButton>();
-        foreach (string mover in new[] { "Button_MoverLeft", "Button_MoverRight" })
-        {
-            Child(items, mover).AddComponent<RectTransform>();
-            Child(items, mover).AddComponent<InputItem>();
-        }
-
-        SceneManager.RegisterScene("Welcome", () => new GameObject("WelcomeSceneManager").AddComponent<WelcomeSceneManager>());
-        SceneManager.RegisterScene("WorldEdit", () =>
-        {
-            new GameObject("WorldSceneManager").AddComponent<WorldSceneManager>();
-            new GameObject("CubemappingQueueManager").AddComponent<CubemappingQueueManager>();
-            GameObject camera = new GameObject("Main Camera");
-            camera.tag = "MainCamera";
-            camera.AddComponent<Camera>();
-        });
-        SceneManager.RegisterScene("Edit", () =>
-        {
-            new GameObject("EditEventManager").AddComponent<EditEventManager>();
-            new GameObject("EnrichmentSphere").tag = "EnrichmentSphere";
-            GameObject templates = new GameObject("Templates");
-            GameObject container = Child(templates, "EnrichmentContainer");
-            SphereTemplate<EnrichmentControl>("Ctrls_Enrichment", container).AddComponent<EnrichmentContainerDragController>();
-            Child(container, "ChildContainer");
-            Child(container, "ContainerBackground").AddComponent<RawImage>();
-            Child(templates, "TextEnrichment/InputField").AddComponent<InputField>();
-            Child(templates, "OrientationMarker");
-            foreach (Transform template in templates.transform)
-            {
-                template.gameObject.SetActive(false);
-            }
-        });
-    }
-
-    /// <summary>A sphere-button item, inactive as the scenes keep their templates.</summary>
-    private static GameObject SphereTemplate<T>(string name, GameObject parent) where T : Component
-    {
-        GameObject template = Child(parent, name);
-        template.SetActive(false);
-        template.AddComponent<RectTransform>();
-        template.AddComponent<InputItem>();
-        Child(template, "ActiveSphereButtonBackground").AddComponent<Image>();
-        Child(template, "Icon").AddComponent<RawImage>();
-        template.AddComponent<T>();
-        return template;
-    }
-
-    /// <summary>Creates the path of named children under parent, and returns the last.</summary>
-    private static GameObject Child(GameObject parent, string path)
-    {
-        foreach (string name in path.Split('/'))
-        {
-            Transform existing = parent.transform.Find(name);
-            GameObject child = existing != null ? existing.gameObject : new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            parent = child;
-        }
-        return parent;
     }
 }

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 /// <summary>
-/// The experience player: VRXPlayerManager builds a room from the experience, and the room's
-/// StateMachine drives the PlayMachine of each enrichment player through the engine's frames.
+/// The experience player from the player's start: an autoplay.vrx that the program's serializer
+/// wrote opens in the play scene, whose content the host's scenes hold; the room's StateMachine
+/// drives the PlayMachine of each enrichment player through the engine's frames.
 /// </summary>
 public class PlayerTests
 {
@@ -16,7 +18,7 @@ public class PlayerTests
     {
         string root = TestEnv.Fresh();
         Guid room = AddRoom(root, eFinalRoomAction.ActionStop);
-        StartPlayer();
+        StartPlayer(root);
 
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
         StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
@@ -38,13 +40,14 @@ public class PlayerTests
     {
         string root = TestEnv.Fresh();
         Guid room = AddRoom(root, eFinalRoomAction.ActionStop);
-        VRXPlayerManager player = StartPlayer();
+        StartPlayer(root);
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
         StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
         Player_Audio audio = PlayerOf<Player_Audio>(room);
         Player_Picture picture = PlayerOf<Player_Picture>(room);
 
-        player.PlayOrPausePlayer();
+        // The play controller's button.
+        ControllerManager.Instance.GetItem("BTN_PLAYPAUSE").OnClick.Invoke();
         StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Pausing);
         Assert.Equal(PlayMachine.PlayState.Pausing, audio.CurrentPlayState);
         Assert.Equal(PlayMachine.PlayState.Pausing, picture.CurrentPlayState);
@@ -64,7 +67,7 @@ public class PlayerTests
     {
         string root = TestEnv.Fresh();
         Guid room = AddRoom(root, eFinalRoomAction.ActionLoop);
-        StartPlayer();
+        StartPlayer(root);
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
         bool completed = false;
         roomPlayer.AddOnPlaybackCompleted(() => completed = true);
@@ -82,22 +85,16 @@ public class PlayerTests
         string root = TestEnv.Fresh();
         Guid first = AddRoom(root, eFinalRoomAction.ActionNextRoom);
         Guid second = AddRoom(root, eFinalRoomAction.ActionStop);
-        // The fade the room change runs; its clip's events are the animation's part.
-        GameObject fadeObject = new GameObject("BWFade");
-        BWFadeTransition fade = fadeObject.AddComponent<BWFadeTransition>();
-        fade.Animation = fadeObject.AddComponent<Animation>();
-        StartPlayer();
+        StartPlayer(root);
         Player_Room firstPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(first);
-        StepUntil(() => firstPlayer.CurrentPlayState == PlayMachine.PlayState.PlaybackCompleted);
+        bool completed = false;
+        firstPlayer.AddOnPlaybackCompleted(() => completed = true);
+        StepUntil(() => completed);
         Assert.Null(Singleton<Experience>.Instance.GetEnrichmentPlayer(second));
 
-        fade.OnTransitionStart();
-        fade.OnTransitionMid();
+        // The fade's clip runs the room change: its middle loads the next room, its end plays it.
+        StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null);
         Player_Room secondPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(second);
-        Assert.NotNull(secondPlayer);
-        StepUntil(() => secondPlayer.CurrentPlayState == PlayMachine.PlayState.Loaded);
-        Step(10);
-        fade.OnTransitionEnd();
         StepUntil(() => secondPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
 
         Assert.Null(GameObject.Find(first.ToString()));
@@ -128,71 +125,18 @@ public class PlayerTests
     }
 
     /// <summary>
-    /// Loads the play scene, then starts the experience player in it.
+    /// Saves the experience as the player's autoplay.vrx and starts the player as the host does;
+    /// its start check opens the play scene with that file.
     /// </summary>
-    private static VRXPlayerManager StartPlayer()
+    private static void StartPlayer(string root)
     {
-        VRXPlayerManager player = new VRXPlayerManager();
-        UnityEngine.SceneManagement.SceneManager.RegisterScene("PlayerPlay", () => BuildPlayScene(player));
-        UnityEngine.SceneManagement.SceneManager.LoadScene("PlayerPlay");
-        Engine.Step();
-        player.InitPlayer(null, null);
-        return player;
-    }
-
-    /// <summary>
-    /// The play scene's content that the player uses: its templates, its canvas and the play
-    /// controller, handed to the player as PlaySceneManager does.
-    /// </summary>
-    private static void BuildPlayScene(VRXPlayerManager player)
-    {
-        GameObject templates = new GameObject("Templates");
-        templates.SetActive(false);
-        Dictionary<string, GameObject> templateList = new Dictionary<string, GameObject>();
-        foreach (string name in new[] { "EnrichmentRoom", "EnrichmentTransparentSphere", "PermanentPlayer" })
-            templateList[name] = Template(templates, name);
-        new GameObject("ChildContainer").transform.SetParent(Template(templateList, templates, "EnrichmentContainer").transform);
-        GameObject picture = Template(templateList, templates, "PictureEnrichment");
-        picture.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Texture"));
-        GameObject playAt = new GameObject("PlayAtPosition");
-        playAt.AddComponent<AudioSource>();
-        playAt.transform.SetParent(Template(templateList, templates, "AudioEnrichment").transform);
-        Singleton<Experience>.Instance.SetTemplateList(templateList);
-
-        Dictionary<string, GameObject> guiComponents = new Dictionary<string, GameObject>();
-        foreach (string name in new[] { PlaySceneManager.CameraContainerName, PlaySceneManager.MainCameraLeftName, PlaySceneManager.MainCameraRightName,
-            PlaySceneManager.FullPlayerName, PlaySceneManager.FullPlayerLeftName, PlaySceneManager.FullPlayerRightName, PlaySceneManager.HalfPlayerName,
-            PlaySceneManager.HalfPlayerLeftName, PlaySceneManager.HalfPlayerRightName, PlaySceneManager.FlatPlayerName, PlaySceneManager.FlatPlayerLeftName,
-            PlaySceneManager.FlatPlayerRightName, PlaySceneManager.TemplateContainerName })
-            guiComponents[name] = null;
-        guiComponents[PlaySceneManager.GuiCanvas] = new GameObject(PlaySceneManager.GuiCanvas);
-
-        // The play controller prefab: the ring's parts, its icon and the sub-buttons' background.
-        GameObject controlObject = new GameObject("BTN_PLAYPAUSE");
-        foreach (string name in new[] { "InnerSphere", "InnerSphere2", "BorderSphere", "ActiveSphere", "LeftSeparator", "RightSeparator", "ButtonDescription", "ButtonDescription2", "ButtonSubDescription" })
-            new GameObject(name).transform.SetParent(controlObject.transform);
-        GameObject icon = new GameObject("Icon");
-        icon.AddComponent<UnityEngine.UI.RawImage>();
-        icon.transform.SetParent(controlObject.transform);
-        GameObject subButtons = new GameObject("ActiveSphereButtonBackground");
-        subButtons.AddComponent<UnityEngine.UI.Image>();
-        subButtons.transform.SetParent(controlObject.transform);
-        PlaySceneControl control = controlObject.AddComponent<PlaySceneControl>();
-        control.Init("ic_quaderen_pause");
-        player.PlaySceneController = control;
-        player.SetGameObjects(guiComponents);
-    }
-
-    private static GameObject Template(GameObject templates, string name)
-    {
-        GameObject template = new GameObject(name);
-        template.transform.SetParent(templates.transform);
-        return template;
-    }
-
-    private static GameObject Template(Dictionary<string, GameObject> list, GameObject templates, string name)
-    {
-        return list[name] = Template(templates, name);
+        Directory.CreateDirectory(Application.streamingAssetsPath);
+        Singleton<Experience>.Instance.FilePath = Path.Combine(Application.streamingAssetsPath, "autoplay.vrx");
+        ExperienceSerializer.SaveExperience(Singleton<Experience>.Instance);
+        Host.Scenes.RegisterAll();
+        SceneManager.LoadScene(Host.Scenes.PlayerStart);
+        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+        StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(Singleton<Experience>.Instance.GetFirstRoomID()) != null);
     }
 
     private static T PlayerOf<T>(Guid room) where T : Player_Enrichment

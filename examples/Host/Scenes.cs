@@ -8,9 +8,9 @@ namespace Host
     /// <summary>
     /// The engine's part of the scenes: for each scene name that LevelManager and the scene managers
     /// load and that has a program class to hold, the root objects and program components the
-    /// scene needs to start. No scene content: no templates, prefabs, canvases or art.
+    /// scene needs to start, and the content that the code finds in it (SceneContent.cs).
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         /// <summary>The player's first scene: its start check, then PlayerWelcome or PlayerPlay.</summary>
         public const string PlayerStart = "PlayerInitialize";
@@ -24,14 +24,14 @@ namespace Host
             SceneManager.RegisterScene(EditorStart, () => BuildStart("InitChecker", "Create"));
 
             // The editor's scenes.
-            SceneManager.RegisterScene("Intro", () => Root<IntroSceneManager>("IntroSceneManager"));
+            SceneManager.RegisterScene("Intro", () => WithKeptObjects(() => Root<IntroSceneManager>("IntroSceneManager")));
             SceneManager.RegisterScene("Welcome", BuildWelcome);
-            SceneManager.RegisterScene("PhotoWizard", () => Root<PhotoStoryWizardSceneManager>("PhotoWizard"));
+            SceneManager.RegisterScene("PhotoWizard", () => WithKeptObjects(() => Root<PhotoStoryWizardSceneManager>("PhotoWizard")));
             SceneManager.RegisterScene("WorldEdit", BuildWorldEdit);
             SceneManager.RegisterScene("Edit", BuildEdit);
 
             // The player's scenes.
-            SceneManager.RegisterScene("PlayerIntro", () => Root<IntroSceneHelper>("IntroSceneHelper"));
+            SceneManager.RegisterScene("PlayerIntro", () => WithKeptObjects(() => Root<IntroSceneHelper>("IntroSceneHelper")));
             SceneManager.RegisterScene("PlayerWelcome", BuildPlayerWelcome);
             SceneManager.RegisterScene("PlayerPlay", BuildPlayerPlay);
         }
@@ -42,6 +42,8 @@ namespace Host
         /// </summary>
         static void BuildStart(string checkerName, string host)
         {
+            BuildKeptObjects();
+            MainCamera();
             Root<InitCheck>(checkerName, check => SetField(check, "Host", host));
             Root<LevelManager>("LevelManager");
         }
@@ -49,6 +51,8 @@ namespace Host
         /// <summary>The start menu; its child "PhotoWizard" holds the wizard that the menu and the command line open.</summary>
         static void BuildWelcome()
         {
+            BuildKeptObjects();
+            MainCamera();
             WelcomeSceneManager manager = Root<WelcomeSceneManager>("WelcomeSceneManager");
             Child<PhotoStoryWizardSceneManager>(manager.gameObject, "PhotoWizard");
         }
@@ -56,6 +60,8 @@ namespace Host
         /// <summary>The room overview, with the cube-mapping queue it finds with FindObjectOfType.</summary>
         static void BuildWorldEdit()
         {
+            BuildKeptObjects();
+            MainCamera();
             Root<WorldSceneManager>("WorldSceneManager");
             Root<CubemappingQueueManager>("CubemappingQueueManager");
         }
@@ -63,17 +69,21 @@ namespace Host
         /// <summary>
         /// The room editor. EditSceneManager is a Singleton that WorldEdit makes and that builds the
         /// room when this scene loads; it parents the room's containers under the object tagged
-        /// "EnrichmentSphere" without a null check, so a blank one is here.
+        /// "EnrichmentSphere" and clones them from the templates.
         /// </summary>
         static void BuildEdit()
         {
-            Root<EditEventManager>("EditEventManager");
+            BuildKeptObjects();
+            MainCamera();
+            BuildEditContent(Root<EditEventManager>("EditEventManager"));
             new GameObject("EnrichmentSphere").tag = "EnrichmentSphere";
         }
 
         /// <summary>The player's start menu, with the live-presentation listener that ExperienceManager finds with FindObjectOfType.</summary>
         static void BuildPlayerWelcome()
         {
+            BuildKeptObjects();
+            MainCamera();
             Root<WelcomePlayerSceneManager>("WelcomePlayerSceneManager");
             Root<PlayerEventManager>("PlayerEventManager");
             Root<PresentationListener>("PresentationListener");
@@ -82,8 +92,17 @@ namespace Host
         /// <summary>The play scene's entry, with the live-presentation notifier that PlaySceneManager finds with FindObjectOfType.</summary>
         static void BuildPlayerPlay()
         {
+            BuildKeptObjects();
+            BuildPlayContent();
             Root<PlaySceneHelper>("PlaySceneHelper");
             Root<PresentationNotifier>("PresentationNotifier");
+        }
+
+        static void WithKeptObjects(Action build)
+        {
+            BuildKeptObjects();
+            MainCamera();
+            build();
         }
 
         static T Root<T>(string name, Action<T> serializedFields = null) where T : MonoBehaviour

@@ -82,6 +82,8 @@ namespace UnityEngine
                     // The copy's place in the hierarchy is its own (set by CopyTree and SetParent), not the source's.
                     if (engineField && (f.IsInitOnly || f.Name.StartsWith("m_GameObject") || f.Name == "m_Parent" || f.Name == "m_Children")) continue;
                     object value = f.GetValue(from);
+                    Events.UnityEventBase copiedEvent = f.GetValue(to) as Events.UnityEventBase;
+                    if (value is Events.UnityEventBase && copiedEvent != null) copiedEvent.CopyPersistent((Events.UnityEventBase)value, o => (Object)Remap(o, map));
                     if (value is Events.UnityEventBase || value is Delegate) continue;
                     f.SetValue(to, Remap(value, map));
                 }
