@@ -14,7 +14,8 @@ using UnityEngine.Events;
 /// hierarchy.xml, experience.xml (the room ids and the background audio, see Experience.WriteXml),
 /// one "guid.xml" per enrichment and the media files under content/, named as
 /// ExperienceSourceMemory names them. Loading unpacks the media into a folder of its own under
-/// the temporary cache's Temp folder, which DeleteTempHelper removes on quit.
+/// the temporary cache's Temp folder, which DeleteTempHelper removes on quit; saving makes that
+/// folder too. A file loaded or saved joins the front of ExperienceManager's recent list.
 /// </summary>
 public static class ExperienceSerializer
 {
@@ -71,6 +72,7 @@ public static class ExperienceSerializer
 
         if (loaded)
         {
+            Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
             OnLoadedSuccess.Invoke();
         }
         else
@@ -89,7 +91,7 @@ public static class ExperienceSerializer
         // One frame for the wait state to show
         yield return null;
 
-        string path = Path.Combine(dir, fileName);
+        string path = null;
         List<KeyValuePair<string, byte[]>> entries = null;
         Dictionary<string, string> mediaFiles = null;
         Exception error = null;
@@ -101,6 +103,7 @@ public static class ExperienceSerializer
         {
             try
             {
+                path = Path.Combine(dir, fileName);
                 CollectEntries(experience, out entries, out mediaFiles);
             }
             catch (Exception e)
@@ -129,6 +132,7 @@ public static class ExperienceSerializer
         if (error == null)
         {
             experience.FilePath = path;
+            Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
             OnSavedSuccess.Invoke();
         }
         else
@@ -150,6 +154,7 @@ public static class ExperienceSerializer
             Dictionary<string, string> mediaFiles;
             CollectEntries(experience, out entries, out mediaFiles);
             WriteVrx(experience.FilePath, entries, mediaFiles);
+            Singleton<ExperienceManager>.Instance.AddSavedVRX(experience.FilePath);
         }
         catch (Exception e)
         {
@@ -335,6 +340,7 @@ public static class ExperienceSerializer
     /// </summary>
     private static void CollectEntries(Experience experience, out List<KeyValuePair<string, byte[]>> entries, out Dictionary<string, string> mediaFiles)
     {
+        Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
         if (experience.MetaData == null)
         {
             experience.MetaData = new ExperienceMetadata();

@@ -25,8 +25,7 @@ public class VRMediaItem
 	
 	public VRMediaItem (string Folder, string NewFilename)
 	{
-		// The backslash is joined literally, whatever the platform separator.
-		string path = Folder + "\\" + NewFilename;
+		string path = Path.Combine(Folder, NewFilename);
 		
 		InitFromPath(path);
 		
@@ -71,13 +70,15 @@ public class VRMediaItem
             } else
             {
                 FileInfo fi = new FileInfo(Path);
+                // A path that doesn't exist yet has no attributes (.NET reads them as all set).
+                FileAttributes attributes = (int)fi.Attributes == -1 ? 0 : fi.Attributes;
                 // Hidden, system or dot-prefixed names all set the same flag; the item is still
                 // created.
-                if ((fi.Attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
+                if ((attributes & FileAttributes.Hidden) == FileAttributes.Hidden)
                 {
                     _isHiddenOrSystem = true;
                 }
-                else if ((fi.Attributes & FileAttributes.System) == FileAttributes.System)
+                else if ((attributes & FileAttributes.System) == FileAttributes.System)
                 {
                     _isHiddenOrSystem = true;
                 }
@@ -85,7 +86,7 @@ public class VRMediaItem
                 {
                     _isHiddenOrSystem = true;
                 }
-                if ((fi.Attributes & FileAttributes.Directory) == FileAttributes.Directory)
+                if ((attributes & FileAttributes.Directory) == FileAttributes.Directory)
                 {
                     _type = MediaItemType.FOLDER;
                     DirectoryInfo di = new DirectoryInfo(Path);

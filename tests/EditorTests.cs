@@ -133,9 +133,6 @@ public class EditorTests
         Experience experience = Singleton<Experience>.Instance;
         experience.FilePath = Path.Combine(root, "Tour.vrx");
         ExperienceSerializer.SaveExperience(experience);
-        // The folder cube faces go to is made by the experience loading that comes first in the
-        // program.
-        Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
         return experience;
     }
 

@@ -195,6 +195,41 @@ public class ExperienceDataTests
         Assert.NotEqual(Guid.Empty, experience.MetaData.Identifier);
     }
 
+    [Fact]
+    public void SavedAndLoadedVrxLeadTheRecentListAndAFailedSaveIsReported()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = BuildExperience(root);
+        ExperienceManager manager = Singleton<ExperienceManager>.Instance;
+        manager.OnSaved.AddListener((saved, file) => _result = saved);
+        manager.OnLoaded.AddListener((loaded, file) => _result = loaded);
+
+        // No path given and none held: the save fails through its events.
+        experience.FilePath = string.Empty;
+        manager.StartSaveExperience(experience, "");
+        Assert.False(Await());
+        Assert.Empty(manager.GetUserExperiences());
+
+        string tour = Path.Combine(root, "tour.vrx");
+        string other = Path.Combine(root, "other.vrx");
+        manager.StartSaveExperience(experience, tour);
+        Assert.True(Await());
+        // The picture tools write into the cache's Temp folder after a new project is saved.
+        Assert.True(Directory.Exists(Path.Combine(Application.temporaryCachePath, "Temp")));
+        experience.FilePath = other;
+        ExperienceSerializer.SaveExperience(experience);
+        Assert.Equal(new[] { other, tour }, manager.GetUserExperiences().ConvertAll(ue => ue.Path));
+
+        // Opening a known file moves it to the front, once.
+        manager.StartLoadExperience(tour);
+        Assert.True(Await());
+        Assert.Equal(new[] { tour, other }, manager.GetUserExperiences().ConvertAll(ue => ue.Path));
+        Assert.Equal("tour", manager.GetUserExperiences()[0].Name);
+        string list = File.ReadAllText(Path.Combine(root, "Persistent", "experiences.vr"));
+        Assert.True(list.IndexOf(tour) >= 0 && list.IndexOf(tour) < list.IndexOf(other));
+        Assert.Empty(Engine.Exceptions);
+    }
+
     /// <summary>Copies a tar file, leaving out one entry (replacement null) or giving it other text.</summary>
     private static void CopyTar(string source, string target, string entryName, string replacement)
     {

@@ -66,7 +66,7 @@ public class MediaFileTests
         {
             picture.Write(panorama, MagickFormat.Jpeg);
         }
-        // The folder the faces go to is made by the experience loading that comes first in the program.
+        // The folder the faces go to is made by the experience loading or saving that comes first in the program.
         Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
 
         CubeMapper mapper = new GameObject("CubeMapper").AddComponent<CubeMapper>();
@@ -116,6 +116,20 @@ public class MediaFileTests
         Assert.Equal("Beach", file.Name);
         Assert.Equal("Sand and sea", file.Description);
         Assert.Equal(32, file.GetThumbSquare().width);
+    }
+
+    [Fact]
+    public void NewFileNameInAFolderIsAFileThere()
+    {
+        string root = TestEnv.Fresh();
+        // As the save browser names a project that doesn't exist yet.
+        VRMediaItem item = new VRMediaItem(root, "Tour.vrx");
+
+        Assert.Equal(VRMediaItem.MediaItemType.FILE, item.Type);
+        Assert.False(item.IsHiddenOrSystem);
+        Assert.Equal(Path.Combine(root, "Tour.vrx"), item.FileItem.FullPath);
+        Assert.False(item.FileItem.Exists());
+        Assert.Equal(VRMediaItem.MediaItemType.FOLDER, new VRMediaItem(Path.GetDirectoryName(root), Path.GetFileName(root)).Type);
     }
 
     private static VRMediaFile Open(string folder, string name)
