@@ -310,7 +310,7 @@ public class VideoStabilizer : MonoBehaviour
     {
         IntPtr progressCallbackPointer = Marshal.GetFunctionPointerForDelegate(_progressCallbackDelegate);
         int status = 0;
-        GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate, GCHandleType.Pinned);
+        GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate);
 
         if (!StabilizationRunning)
         {
@@ -452,7 +452,7 @@ public class VideoStabilizer : MonoBehaviour
     {
 
         IntPtr progressCallbackPointer = Marshal.GetFunctionPointerForDelegate(_progressCallbackDelegate);
-        GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate, GCHandleType.Pinned);
+        GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate);
 
         if (!StabilizationRunning)
         {
