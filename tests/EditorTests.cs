@@ -21,7 +21,8 @@ public class EditorTests
         Load("Edit");
         List<Guid> before = experience.EnumerateEnrichments(room, MediaType.EnrichmentContainer);
 
-        UnityEngine.Object.FindObjectOfType<EditEventManager>().AddTextEnrichment();
+        // The main canvas's add-text button.
+        GameObject.FindGameObjectWithTag("MainCanvas").transform.Find("Button_AddText").GetComponent<InputItem>().Invoke_ClickExtern();
         Step(5);
 
         List<Guid> after = experience.EnumerateEnrichments(room, MediaType.EnrichmentContainer);
@@ -31,7 +32,7 @@ public class EditorTests
         Assert.Single(texts);
 
         // Back to the world scene, and back from there, which saves the tour.
-        ((RoomEditControl)ControllerManager.Instance.GetItem("EDIT_" + room)).OnBack.Invoke();
+        ClickSubButton("EDIT_" + room, "RoomEdit_CT_Back");
         Step(5);
         WaitForCubemapping();
         ControllerManager.Instance.GetItem("WorldEdit_CT_Back").OnClick.Invoke();
@@ -123,6 +124,66 @@ public class EditorTests
         Assert.Equal("Back inside", gardenDoor.Name);
         Assert.Equal("Hall", experience.GetEnrichment(hall).Name);
         Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void NewProjectMadeThroughTheMenusKeepsItsRoomAndLeadsTheRecentList()
+    {
+        string root = TestEnv.Fresh();
+        Host.Scenes.RegisterAll();
+        Load("Welcome");
+        Directory.CreateDirectory(Path.Combine(root, "Pictures"));
+        MediaFile(root, "Pictures/Garden.jpg");
+        // The folders the browser opened last for projects and for pictures.
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VIDEOANDPICTURES.ToString(), Path.Combine(root, "Pictures"));
+
+        // New project: the save browser takes a name.
+        ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
+        Step(2);
+        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>().text = "Tour";
+        ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
+        StepUntil(() => SceneManager.GetActiveScene().name == "WorldEdit");
+
+        // Add a room from the media browser, then leave, which saves the project.
+        ControllerManager.Instance.GetItem("WorldEdit_CT_AddRoom").OnClick.Invoke();
+        Step(2);
+        browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        browser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
+        ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
+        Step(2);
+        WaitForCubemapping();
+        Guid room = Assert.Single(Singleton<Experience>.Instance.GetRoomIDs());
+        ControllerManager.Instance.GetItem("WorldEdit_CT_Back").OnClick.Invoke();
+        StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
+        Step(3);
+
+        string tour = Path.Combine(root, "Tour.vrx");
+        Assert.Equal(tour, Singleton<ExperienceManager>.Instance.GetUserExperiences()[0].Path);
+        Assert.NotNull(ControllerManager.Instance.GetItem(tour));
+        ExperienceSourceTar saved = new ExperienceSourceTar();
+        saved.Init(tour);
+        Assert.Contains(room, saved.GetEnrichmentRawData().Keys);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    private static void ClickBrowserButton(FileBrowser browser, string path)
+    {
+        Step(1);
+        browser.transform.Find(path).GetComponent<InputItem>().Invoke_ClickExtern();
+    }
+
+    /// <summary>A sphere button's sub-button, as the user's click on it calls it.</summary>
+    private static void ClickSubButton(string itemId, string subButtonId)
+    {
+        foreach (SphereSubButton button in ControllerManager.Instance.GetItem(itemId).GetComponentsInChildren<SphereSubButton>(true))
+        {
+            if (button.Id == subButtonId)
+            {
+                button.InvokeCallback();
+            }
+        }
     }
 
     /// <summary>A new project from the welcome scene, saved empty first as the welcome scene does.</summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -9,7 +10,15 @@ public class HostTests
     [Fact]
     public void PlayerStartPassesItsCheckAndOpensTheWelcomeMenu()
     {
-        TestEnv.Fresh();
+        // Two projects the program saved are on its recent list (Persistent/experiences.vr).
+        string root = TestEnv.Fresh();
+        string[] tours = { Path.Combine(root, "Hall.vrx"), Path.Combine(root, "Garden.vrx") };
+        foreach (string tour in tours)
+        {
+            Singleton<Experience>.Instance.FilePath = tour;
+            ExperienceSerializer.SaveExperience(Singleton<Experience>.Instance);
+        }
+        Engine.Reset();
         Host.Scenes.RegisterAll();
         SceneManager.LoadScene(Host.Scenes.PlayerStart);
 
@@ -25,6 +34,8 @@ public class HostTests
         Assert.NotNull(Object.FindObjectOfType<WelcomePlayerSceneManager>());
         // Its Start placed the controller for the menu it built.
         Assert.Equal(ControllerManager.GetDefaultControllerPosition_World(), Singleton<ControllerManager>.Instance.transform.position);
+        Assert.NotNull(ControllerManager.Instance.GetItem(tours[0]));
+        Assert.NotNull(ControllerManager.Instance.GetItem(tours[1]));
         Assert.False(Engine.QuitRequested);
         Assert.Empty(Engine.Exceptions);
     }
