@@ -16,7 +16,8 @@ namespace Host
     {
         /// <summary>
         /// The objects kept over scene loads: the controller with its item templates and icons, the
-        /// file browsers' managers. Built by whichever scene loads first.
+        /// file browsers' managers, the cleaner of the temporary files. Built by whichever scene
+        /// loads first.
         /// </summary>
         static void BuildKeptObjects()
         {
@@ -66,6 +67,9 @@ namespace Host
             BrowserButtons(wizardBrowser.gameObject, wizardBrowser.OnSubmit, wizardBrowser.OnCancel, wizardBrowser.OnBtnHome, wizardBrowser.OnBtnUp,
                 wizardBrowser.BeginMoveLeft, wizardBrowser.EndMoveLeft, wizardBrowser.BeginMoveRight, wizardBrowser.EndMoveRight);
             wizardFileManager.SetActive(true);
+
+            // Removes the projects' unpacked files when the program quits.
+            UnityEngine.Object.DontDestroyOnLoad(Node(null, "DeleteTempHelper", typeof(DeleteTempHelper)));
         }
 
         /// <summary>A sphere-button item: its control, the sub-buttons' background, the icon and the tooltip.</summary>
@@ -131,7 +135,12 @@ namespace Host
             controls.AddComponent<EnrichmentContainerDragController>();
             Node(container, "ChildContainer");
             Node(container, "ContainerBackground", typeof(RawImage));
-            Node(container, "Ctrls_Scale");
+            // The scaling knob: dragging it (InputItem's drag events) scales the container.
+            GameObject knob = Node(Node(container, "Ctrls_Scale"), "DragKnobCR", typeof(InputItem));
+            EnrichmentScaleDragController drag = knob.AddComponent<EnrichmentScaleDragController>();
+            drag.DragKnobTypeValue = EnrichmentScaleDragController.DragKnobType.Center;
+            UnityEventTools.AddPersistentListener(knob.GetComponent<InputItem>().OnDragMove, drag.OnDrag);
+            UnityEventTools.AddPersistentListener(knob.GetComponent<InputItem>().OnDragEnd, drag.OnDragEnd);
             GameObject text = Template(templates, "TextEnrichment");
             Node(text, "InputField", typeof(InputField));
             Node(text, "Text", typeof(Text));

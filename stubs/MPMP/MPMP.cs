@@ -1,15 +1,19 @@
-// Stand-in for the MPMP media player plug-in (monoflow.MPMP): holds play state and fires its callbacks when calls make them due; decodes nothing, so the duration stays 0, the video texture null, and playback never completes on its own.
+// Stand-in for the MPMP media player plug-in (monoflow.MPMP): holds play state, reads the file's length with ffprobe and plays it on the frame clock, firing its callbacks when due; decodes nothing, so the video texture stays null.
 using System;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
 namespace monoflow
 {
     /// <summary>
-    /// Load is answered on a later frame, from Update: an existing file fires OnLoaded (and then
-    /// plays, firing OnPlay, when autoPlay is set); a missing file fires OnError. Play, Pause and
-    /// Stop act on loaded media only and fire OnPlay, OnPause and OnStop at once. While playing and
-    /// not seeking, the seek position advances by Time.deltaTime; SeekTo sets it.
+    /// Load is answered on a later frame, from Update: a file whose length ffprobe reads fires
+    /// OnLoaded (and then plays, firing OnPlay, when autoPlay is set); a missing or unreadable file
+    /// fires OnError. Play, Pause and Stop act on loaded media only and fire OnPlay, OnPause and
+    /// OnStop at once. While playing and not seeking, the seek position advances by Time.deltaTime;
+    /// at the length it stops there, neither playing nor paused, and fires OnPlaybackCompleted.
+    /// SeekTo sets the position within the length.
     /// </summary>
     public class MPMP : MonoBehaviour
     {
@@ -31,6 +35,7 @@ namespace monoflow
         private bool _paused;
         private bool _seeking;
         private float _seek;
+        private float _duration;
         private Material _videoMaterial;
 
         public void Load(string path)
@@ -40,6 +45,7 @@ namespace monoflow
             _playing = false;
             _paused = false;
             _seek = 0f;
+            _duration = 0f;
         }
 
         public void Play()
@@ -67,10 +73,10 @@ namespace monoflow
             Raise(OnStop);
         }
 
-        /// <summary>Seconds from the start; below 0 counts as 0.</summary>
+        /// <summary>Seconds from the start; below 0 counts as 0, past the length (once loaded) as the length.</summary>
         public void SeekTo(float seconds)
         {
-            _seek = Math.Max(0f, seconds);
+            _seek = Math.Max(0f, _duration > 0f ? Math.Min(seconds, _duration) : seconds);
         }
 
         /// <summary>The position in seconds; src passes false, and the flag changes nothing here.</summary>
@@ -79,9 +85,10 @@ namespace monoflow
             return _seek;
         }
 
+        /// <summary>The loaded file's length in seconds; 0 until it has loaded.</summary>
         public float GetDuration()
         {
-            return 0f;
+            return _duration;
         }
 
         public void SetSeeking(bool seeking)
@@ -117,11 +124,20 @@ namespace monoflow
 
         private void Update()
         {
-            if (_playing && !_seeking) _seek += Time.deltaTime;
+            if (_playing && !_seeking)
+            {
+                _seek = Math.Min(_seek + Time.deltaTime, _duration);
+                if (_seek >= _duration)
+                {
+                    _playing = false;
+                    Raise(OnPlaybackCompleted);
+                }
+            }
 
             if (_loadState == LoadState.Pending)
             {
-                if (!string.IsNullOrEmpty(_path) && File.Exists(_path))
+                _duration = ReadDuration(_path);
+                if (_duration > 0f)
                 {
                     _loadState = LoadState.Loaded;
                     Raise(OnLoaded);
@@ -132,6 +148,32 @@ namespace monoflow
                     _loadState = LoadState.Failed;
                     Raise(OnError);
                 }
+            }
+        }
+
+        /// <summary>The file's length as ffprobe reads it, or 0 for a missing file or one it can't read.</summary>
+        private static float ReadDuration(string path)
+        {
+            if (string.IsNullOrEmpty(path) || !File.Exists(path)) return 0f;
+            ProcessStartInfo startInfo = new ProcessStartInfo("ffprobe");
+            foreach (string arg in new[] { "-v", "error", "-show_entries", "format=duration", "-of", "default=noprint_wrappers=1:nokey=1", path })
+            {
+                startInfo.ArgumentList.Add(arg);
+            }
+            startInfo.UseShellExecute = false;
+            startInfo.CreateNoWindow = true;
+            startInfo.RedirectStandardOutput = true;
+            startInfo.RedirectStandardError = true;
+
+            using (Process process = Process.Start(startInfo))
+            {
+                // The error text is read and dropped as it comes, so a full pipe never stalls ffprobe.
+                process.BeginErrorReadLine();
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                float seconds;
+                if (process.ExitCode != 0 || !float.TryParse(output.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) return 0f;
+                return Math.Max(0f, seconds);
             }
         }
 
