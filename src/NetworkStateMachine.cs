@@ -1,12 +1,19 @@
 using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.Networking.NetworkSystem;
 using UnityEngine.UI;
 
 /// <summary>
-/// The live presentation's shared state on the presenter's network object: the room the presenter
-/// has opened, for the viewers to follow, and the icons that show the viewers' state.
+/// The live presentation's shared state on the network manager's object: the room the presenter
+/// has opened, sent to the viewers to follow, and the icons that show the viewers' state.
 /// </summary>
 public class NetworkStateMachine : MonoBehaviour
 {
+    /// <summary>
+    /// The message that carries the presenter's room id to the viewers.
+    /// </summary>
+    public const short OpenRoomMsgType = MsgType.Highest + 1;
+
     private string _roomId = string.Empty;
 
     /// <summary>
@@ -15,6 +22,19 @@ public class NetworkStateMachine : MonoBehaviour
     public static NetworkStateMachine GetNetworkStateMachine()
     {
         return FindObjectOfType<NetworkStateMachine>();
+    }
+
+    /// <summary>
+    /// On a viewer the player has started the client right after activating this object, so by
+    /// Start the client is there to receive the presenter's rooms.
+    /// </summary>
+    private void Start()
+    {
+        NetworkManager networkManager = GetComponent<NetworkManager>();
+        if (networkManager != null && networkManager.client != null && Singleton<PlaySceneManager>.Instance.ActualNetworkingMode == PlaySceneManager.NetworkingMode.Client)
+        {
+            networkManager.client.RegisterHandler(OpenRoomMsgType, OnOpenRoom);
+        }
     }
 
     /// <summary>
@@ -32,5 +52,14 @@ public class NetworkStateMachine : MonoBehaviour
     {
         _roomId = roomId;
         Debug.Log("NetworkStateMachine: presenting room " + _roomId);
+        NetworkServer.SendToAll(OpenRoomMsgType, new StringMessage(_roomId));
+    }
+
+    /// <summary>
+    /// A viewer opens the presenter's room through its own room change.
+    /// </summary>
+    private void OnOpenRoom(NetworkMessage netMsg)
+    {
+        Singleton<PlaySceneManager>.Instance.OpenRoom(netMsg.ReadMessage<StringMessage>().value);
     }
 }

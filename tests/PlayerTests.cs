@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -83,13 +84,16 @@ public class PlayerTests
     public void RoomEndOpensTheNextRoom()
     {
         string root = TestEnv.Fresh();
-        Guid first = AddRoom(root, eFinalRoomAction.ActionNextRoom);
+        // The first room also holds a 3-second video, so it ends with the video.
+        Guid first = AddRoom(root, eFinalRoomAction.ActionNextRoom, 3);
         Guid second = AddRoom(root, eFinalRoomAction.ActionStop);
         StartPlayer(root);
         Player_Room firstPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(first);
         bool completed = false;
         firstPlayer.AddOnPlaybackCompleted(() => completed = true);
         StepUntil(() => completed);
+        Assert.Equal(3.0, firstPlayer.Duration, 1);
+        Assert.Equal(3.0, PlayerOf<Player_MPMPVideoPlayer>(first).ActualPosition, 1);
         Assert.Null(Singleton<Experience>.Instance.GetEnrichmentPlayer(second));
 
         // The fade's clip runs the room change: its middle loads the next room, its end plays it.
@@ -103,9 +107,10 @@ public class PlayerTests
     }
 
     /// <summary>
-    /// A room with a container holding a picture and one holding a 2-second MP3.
+    /// A room with a container holding a picture and one holding a 2-second MP3, and one holding a
+    /// video of the given length that ffmpeg makes.
     /// </summary>
-    private static Guid AddRoom(string root, eFinalRoomAction finalRoomAction)
+    private static Guid AddRoom(string root, eFinalRoomAction finalRoomAction, int videoSeconds = 0)
     {
         Experience experience = Singleton<Experience>.Instance;
         Guid room = experience.CreateNewRoom(Guid.Empty);
@@ -121,6 +126,17 @@ public class PlayerTests
         File.WriteAllBytes(audioPath, Mp3(2.0));
         Guid audioContainer = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
         experience.AddEnrichmentToContainer(audioContainer, new AudioEnrichment { MediaPath = audioPath }, Guid.Empty);
+
+        if (videoSeconds > 0)
+        {
+            string videoPath = Path.Combine(root, room + ".mp4");
+            using (Process ffmpeg = Process.Start("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=" + videoSeconds + ":size=128x64:rate=10 -pix_fmt yuv420p " + videoPath))
+            {
+                ffmpeg.WaitForExit();
+            }
+            Guid videoContainer = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
+            experience.AddEnrichmentToContainer(videoContainer, new MPMPVideoPlayerEnrichment { MediaPath = videoPath }, Guid.Empty);
+        }
         return room;
     }
 

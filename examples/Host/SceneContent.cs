@@ -216,7 +216,7 @@ namespace Host
             fade.SetActive(true);
 
             GameObject networking = Inactive(null, "Networking");
-            Template(networking, "NetworkManager", typeof(NetworkManager));
+            Template(networking, "NetworkManager", typeof(NetworkManager), typeof(NetworkStateMachine));
             networking.SetActive(true);
         }
 

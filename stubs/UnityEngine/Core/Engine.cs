@@ -164,7 +164,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs one frame: a pending scene load, Start, FixedUpdate (once), Update, Invoke timers, coroutines, animations, LateUpdate, the end of the frame and Destroy.</summary>
+        /// <summary>Runs one frame: a pending scene load, Start, FixedUpdate (once), Update, Invoke timers, coroutines, animations, LateUpdate, the network clients' messages, the end of the frame and Destroy.</summary>
         public static void Step()
         {
             Time.Advance(FrameSeconds);
@@ -190,6 +190,7 @@ namespace UnityEngine
             }
             Animation.AdvanceAll();
             foreach (MonoBehaviour b in LiveBehaviours()) if (b.m_Enabled && State(b).Started) Send(b, "LateUpdate");
+            Networking.NetworkClient.UpdateClients();
             foreach (MonoBehaviour b in LiveBehaviours()) foreach (Coroutine c in b.m_Coroutines.ToArray()) c.Resume(true);
             foreach (KeyValuePair<Object, float> d in s_DestroyQueue.ToArray())
             {

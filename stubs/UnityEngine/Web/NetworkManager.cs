@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Networking.NetworkManager (the engine's old high-level networking manager): starts a host or a client and logs it; no sockets are opened and no peer is reached.
+// Stand-in for UnityEngine.Networking.NetworkManager (the engine's old high-level networking manager): starts a host (a TCP server and a local client) or a client that connects over TCP.
 
 namespace UnityEngine.Networking
 {
@@ -14,10 +14,18 @@ namespace UnityEngine.Networking
 
         public string networkAddress { get { return m_NetworkAddress; } set { m_NetworkAddress = value; } }
         public int networkPort { get { return m_NetworkPort; } set { m_NetworkPort = value; } }
+        /// <summary>The client that StartHost or StartClient started.</summary>
+        public NetworkClient client { get { return m_Client; } }
 
         void Awake()
         {
             InitializeSingleton();
+        }
+
+        /// <summary>A manager destroyed with its scene closes its server and client.</summary>
+        void OnDestroy()
+        {
+            if (s_Singleton == this) Shutdown();
         }
 
         /// <summary>The first manager awoken is the one Shutdown stops; a later one is not used and its object is destroyed.</summary>
@@ -33,7 +41,7 @@ namespace UnityEngine.Networking
             s_Singleton = this;
         }
 
-        /// <summary>Starts a server on networkPort and a client connected to it in-process; returns that client.</summary>
+        /// <summary>Starts a server on networkPort and a client connected to it in-process; returns that client, or null if the port can't be listened on.</summary>
         public NetworkClient StartHost()
         {
             InitializeSingleton();
@@ -42,8 +50,9 @@ namespace UnityEngine.Networking
                 Debug.LogError("NetworkManager: the server is already started.");
                 return null;
             }
+            if (!NetworkServer.Listen(m_NetworkPort)) return null;
             m_ServerActive = true;
-            Debug.Log("NetworkManager: host started on port " + m_NetworkPort + " (the stand-in opens no socket; no peer will connect).");
+            Debug.Log("NetworkManager: host started on port " + m_NetworkPort);
             m_Client = new NetworkClient();
             m_Client.ConnectLocalServer();
             return m_Client;
@@ -76,6 +85,7 @@ namespace UnityEngine.Networking
             if (m_ServerActive)
             {
                 m_ServerActive = false;
+                NetworkServer.Shutdown();
                 Debug.Log("NetworkManager: server stopped.");
             }
             if (m_Client != null)

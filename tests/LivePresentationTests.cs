@@ -1,0 +1,151 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.Networking;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>
+/// A live presentation on this machine's loopback. The viewer is the player from its start: its
+/// welcome menu hears the presenter's notice, the join button opens the play scene as a client,
+/// which connects to the presenter over TCP. The presenter shares this process, so it is not a
+/// second player (the program's singletons hold one): it is the presenter's part that reaches the
+/// viewer, the notifier's notice and a listening server with the network state machine that the
+/// host's player calls on each room change.
+/// </summary>
+public class LivePresentationTests
+{
+    [Fact]
+    public void ViewerLoadsTheFirstRoomOnConnectingAndFollowsThePresenter()
+    {
+        string root = TestEnv.Fresh();
+        Guid first, second;
+        NetworkStateMachine presenter = StartPresenterAndJoin(root, out first, out second);
+        try
+        {
+            // The viewer's player loads its first room only once it is connected.
+            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
+            Assert.Null(Singleton<Experience>.Instance.GetEnrichmentPlayer(second));
+
+            // The presenter's room change reaches the viewer, whose fade opens the room.
+            presenter.OpenRoom(second.ToString());
+            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null && GameObject.Find(first.ToString()) == null);
+            Assert.Equal("PlayerPlay", SceneManager.GetActiveScene().name);
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            NetworkServer.Shutdown();
+            NetworkManager.Shutdown();
+        }
+    }
+
+    [Fact]
+    public void ViewerGoesBackToTheWelcomeMenuWhenThePresenterStops()
+    {
+        string root = TestEnv.Fresh();
+        Guid first, second;
+        StartPresenterAndJoin(root, out first, out second);
+        try
+        {
+            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
+
+            // The presenter closes its server; the viewer's connection ends.
+            NetworkServer.Shutdown();
+            StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
+            Assert.Equal(PlaySceneManager.NetworkingMode.Normal, Singleton<PlaySceneManager>.Instance.ActualNetworkingMode);
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            NetworkServer.Shutdown();
+            NetworkManager.Shutdown();
+        }
+    }
+
+    /// <summary>
+    /// A two-room experience in the viewer's recent list; the player's start opens the welcome
+    /// menu; the presenter listens on a free port and announces it with its experience; the viewer
+    /// presses join. Returns the presenter's network state machine.
+    /// </summary>
+    private static NetworkStateMachine StartPresenterAndJoin(string root, out Guid first, out Guid second)
+    {
+        Experience experience = Singleton<Experience>.Instance;
+        first = AddRoom(root);
+        second = AddRoom(root);
+        ((IRoomProps)experience.GetEnrichment(first)).NextRoomID = second;
+        string path = Path.Combine(root, "presentation.vrx");
+        experience.FilePath = path;
+        ExperienceSerializer.SaveExperience(experience);
+        Guid identifier = experience.MetaData.Identifier;
+        Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
+
+        Host.Scenes.RegisterAll();
+        SceneManager.LoadScene(Host.Scenes.PlayerStart);
+        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
+        Engine.Step();
+
+        int port = FreeTcpPort();
+        Assert.True(NetworkServer.Listen(port));
+        GameObject presenterObject = new GameObject("Presenter");
+        UnityEngine.Object.DontDestroyOnLoad(presenterObject);
+        NetworkStateMachine presenter = presenterObject.AddComponent<NetworkStateMachine>();
+        PresentationNotifier notifier = presenterObject.AddComponent<PresentationNotifier>();
+        notifier.SendPresentationStartMessage(IPAddress.Loopback, new PresentationInfo(identifier, port));
+        StepUntil(() => Singleton<ExperienceManager>.Instance.LivePresentationUserExperience.PortOfLivePresentation == port);
+
+        // The viewer's join button, on its experience's item in the welcome menu.
+        VRXControl item = (VRXControl)ControllerManager.Instance.GetItem(Path.GetFullPath(path));
+        item.OnSubJoinLivePresentationClick.Invoke();
+        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+        return presenter;
+    }
+
+    /// <summary>A room with a container holding a picture.</summary>
+    private static Guid AddRoom(string root)
+    {
+        Experience experience = Singleton<Experience>.Instance;
+        Guid room = experience.CreateNewRoom(Guid.Empty);
+        string picturePath = Path.Combine(root, room + ".jpg");
+        File.WriteAllBytes(picturePath, new Texture2D(64, 32).EncodeToJPG());
+        Guid container = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
+        experience.AddEnrichmentToContainer(container, new PictureEnrichment { MediaPath = picturePath }, Guid.Empty);
+        return room;
+    }
+
+    /// <summary>A free port that the program's port field (a short) holds: below 32768, where the system's own ephemeral ports begin.</summary>
+    private static int FreeTcpPort()
+    {
+        System.Random random = new System.Random();
+        while (true)
+        {
+            int port = random.Next(20000, 32768);
+            try
+            {
+                TcpListener probe = new TcpListener(IPAddress.Any, port);
+                probe.Start();
+                probe.Stop();
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+        }
+    }
+
+    /// <summary>Runs frames until the condition holds; the sockets work in real time, so each frame also lets a millisecond pass.</summary>
+    private static void StepUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 20)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        Assert.True(condition(), "condition not reached; exceptions: " + string.Join(" | ", Engine.Exceptions));
+    }
+}
