@@ -35,10 +35,7 @@ public class MediaFileTests
     public void VideoPreviewReadsTheStreamAndGrabsFrames()
     {
         string root = TestEnv.Fresh();
-        string clip = Path.Combine(root, "clip.mp4");
-        Process ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i testsrc=size=256x128:rate=10:duration=2 -pix_fmt yuv420p \"" + clip + "\""));
-        ffmpeg.WaitForExit();
-        Assert.Equal(0, ffmpeg.ExitCode);
+        TestEnv.Video(Path.Combine(root, "clip.mp4"), 2);
 
         VRMediaFile file = Open(root, "clip.mp4");
         file.DoInit();

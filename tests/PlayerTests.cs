@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -129,11 +128,7 @@ public class PlayerTests
 
         if (videoSeconds > 0)
         {
-            string videoPath = Path.Combine(root, room + ".mp4");
-            using (Process ffmpeg = Process.Start("ffmpeg", "-nostdin -v error -f lavfi -i testsrc=duration=" + videoSeconds + ":size=128x64:rate=10 -pix_fmt yuv420p " + videoPath))
-            {
-                ffmpeg.WaitForExit();
-            }
+            string videoPath = TestEnv.Video(Path.Combine(root, room + ".mp4"), videoSeconds);
             Guid videoContainer = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
             experience.AddEnrichmentToContainer(videoContainer, new MPMPVideoPlayerEnrichment { MediaPath = videoPath }, Guid.Empty);
         }

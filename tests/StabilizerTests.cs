@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -11,10 +10,7 @@ public class StabilizerTests
     public void StabilizationScansThenWritesTheOutputReportingProgress()
     {
         string root = TestEnv.Fresh();
-        string clip = Path.Combine(root, "in.mp4");
-        Process ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i testsrc=duration=1:size=128x64:rate=10 -pix_fmt yuv420p \"" + clip + "\""));
-        ffmpeg.WaitForExit();
-        Assert.Equal(0, ffmpeg.ExitCode);
+        string clip = TestEnv.Video(Path.Combine(root, "in.mp4"), 1);
 
         VideoStabilizer stabilizer = new GameObject("Video").AddComponent<VideoStabilizer>();
         int finished = 0, errors = 0;

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using UnityEngine;
@@ -17,17 +16,7 @@ public class VideoLengthTests
     /// <summary>Makes a 2-second MP4 with ffmpeg, starts the player and opens the file; returns once it plays.</summary>
     private void OpenTwoSecondVideo(string root)
     {
-        string path = Path.Combine(root, "clip.mp4");
-        ProcessStartInfo ffmpeg = new ProcessStartInfo("ffmpeg");
-        foreach (string arg in new[] { "-nostdin", "-v", "error", "-f", "lavfi", "-i", "testsrc=duration=2:size=128x64:rate=10", "-pix_fmt", "yuv420p", path })
-        {
-            ffmpeg.ArgumentList.Add(arg);
-        }
-        using (Process process = Process.Start(ffmpeg))
-        {
-            process.WaitForExit();
-            Assert.Equal(0, process.ExitCode);
-        }
+        string path = TestEnv.Video(Path.Combine(root, "clip.mp4"), 2);
 
         Host.Scenes.RegisterAll();
         SceneManager.LoadScene(Host.Scenes.PlayerStart);
