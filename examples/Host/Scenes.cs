@@ -20,19 +20,19 @@ namespace Host
         /// <summary>Registers every scene with the engine stand-in.</summary>
         public static void RegisterAll()
         {
-            SceneManager.RegisterScene(PlayerStart, () => BuildStart("PlayerInitChecker", string.Empty));
-            SceneManager.RegisterScene(EditorStart, () => BuildStart("InitChecker", "Create"));
+            Register(PlayerStart, () => BuildStart("PlayerInitChecker", string.Empty));
+            Register(EditorStart, () => BuildStart("InitChecker", "Create"));
 
             // The editor's scenes.
-            SceneManager.RegisterScene("Intro", () => WithKeptObjects(() => Root<IntroSceneManager>("IntroSceneManager")));
-            SceneManager.RegisterScene("Welcome", BuildWelcome);
-            SceneManager.RegisterScene("PhotoWizard", () => WithKeptObjects(() => Root<PhotoStoryWizardSceneManager>("PhotoWizard")));
-            SceneManager.RegisterScene("WorldEdit", BuildWorldEdit);
-            SceneManager.RegisterScene("Edit", BuildEdit);
+            Register("Intro", () => Root<IntroSceneManager>("IntroSceneManager"));
+            Register("Welcome", BuildWelcome);
+            Register("PhotoWizard", () => Root<PhotoStoryWizardSceneManager>("PhotoWizard"));
+            Register("WorldEdit", BuildWorldEdit);
+            Register("Edit", BuildEdit);
 
-            // The player's scenes.
-            SceneManager.RegisterScene("PlayerIntro", () => WithKeptObjects(() => Root<IntroSceneHelper>("IntroSceneHelper")));
-            SceneManager.RegisterScene("PlayerWelcome", BuildPlayerWelcome);
+            // The player's scenes; the play scene has cameras of its own (BuildPlayContent).
+            Register("PlayerIntro", () => Root<IntroSceneHelper>("IntroSceneHelper"));
+            Register("PlayerWelcome", BuildPlayerWelcome);
             SceneManager.RegisterScene("PlayerPlay", BuildPlayerPlay);
         }
 
@@ -42,8 +42,6 @@ namespace Host
         /// </summary>
         static void BuildStart(string checkerName, string host)
         {
-            BuildKeptObjects();
-            MainCamera();
             Root<InitCheck>(checkerName, check => SetField(check, "Host", host));
             Root<LevelManager>("LevelManager");
         }
@@ -51,8 +49,6 @@ namespace Host
         /// <summary>The start menu; its child "PhotoWizard" holds the wizard that the menu and the command line open.</summary>
         static void BuildWelcome()
         {
-            BuildKeptObjects();
-            MainCamera();
             WelcomeSceneManager manager = Root<WelcomeSceneManager>("WelcomeSceneManager");
             Child<PhotoStoryWizardSceneManager>(manager.gameObject, "PhotoWizard");
         }
@@ -60,8 +56,6 @@ namespace Host
         /// <summary>The room overview, with the cube-mapping queue it finds with FindObjectOfType.</summary>
         static void BuildWorldEdit()
         {
-            BuildKeptObjects();
-            MainCamera();
             Root<WorldSceneManager>("WorldSceneManager");
             Root<CubemappingQueueManager>("CubemappingQueueManager");
         }
@@ -73,8 +67,6 @@ namespace Host
         /// </summary>
         static void BuildEdit()
         {
-            BuildKeptObjects();
-            MainCamera();
             BuildEditContent(Root<EditEventManager>("EditEventManager"));
             new GameObject("EnrichmentSphere").tag = "EnrichmentSphere";
         }
@@ -82,8 +74,6 @@ namespace Host
         /// <summary>The player's start menu, with the live-presentation listener that ExperienceManager finds with FindObjectOfType.</summary>
         static void BuildPlayerWelcome()
         {
-            BuildKeptObjects();
-            MainCamera();
             Root<WelcomePlayerSceneManager>("WelcomePlayerSceneManager");
             Root<PlayerEventManager>("PlayerEventManager");
             Root<PresentationListener>("PresentationListener");
@@ -98,11 +88,15 @@ namespace Host
             Root<PresentationNotifier>("PresentationNotifier");
         }
 
-        static void WithKeptObjects(Action build)
+        /// <summary>A scene with the kept objects (built by the first scene that loads), a main camera and its own objects.</summary>
+        static void Register(string name, Action build)
         {
-            BuildKeptObjects();
-            MainCamera();
-            build();
+            SceneManager.RegisterScene(name, () =>
+            {
+                BuildKeptObjects();
+                MainCamera();
+                build();
+            });
         }
 
         static T Root<T>(string name, Action<T> serializedFields = null) where T : MonoBehaviour
