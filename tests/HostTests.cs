@@ -39,4 +39,19 @@ public class HostTests
         Assert.False(Engine.QuitRequested);
         Assert.Empty(Engine.Exceptions);
     }
+
+    [Fact]
+    public void IntroPlaysItsClipAndOpensTheWelcomeMenu()
+    {
+        TestEnv.Fresh();
+        Host.Scenes.RegisterAll();
+        SceneManager.LoadScene("Intro");
+        for (int i = 0; i < 150; i++)
+            Engine.Step();
+        Assert.Equal("Intro", SceneManager.GetActiveScene().name);
+        for (int i = 0; i < 100 && SceneManager.GetActiveScene().name == "Intro"; i++)
+            Engine.Step();
+        Assert.Equal("Welcome", SceneManager.GetActiveScene().name);
+        Assert.Empty(Engine.Exceptions);
+    }
 }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using AssemblyCSharp;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -67,6 +68,43 @@ public class LivePresentationTests
         }
     }
 
+    [Fact]
+    public void PresenterAnnouncesItsExperienceToADeviceThatMadeItselfKnown()
+    {
+        string root = TestEnv.Fresh();
+        AddRoom(root);
+        Guid identifier;
+        string path = StartWithSavedProject(root, out identifier);
+        try
+        {
+            // The presenter's button on its experience's item; the welcome's own listener goes with its scene.
+            ((VRXControl)ControllerManager.Instance.GetItem(Path.GetFullPath(path))).OnSubLivePresentationClick.Invoke();
+            StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+            PresentationListener viewer = new GameObject("Viewer").AddComponent<PresentationListener>();
+            int started = 0;
+            viewer.StartPresentationEvent.AddListener(() => started++);
+
+            // The viewer's device makes itself known on the port the play scene listens on.
+            SecondScreenServerMessage identification = new SecondScreenServerMessage();
+            identification.ServerID = "viewer";
+            identification.MessageType = SecondScreenServerMessageType.DeliverIdentification;
+            UdpSender sender = new UdpSender();
+            sender.SenderPort = Host.Scenes.IdListenerPort;
+            sender.Message = System.Text.Encoding.UTF8.GetBytes(SecondScreenServerMessageSerializer.SerializeSecondScreenServerMessage(identification));
+            sender.SendMessage();
+            sender.Close();
+
+            StepUntil(() => started > 0);
+            Assert.Equal(identifier, viewer.PresenterMessage.PresInfo.ExperienceID);
+            Assert.Empty(Engine.Exceptions);
+        }
+        finally
+        {
+            NetworkServer.Shutdown();
+            NetworkManager.Shutdown();
+        }
+    }
+
     /// <summary>
     /// A two-room experience in the viewer's recent list; the player's start opens the welcome
     /// menu; the presenter listens on a free port and announces it with its experience; the viewer
@@ -78,16 +116,8 @@ public class LivePresentationTests
         first = AddRoom(root);
         second = AddRoom(root);
         ((IRoomProps)experience.GetEnrichment(first)).NextRoomID = second;
-        string path = Path.Combine(root, "presentation.vrx");
-        experience.FilePath = path;
-        ExperienceSerializer.SaveExperience(experience);
-        Guid identifier = experience.MetaData.Identifier;
-        Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
-
-        Host.Scenes.RegisterAll();
-        SceneManager.LoadScene(Host.Scenes.PlayerStart);
-        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
-        Engine.Step();
+        Guid identifier;
+        string path = StartWithSavedProject(root, out identifier);
 
         int port = FreeTcpPort();
         Assert.True(NetworkServer.Listen(port));
@@ -103,6 +133,25 @@ public class LivePresentationTests
         item.OnSubJoinLivePresentationClick.Invoke();
         StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
         return presenter;
+    }
+
+    /// <summary>
+    /// Saves the experience as a project on the recent list and starts the player, which opens its
+    /// welcome menu. Returns the project's path, its item's id there.
+    /// </summary>
+    private static string StartWithSavedProject(string root, out Guid identifier)
+    {
+        Experience experience = Singleton<Experience>.Instance;
+        string path = Path.Combine(root, "presentation.vrx");
+        experience.FilePath = path;
+        ExperienceSerializer.SaveExperience(experience);
+        identifier = experience.MetaData.Identifier;
+        Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
+        Host.Scenes.RegisterAll();
+        SceneManager.LoadScene(Host.Scenes.PlayerStart);
+        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
+        Engine.Step();
+        return path;
     }
 
     /// <summary>A room with a container holding a picture.</summary>

@@ -105,6 +105,50 @@ public class PlayerTests
         Assert.Empty(Engine.Exceptions);
     }
 
+    [Fact]
+    public void HoveringAnEnrichmentShowsItsControls()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = Singleton<Experience>.Instance;
+        Guid room = AddRoom(root, eFinalRoomAction.ActionStop, 5);
+        foreach (Guid id in experience.EnumerateAllEnrichments())
+        {
+            IEnrichmentProps enrichment = experience.GetEnrichment(id);
+            if (enrichment.Type == MediaType.Picture)
+            {
+                enrichment.ClickAction = ClickAction.URL;
+                enrichment.ClickActionURL = "https://example.org/tour";
+            }
+            enrichment.ShowPlayerControls = enrichment.IsAutoplay = enrichment.Type == MediaType.Video;
+        }
+        StartPlayer(root);
+        Player_MPMPVideoPlayer video = PlayerOf<Player_MPMPVideoPlayer>(room);
+        StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Playing);
+        EnrichmentControlsManager[] controls = UnityEngine.Object.FindObjectsOfType<EnrichmentControlsManager>();
+        EnrichmentControlsManager link = Array.Find(controls, c => c.Type == EnrichmentControlsManager.ManagerType.ClickAction);
+        EnrichmentControlsManager player = Array.Find(controls, c => c.Type == EnrichmentControlsManager.ManagerType.Video);
+
+        // The picture's hover area shows the link button, whose press opens the address.
+        Assert.False(link.LinkButtonGameObject.activeSelf);
+        link.InputItem.OnEnter.Invoke();
+        Assert.True(link.LinkButtonGameObject.activeSelf);
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try { link.LinkButtonGameObject.GetComponent<InputItem>().OnDown.Invoke(); }
+        finally { Console.SetOut(console); }
+        Assert.Contains("OpenURL: https://example.org/tour", log.ToString());
+
+        // The playing video's shows pause, which pauses it and brings play.
+        player.InputItem.OnEnter.Invoke();
+        Assert.True(player.PauseButtonGameObject.activeSelf);
+        player.PauseButtonGameObject.GetComponent<InputItem>().OnClick.Invoke();
+        StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Pausing);
+        Assert.True(player.PlayButtonGameObject.activeSelf);
+        Assert.False(player.PauseButtonGameObject.activeSelf);
+        Assert.Empty(Engine.Exceptions);
+    }
+
     /// <summary>
     /// A room with a container holding a picture and one holding a 2-second MP3, and one holding a
     /// video of the given length that ffmpeg makes.

@@ -189,7 +189,8 @@ namespace Host
             GameObject minimize = Node(templates, "EnrichmentMinimizeBtn");
             Node(minimize, "Button", typeof(InputItem), typeof(MinimizeButton));
             Node(minimize, "EnrichmentMinimizeBtnFg", typeof(RawImage));
-            GameObject interaction = Node(templates, "Ctrls_EnrichmentInteraction", typeof(EnrichmentControlsManager));
+            // The controls' hover area is the manager's own collider and InputItem.
+            GameObject interaction = Node(templates, "Ctrls_EnrichmentInteraction", typeof(BoxCollider), typeof(InputItem), typeof(EnrichmentControlsManager));
             foreach (string button in new[] { "EnrichmentVideoPlayBtn", "EnrichmentVideoPauseBtn", "EnrichmentVideoReplayBtn", "EnrichmentLinkBtn" })
                 Node(interaction, button, typeof(BoxCollider), typeof(RawImage), typeof(InputItem));
             foreach (string player in new[] { PlaySceneManager.FullPlayerName, PlaySceneManager.FullPlayerLeftName, PlaySceneManager.FullPlayerRightName,

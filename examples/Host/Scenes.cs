@@ -2,6 +2,7 @@ using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.Video;
 
 namespace Host
 {
@@ -16,6 +17,8 @@ namespace Host
         public const string PlayerStart = "PlayerInitialize";
         /// <summary>The editor's first scene (named here; LevelManager loads none for it): its start check, then Welcome.</summary>
         public const string EditorStart = "Initialize";
+        /// <summary>The UDP port on which the play scene's IdMulticastListener hears second-screen devices make themselves known.</summary>
+        public const int IdListenerPort = 18217;
 
         /// <summary>Registers every scene with the engine stand-in.</summary>
         public static void RegisterAll()
@@ -24,7 +27,7 @@ namespace Host
             Register(EditorStart, () => BuildStart("InitChecker", "Create"));
 
             // The editor's scenes.
-            Register("Intro", () => Root<IntroSceneManager>("IntroSceneManager"));
+            Register("Intro", BuildIntro);
             Register("Welcome", BuildWelcome);
             Register("PhotoWizard", () => Root<PhotoStoryWizardSceneManager>("PhotoWizard"));
             Register("WorldEdit", BuildWorldEdit);
@@ -44,6 +47,16 @@ namespace Host
         {
             Root<InitCheck>(checkerName, check => SetField(check, "Host", host));
             Root<LevelManager>("LevelManager");
+        }
+
+        /// <summary>The intro: its manager and the video tagged Intro_Player, a blank clip of three seconds that plays on awake.</summary>
+        static void BuildIntro()
+        {
+            Root<IntroSceneManager>("IntroSceneManager");
+            GameObject intro = Inactive(null, "IntroPlayer", typeof(VideoPlayer));
+            intro.tag = "Intro_Player";
+            intro.GetComponent<VideoPlayer>().clip = new VideoClip { name = "Intro", length = 3.0 };
+            intro.SetActive(true);
         }
 
         /// <summary>The start menu; its child "PhotoWizard" holds the wizard that the menu and the command line open.</summary>
@@ -79,13 +92,17 @@ namespace Host
             Root<PresentationListener>("PresentationListener");
         }
 
-        /// <summary>The play scene's entry, with the live-presentation notifier that PlaySceneManager finds with FindObjectOfType.</summary>
+        /// <summary>
+        /// The play scene's entry, with the live-presentation notifier that PlaySceneManager finds
+        /// with FindObjectOfType and the listener whose devices it notifies.
+        /// </summary>
         static void BuildPlayerPlay()
         {
             BuildKeptObjects();
             BuildPlayContent();
             Root<PlaySceneHelper>("PlaySceneHelper");
             Root<PresentationNotifier>("PresentationNotifier");
+            Root<IdMulticastListener>("IdMulticastListener", listener => listener.ListenerPort = IdListenerPort);
         }
 
         /// <summary>A scene with the kept objects (built by the first scene that loads), a main camera and its own objects.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Video.VideoPlayer, VideoRenderMode and VideoAspectRatio (engine video component): holds its state and fires prepareCompleted, started, seekCompleted, loopPointReached and errorReceived on the frame step after the calls make them due; decodes nothing.
+// Stand-in for UnityEngine.Video.VideoPlayer, VideoClip, VideoRenderMode and VideoAspectRatio (engine video component): holds its state and fires prepareCompleted, started, seekCompleted, loopPointReached and errorReceived on the frame step after the calls make them due; decodes nothing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +8,12 @@ namespace UnityEngine.Video
     public enum VideoRenderMode { CameraFarPlane = 0, CameraNearPlane = 1, RenderTexture = 2, MaterialOverride = 3, APIOnly = 4 }
 
     public enum VideoAspectRatio { NoScaling = 0, FitVertically = 1, FitHorizontally = 2, FitInside = 3, FitOutside = 4, Stretch = 5 }
+
+    /// <summary>A video clip imported with the scene: the stand-in keeps no frames, so its length is set, not read from them.</summary>
+    public sealed class VideoClip : Object
+    {
+        public double length { get; set; }
+    }
 
     /// <summary>
     /// The engine's VideoPlayer is a Behaviour; the stand-in's is a MonoBehaviour so that the frame step
@@ -21,6 +27,7 @@ namespace UnityEngine.Video
         enum PlayState { Stopped, Playing, Paused }
 
         string m_Url = "";
+        VideoClip m_Clip;
         bool m_PlayOnAwake = true;
         bool m_IsLooping;
         VideoRenderMode m_RenderMode = VideoRenderMode.CameraFarPlane;
@@ -36,8 +43,8 @@ namespace UnityEngine.Video
         bool m_SeekPending;
         bool m_StartPending;
         double m_Time;
-        // The video's frame count and rate come from decoding it, which the stand-in does not do: they stay
-        // 0, so the length is unknown and playback never reaches an end.
+        // The url's frame count and rate come from decoding it, which the stand-in does not do: they stay
+        // 0, so its length is unknown and playback never reaches an end; a clip plays to its length.
 #pragma warning disable CS0649
         internal ulong m_FrameCount;
         internal float m_FrameRate;
@@ -61,6 +68,8 @@ namespace UnityEngine.Video
                 Release();
             }
         }
+        /// <summary>The clip to play when no url is set.</summary>
+        public VideoClip clip { get { return m_Clip; } set { m_Clip = value; Release(); } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public bool isLooping { get { return m_IsLooping; } set { m_IsLooping = value; } }
         public VideoRenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
@@ -90,7 +99,7 @@ namespace UnityEngine.Video
             }
         }
 
-        double Length { get { return m_FrameRate > 0f ? m_FrameCount / m_FrameRate : 0.0; } }
+        double Length { get { return m_Url.Length == 0 && m_Clip != null ? m_Clip.length : m_FrameRate > 0f ? m_FrameCount / m_FrameRate : 0.0; } }
 
         /// <summary>Starts preparing the source; prepareCompleted (or errorReceived) follows on the next frame step.</summary>
         public void Prepare() { m_Preparing = true; }
@@ -131,7 +140,7 @@ namespace UnityEngine.Video
 
         void OnEnable()
         {
-            if (m_PlayOnAwake && m_Url.Length > 0) Play();
+            if (m_PlayOnAwake && (m_Url.Length > 0 || m_Clip != null)) Play();
         }
 
         void OnDisable() { Release(); }
@@ -186,10 +195,10 @@ namespace UnityEngine.Video
             try { handler(this); } catch (Exception e) { Engine.Report(e); }
         }
 
-        /// <summary>Why the source cannot be opened, or null: the url must name an existing local file (a path or a file:// address).</summary>
+        /// <summary>Why the source cannot be opened, or null: a clip, or a url naming an existing local file (a path or a file:// address).</summary>
         string SourceError()
         {
-            if (m_Url.Length == 0) return "No url is set.";
+            if (m_Url.Length == 0) return m_Clip != null ? null : "No url is set.";
             string path;
             Uri uri;
             if (!Path.IsPathRooted(m_Url) && Uri.TryCreate(m_Url, UriKind.Absolute, out uri))
