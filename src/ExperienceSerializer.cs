@@ -50,7 +50,9 @@ public static class ExperienceSerializer
     /// <summary>
     /// Fills the Experience singleton from the file and raises OnLoadedSuccess. A file that can't
     /// be read, or whose rooms name an enrichment entry that is missing or broken, leaves an
-    /// empty experience and raises OnLoadedError.
+    /// empty experience and raises OnLoadedError. A web path is downloaded first through the
+    /// experience's www_downloader and its copy in the Temp folder is loaded; it joins the recent
+    /// list as an address.
     /// </summary>
     public static IEnumerator LoadExperience(string path)
     {
@@ -58,10 +60,28 @@ public static class ExperienceSerializer
         yield return null;
 
         Experience experience = Singleton<Experience>.Instance;
+        bool isWebPath = Experience.IsWebPath(path);
+        if (isWebPath)
+        {
+            experience.www_downloader = new WWW(path);
+            yield return experience.www_downloader;
+        }
+
         bool loaded = false;
         try
         {
-            Load(experience, path);
+            string localPath = path;
+            if (isWebPath)
+            {
+                if (!string.IsNullOrEmpty(experience.www_downloader.error))
+                {
+                    throw new IOException(experience.www_downloader.error);
+                }
+                localPath = Path.Combine(Path.Combine(Application.temporaryCachePath, "Temp"), Guid.NewGuid().ToString("N") + ".vrx");
+                Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+                File.WriteAllBytes(localPath, experience.www_downloader.bytes);
+            }
+            Load(experience, localPath);
             loaded = true;
         }
         catch (Exception e)
@@ -72,7 +92,14 @@ public static class ExperienceSerializer
 
         if (loaded)
         {
-            Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
+            if (isWebPath)
+            {
+                Singleton<ExperienceManager>.Instance.AddURLVrx(path, experience);
+            }
+            else
+            {
+                Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
+            }
             OnLoadedSuccess.Invoke();
         }
         else

@@ -1,9 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using AssemblyCSharp;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -29,12 +27,12 @@ public class LivePresentationTests
         try
         {
             // The viewer's player loads its first room only once it is connected.
-            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
+            TestEnv.StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
             Assert.Null(Singleton<Experience>.Instance.GetEnrichmentPlayer(second));
 
             // The presenter's room change reaches the viewer, whose fade opens the room.
             presenter.OpenRoom(second.ToString());
-            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null && GameObject.Find(first.ToString()) == null);
+            TestEnv.StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null && GameObject.Find(first.ToString()) == null);
             Assert.Equal("PlayerPlay", SceneManager.GetActiveScene().name);
             Assert.Empty(Engine.Exceptions);
         }
@@ -53,11 +51,11 @@ public class LivePresentationTests
         StartPresenterAndJoin(root, out first, out second);
         try
         {
-            StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
+            TestEnv.StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(first) != null);
 
             // The presenter closes its server; the viewer's connection ends.
             NetworkServer.Shutdown();
-            StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
+            TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
             Assert.Equal(PlaySceneManager.NetworkingMode.Normal, Singleton<PlaySceneManager>.Instance.ActualNetworkingMode);
             Assert.Empty(Engine.Exceptions);
         }
@@ -72,14 +70,14 @@ public class LivePresentationTests
     public void PresenterAnnouncesItsExperienceToADeviceThatMadeItselfKnown()
     {
         string root = TestEnv.Fresh();
-        AddRoom(root);
+        TestEnv.PictureRoom(root);
         Guid identifier;
         string path = StartWithSavedProject(root, out identifier);
         try
         {
             // The presenter's button on its experience's item; the welcome's own listener goes with its scene.
             ((VRXControl)ControllerManager.Instance.GetItem(Path.GetFullPath(path))).OnSubLivePresentationClick.Invoke();
-            StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+            TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
             PresentationListener viewer = new GameObject("Viewer").AddComponent<PresentationListener>();
             int started = 0;
             viewer.StartPresentationEvent.AddListener(() => started++);
@@ -94,7 +92,7 @@ public class LivePresentationTests
             sender.SendMessage();
             sender.Close();
 
-            StepUntil(() => started > 0);
+            TestEnv.StepUntil(() => started > 0);
             Assert.Equal(identifier, viewer.PresenterMessage.PresInfo.ExperienceID);
             Assert.Empty(Engine.Exceptions);
         }
@@ -113,8 +111,8 @@ public class LivePresentationTests
     private static NetworkStateMachine StartPresenterAndJoin(string root, out Guid first, out Guid second)
     {
         Experience experience = Singleton<Experience>.Instance;
-        first = AddRoom(root);
-        second = AddRoom(root);
+        first = TestEnv.PictureRoom(root);
+        second = TestEnv.PictureRoom(root);
         ((IRoomProps)experience.GetEnrichment(first)).NextRoomID = second;
         Guid identifier;
         string path = StartWithSavedProject(root, out identifier);
@@ -126,12 +124,12 @@ public class LivePresentationTests
         NetworkStateMachine presenter = presenterObject.AddComponent<NetworkStateMachine>();
         PresentationNotifier notifier = presenterObject.AddComponent<PresentationNotifier>();
         notifier.SendPresentationStartMessage(IPAddress.Loopback, new PresentationInfo(identifier, port));
-        StepUntil(() => Singleton<ExperienceManager>.Instance.LivePresentationUserExperience.PortOfLivePresentation == port);
+        TestEnv.StepUntil(() => Singleton<ExperienceManager>.Instance.LivePresentationUserExperience.PortOfLivePresentation == port);
 
         // The viewer's join button, on its experience's item in the welcome menu.
         VRXControl item = (VRXControl)ControllerManager.Instance.GetItem(Path.GetFullPath(path));
         item.OnSubJoinLivePresentationClick.Invoke();
-        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
         return presenter;
     }
 
@@ -149,21 +147,9 @@ public class LivePresentationTests
         Singleton<ExperienceManager>.Instance.AddSavedVRX(path);
         Host.Scenes.RegisterAll();
         SceneManager.LoadScene(Host.Scenes.PlayerStart);
-        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
         Engine.Step();
         return path;
-    }
-
-    /// <summary>A room with a container holding a picture.</summary>
-    private static Guid AddRoom(string root)
-    {
-        Experience experience = Singleton<Experience>.Instance;
-        Guid room = experience.CreateNewRoom(Guid.Empty);
-        string picturePath = Path.Combine(root, room + ".jpg");
-        File.WriteAllBytes(picturePath, new Texture2D(64, 32).EncodeToJPG());
-        Guid container = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
-        experience.AddEnrichmentToContainer(container, new PictureEnrichment { MediaPath = picturePath }, Guid.Empty);
-        return room;
     }
 
     /// <summary>A free port that the program's port field (a short) holds: below 32768, where the system's own ephemeral ports begin.</summary>
@@ -184,17 +170,5 @@ public class LivePresentationTests
             {
             }
         }
-    }
-
-    /// <summary>Runs frames until the condition holds; the sockets work in real time, so each frame also lets a millisecond pass.</summary>
-    private static void StepUntil(Func<bool> condition)
-    {
-        Stopwatch clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 20)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(condition(), "condition not reached; exceptions: " + string.Join(" | ", Engine.Exceptions));
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -27,5 +28,29 @@ public static class TestEnv
             Assert.Equal(0, ffmpeg.ExitCode);
         }
         return path;
+    }
+
+    /// <summary>Runs frames until the condition holds; sockets and downloads work in real time, so each frame also lets a millisecond pass.</summary>
+    public static void StepUntil(Func<bool> condition)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 20)
+        {
+            Engine.Step();
+            Thread.Sleep(1);
+        }
+        Assert.True(condition(), "condition not reached; exceptions: " + string.Join(" | ", Engine.Exceptions));
+    }
+
+    /// <summary>A new room of the experience with a container holding a picture.</summary>
+    public static Guid PictureRoom(string root)
+    {
+        Experience experience = Singleton<Experience>.Instance;
+        Guid room = experience.CreateNewRoom(Guid.Empty);
+        string picturePath = Path.Combine(root, room + ".jpg");
+        File.WriteAllBytes(picturePath, new Texture2D(64, 32).EncodeToJPG());
+        Guid container = experience.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
+        experience.AddEnrichmentToContainer(container, new PictureEnrichment { MediaPath = picturePath }, Guid.Empty);
+        return room;
     }
 }
