@@ -24,6 +24,12 @@ public static class ExperienceSerializer
     private const string _experienceEntry = "experience.xml";
     private const string _contentFolder = "content/";
 
+    /// <summary>The temporary cache's Temp folder, which DeleteTempHelper removes on quit.</summary>
+    private static string TempFolder
+    {
+        get { return Path.Combine(Application.temporaryCachePath, "Temp"); }
+    }
+
     public static UnityEvent OnLoadedSuccess = new UnityEvent();
     public static UnityEvent OnLoadedError = new UnityEvent();
     public static UnityEvent OnSavedSuccess = new UnityEvent();
@@ -77,8 +83,8 @@ public static class ExperienceSerializer
                 {
                     throw new IOException(experience.www_downloader.error);
                 }
-                localPath = Path.Combine(Path.Combine(Application.temporaryCachePath, "Temp"), Guid.NewGuid().ToString("N") + ".vrx");
-                Directory.CreateDirectory(Path.GetDirectoryName(localPath));
+                localPath = Path.Combine(TempFolder, Guid.NewGuid().ToString("N") + ".vrx");
+                Directory.CreateDirectory(TempFolder);
                 File.WriteAllBytes(localPath, experience.www_downloader.bytes);
             }
             Load(experience, localPath);
@@ -197,7 +203,7 @@ public static class ExperienceSerializer
         ExperienceMetadata metadata = source.GetMetadata() as ExperienceMetadata;
         ExperienceHierarchyManager hierarchy = source.GetHierarchy();
 
-        string contentRoot = Path.Combine(Path.Combine(Application.temporaryCachePath, "Temp"), Guid.NewGuid().ToString("N"));
+        string contentRoot = Path.Combine(TempFolder, Guid.NewGuid().ToString("N"));
         string experienceXml = Unpack(path, contentRoot);
         if (experienceXml == null)
         {
@@ -367,7 +373,7 @@ public static class ExperienceSerializer
     /// </summary>
     private static void CollectEntries(Experience experience, out List<KeyValuePair<string, byte[]>> entries, out Dictionary<string, string> mediaFiles)
     {
-        Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
+        Directory.CreateDirectory(TempFolder);
         if (experience.MetaData == null)
         {
             experience.MetaData = new ExperienceMetadata();

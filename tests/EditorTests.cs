@@ -23,7 +23,7 @@ public class EditorTests
 
         // The main canvas's add-text button.
         GameObject.FindGameObjectWithTag("MainCanvas").transform.Find("Button_AddText").GetComponent<InputItem>().Invoke_ClickExtern();
-        Step(5);
+        TestEnv.Step(5);
 
         List<Guid> after = experience.EnumerateEnrichments(room, MediaType.EnrichmentContainer);
         Assert.Equal(before.Count + 1, after.Count);
@@ -33,10 +33,10 @@ public class EditorTests
 
         // Back to the world scene, and back from there, which saves the tour.
         ClickSubButton("EDIT_" + room, "RoomEdit_CT_Back");
-        Step(5);
+        TestEnv.Step(5);
         WaitForCubemapping();
         ControllerManager.Instance.GetItem("WorldEdit_CT_Back").OnClick.Invoke();
-        StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
 
         Assert.True(File.Exists(Path.Combine(root, "Tour.vrx")));
         ExperienceSourceTar saved = new ExperienceSourceTar();
@@ -62,10 +62,10 @@ public class EditorTests
         // The add button opens the file browser; the picture is picked and submitted.
         ControllerManager.Instance.GetItem("WorldEdit_CT_AddRoom").OnClick.Invoke();
         FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
-        Step(2);
+        TestEnv.Step(2);
         browser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
         browser.transform.Find("FileBrowser_Buttons/Button_Submit").GetComponent<InputItem>().Invoke_ClickExtern();
-        Step(2);
+        TestEnv.Step(2);
         WaitForCubemapping();
         List<Guid> rooms = experience.GetRoomIDs();
         Assert.Equal(2, rooms.Count);
@@ -78,14 +78,14 @@ public class EditorTests
         gardenControl.OnActivated.Invoke();
         gardenControl.OnSubConnectClick.Invoke();
         ((RoomControl)ControllerManager.Instance.GetItem(hall.ToString())).OnConnect.Invoke();
-        Step(2);
+        TestEnv.Step(2);
         Assert.Equal(new List<Guid> { garden }, experience.GetConnectedRooms(hall));
         Assert.Equal(new List<Guid> { hall }, experience.GetConnectedRooms(garden));
         Assert.Equal(2, experience.EnumerateAllEnrichments(MediaType.RoomConnector).Count);
 
         // Removing the garden takes its connectors with it.
         gardenControl.OnSubRemoveClick.Invoke();
-        Step(2);
+        TestEnv.Step(2);
         Assert.Equal(new List<Guid> { hall }, experience.GetRoomIDs());
         Assert.Null(experience.GetEnrichment(garden));
         Assert.Empty(experience.EnumerateAllEnrichments(MediaType.RoomConnector));
@@ -115,7 +115,7 @@ public class EditorTests
         InputField nameField = gardenControl.transform.Find("ButtonSubDescription/NameEdit").GetComponent<InputField>();
         Assert.Equal("Garden", nameField.text);
         nameField.ActivateInputField();
-        Step(1);
+        TestEnv.Step(1);
         nameField.text = "Rose garden";
         nameField.DeactivateInputField();
 
@@ -140,24 +140,24 @@ public class EditorTests
 
         // New project: the save browser takes a name.
         ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
-        Step(2);
+        TestEnv.Step(2);
         FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
         browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>().text = "Tour";
         ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
-        StepUntil(() => SceneManager.GetActiveScene().name == "WorldEdit");
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "WorldEdit");
 
         // Add a room from the media browser, then leave, which saves the project.
         ControllerManager.Instance.GetItem("WorldEdit_CT_AddRoom").OnClick.Invoke();
-        Step(2);
+        TestEnv.Step(2);
         browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
         browser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
         ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
-        Step(2);
+        TestEnv.Step(2);
         WaitForCubemapping();
         Guid room = Assert.Single(Singleton<Experience>.Instance.GetRoomIDs());
         ControllerManager.Instance.GetItem("WorldEdit_CT_Back").OnClick.Invoke();
-        StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
-        Step(3);
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "Welcome");
+        TestEnv.Step(3);
 
         string tour = Path.Combine(root, "Tour.vrx");
         Assert.Equal(tour, Singleton<ExperienceManager>.Instance.GetUserExperiences()[0].Path);
@@ -170,7 +170,7 @@ public class EditorTests
 
     private static void ClickBrowserButton(FileBrowser browser, string path)
     {
-        Step(1);
+        TestEnv.Step(1);
         browser.transform.Find(path).GetComponent<InputItem>().Invoke_ClickExtern();
     }
 
@@ -200,31 +200,13 @@ public class EditorTests
     /// <summary>The world scene cube-maps picture rooms in the background.</summary>
     private static void WaitForCubemapping()
     {
-        StepUntil(() => !UnityEngine.Object.FindObjectOfType<CubemappingQueueManager>().Running);
-    }
-
-    private static void Step(int frames)
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            Engine.Step();
-        }
-    }
-
-    private static void StepUntil(Func<bool> done)
-    {
-        for (int i = 0; i < 3000 && !done(); i++)
-        {
-            Engine.Step();
-            System.Threading.Thread.Sleep(1);
-        }
-        Assert.True(done());
+        TestEnv.StepUntil(() => !UnityEngine.Object.FindObjectOfType<CubemappingQueueManager>().Running);
     }
 
     private static void Load(string scene)
     {
         SceneManager.LoadScene(scene);
-        Step(3);
+        TestEnv.Step(3);
     }
 
     private static VRMediaFile MediaFile(string root, string name)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -21,8 +20,8 @@ public class PlayerTests
         StartPlayer(root);
 
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
-        StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
-        Step(30);
+        TestEnv.StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
+        TestEnv.Step(30);
 
         Player_Audio audio = PlayerOf<Player_Audio>(room);
         Player_Picture picture = PlayerOf<Player_Picture>(room);
@@ -42,19 +41,19 @@ public class PlayerTests
         Guid room = AddRoom(root, eFinalRoomAction.ActionStop);
         StartPlayer(root);
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
-        StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
+        TestEnv.StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
         Player_Audio audio = PlayerOf<Player_Audio>(room);
         Player_Picture picture = PlayerOf<Player_Picture>(room);
 
         // The play controller's button.
         ControllerManager.Instance.GetItem("BTN_PLAYPAUSE").OnClick.Invoke();
-        StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Pausing);
+        TestEnv.StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Pausing);
         Assert.Equal(PlayMachine.PlayState.Pausing, audio.CurrentPlayState);
         Assert.Equal(PlayMachine.PlayState.Pausing, picture.CurrentPlayState);
         Assert.False(audio.GetComponent<uAudio.uAudioPlayer>().IsPlaying);
 
         Singleton<Experience>.Instance.Seek(room, 1.5, PlayMachine.PlayState.Undefined);
-        StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Pausing);
+        TestEnv.StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Pausing);
         Assert.Equal(1.5, roomPlayer.ActualPosition, 3);
         Assert.Equal(1.5, audio.ActualPosition, 3);
         Assert.Equal(PlayMachine.PlayState.Pausing, audio.CurrentPlayState);
@@ -72,8 +71,8 @@ public class PlayerTests
         bool completed = false;
         roomPlayer.AddOnPlaybackCompleted(() => completed = true);
 
-        StepUntil(() => completed);
-        StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
+        TestEnv.StepUntil(() => completed);
+        TestEnv.StepUntil(() => roomPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
         Assert.InRange(roomPlayer.ActualPosition, 0.0, 0.5);
         Assert.True(PlayerOf<Player_Audio>(room).GetComponent<uAudio.uAudioPlayer>().IsPlaying);
         Assert.Empty(Engine.Exceptions);
@@ -90,15 +89,15 @@ public class PlayerTests
         Player_Room firstPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(first);
         bool completed = false;
         firstPlayer.AddOnPlaybackCompleted(() => completed = true);
-        StepUntil(() => completed);
+        TestEnv.StepUntil(() => completed);
         Assert.Equal(3.0, firstPlayer.Duration, 1);
         Assert.Equal(3.0, PlayerOf<Player_MPMPVideoPlayer>(first).ActualPosition, 1);
         Assert.Null(Singleton<Experience>.Instance.GetEnrichmentPlayer(second));
 
         // The fade's clip runs the room change: its middle loads the next room, its end plays it.
-        StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null);
+        TestEnv.StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(second) != null);
         Player_Room secondPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(second);
-        StepUntil(() => secondPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
+        TestEnv.StepUntil(() => secondPlayer.CurrentPlayState == PlayMachine.PlayState.Playing);
 
         Assert.Null(GameObject.Find(first.ToString()));
         Assert.True(PlayerOf<Player_Audio>(second).GetComponent<uAudio.uAudioPlayer>().IsPlaying);
@@ -123,7 +122,7 @@ public class PlayerTests
         }
         StartPlayer(root);
         Player_MPMPVideoPlayer video = PlayerOf<Player_MPMPVideoPlayer>(room);
-        StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Playing);
+        TestEnv.StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Playing);
         EnrichmentControlsManager[] controls = UnityEngine.Object.FindObjectsOfType<EnrichmentControlsManager>();
         EnrichmentControlsManager link = Array.Find(controls, c => c.Type == EnrichmentControlsManager.ManagerType.ClickAction);
         EnrichmentControlsManager player = Array.Find(controls, c => c.Type == EnrichmentControlsManager.ManagerType.Video);
@@ -143,7 +142,7 @@ public class PlayerTests
         player.InputItem.OnEnter.Invoke();
         Assert.True(player.PauseButtonGameObject.activeSelf);
         player.PauseButtonGameObject.GetComponent<InputItem>().OnClick.Invoke();
-        StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Pausing);
+        TestEnv.StepUntil(() => video.CurrentPlayState == PlayMachine.PlayState.Pausing);
         Assert.True(player.PlayButtonGameObject.activeSelf);
         Assert.False(player.PauseButtonGameObject.activeSelf);
         Assert.Empty(Engine.Exceptions);
@@ -190,8 +189,8 @@ public class PlayerTests
         ExperienceSerializer.SaveExperience(Singleton<Experience>.Instance);
         Host.Scenes.RegisterAll();
         SceneManager.LoadScene(Host.Scenes.PlayerStart);
-        StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
-        StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(Singleton<Experience>.Instance.GetFirstRoomID()) != null);
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerPlay");
+        TestEnv.StepUntil(() => Singleton<Experience>.Instance.GetEnrichmentPlayer(Singleton<Experience>.Instance.GetFirstRoomID()) != null);
     }
 
     private static T PlayerOf<T>(Guid room) where T : Player_Enrichment
@@ -230,25 +229,5 @@ public class PlayerTests
             data[i * 417 + 3] = 0x00;
         }
         return data;
-    }
-
-    private static void Step(int frames)
-    {
-        for (int i = 0; i < frames; i++)
-            Engine.Step();
-    }
-
-    /// <summary>
-    /// Runs frames until the condition holds; picture loading and the audio's seek settle in real
-    /// time, so each frame also lets a millisecond pass.
-    /// </summary>
-    private static void StepUntil(Func<bool> condition)
-    {
-        for (int i = 0; i < 3000 && !condition(); i++)
-        {
-            Engine.Step();
-            Thread.Sleep(1);
-        }
-        Assert.True(condition(), "condition not reached; exceptions: " + string.Join(" | ", Engine.Exceptions));
     }
 }

@@ -30,7 +30,13 @@ public static class TestEnv
         return path;
     }
 
-    /// <summary>Runs frames until the condition holds; sockets and downloads work in real time, so each frame also lets a millisecond pass.</summary>
+    public static void Step(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+            Engine.Step();
+    }
+
+    /// <summary>Runs frames until the condition holds; picture loading, seeks, sockets and downloads work in real time, so each frame also lets a millisecond pass.</summary>
     public static void StepUntil(Func<bool> condition)
     {
         Stopwatch clock = Stopwatch.StartNew();
