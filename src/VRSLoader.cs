@@ -45,17 +45,25 @@ public static class VRSLoader
     }
 
     /// <summary>
-    /// The package's scene as an inactive object for the caller to instantiate, or null when the
-    /// package is missing. Building the scene's content takes the engine's asset loading, which
-    /// this build does not have, so the object stands empty, named for the scene.
+    /// The package's scene as an inactive object for the caller to instantiate, named for the
+    /// scene, or null when the package is missing or holds no scene. The engine loads it from the
+    /// package as an asset bundle.
     /// </summary>
     public static GameObject LoadVRS3DScene(string path, string name)
     {
-        if (!File.Exists(path))
+        AssetBundle bundle = AssetBundle.LoadFromFile(path);
+        if (bundle == null)
         {
             return null;
         }
-        GameObject scene = new GameObject(string.IsNullOrEmpty(name) ? Path.GetFileNameWithoutExtension(path) : name);
+        GameObject[] scenes = bundle.LoadAllAssets<GameObject>();
+        bundle.Unload(false);
+        if (scenes.Length == 0)
+        {
+            return null;
+        }
+        GameObject scene = scenes[0];
+        scene.name = string.IsNullOrEmpty(name) ? Path.GetFileNameWithoutExtension(path) : name;
         scene.SetActive(false);
         return scene;
     }

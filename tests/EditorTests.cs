@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -168,7 +169,63 @@ public class EditorTests
         Assert.Empty(Engine.Exceptions);
     }
 
-    private static void ClickBrowserButton(FileBrowser browser, string path)
+    [Fact]
+    public void PhotoWizardLaysThePicturesAndTheVideoOverTheStylesSlotsAndOpensTheStory()
+    {
+        string root = TestEnv.Fresh();
+        Host.Scenes.RegisterAll();
+        Load("Welcome");
+        // A style package: its metadata and preview; its scene is the host's placeholder.
+        Directory.CreateDirectory(Path.Combine(Application.streamingAssetsPath, "vrs"));
+        using (ZipArchive style = ZipFile.Open(Path.Combine(Application.streamingAssetsPath, "vrs", "Garden.vrs"), ZipArchiveMode.Create))
+        {
+            using (StreamWriter metadata = new StreamWriter(style.CreateEntry("metadata.json").Open()))
+                metadata.Write("{\"Name\":\"Garden\"}");
+            using (Stream preview = style.CreateEntry("preview.jpg").Open())
+                preview.Write(new Texture2D(64, 32).EncodeToJPG());
+        }
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
+        List<string> files = new List<string> { MediaFile(root, "a.jpg").FullPath, MediaFile(root, "b.jpg").FullPath, TestEnv.Video(Path.Combine(root, "c.mp4"), 2) };
+
+        // The media step opens with the files chosen, the style step takes the package, the save step a name.
+        UnityEngine.Object.FindObjectOfType<WelcomeSceneManager>().OpenPhotoWizard(files);
+        TestEnv.Step(2);
+        PhotoWizardFileBrowser wizardBrowser = UnityEngine.Object.FindObjectOfType<PhotoWizardFileBrowser>();
+        ClickBrowserButton(wizardBrowser, "FileBrowser_Buttons/Button_Submit");
+        TestEnv.Step(2);
+        wizardBrowser = UnityEngine.Object.FindObjectOfType<PhotoWizardFileBrowser>();
+        wizardBrowser.GetComponentInChildren<VRMediaItemButton>().GetComponent<InputItem>().OnClick.Invoke();
+        ClickBrowserButton(wizardBrowser, "FileBrowser_Buttons/Button_Submit");
+        TestEnv.Step(2);
+        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>().text = "Story";
+        ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
+        TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "WorldEdit");
+
+        string story = Path.Combine(root, "Story.vrx");
+        Assert.True(File.Exists(story));
+        Assert.NotNull(ControllerManager.Instance.GetItem(story));
+        Experience experience = Singleton<Experience>.Instance;
+        Guid roomId = Assert.Single(experience.GetRoomIDs());
+        IRoomProps room = (IRoomProps)experience.GetEnrichment(roomId);
+        Assert.True(room.ReadOnly);
+        Assert.IsType<VrsEnrichment>(experience.GetEnrichment(room.BackgroundMediaID));
+        Assert.Equal(eFinalRoomAction.ActionLoop, room.FinalRoomAction);
+        List<IEnrichmentProps> slots = VRSLoader.LoadVRS(Path.Combine(Application.streamingAssetsPath, "vrs", "Garden.vrs")).GetPossibleEnrichments(MediaType.Picture);
+        List<double> offsets = new List<double>();
+        foreach (Guid container in experience.EnumerateEnrichments(roomId, MediaType.EnrichmentContainer))
+        {
+            Assert.Contains(slots, slot => slot.Position == experience.GetEnrichment(container).Position);
+            foreach (Guid item in experience.EnumerateEnrichments(container))
+                offsets.Add(experience.GetEnrichment(item).ArrangerStartOffset);
+        }
+        Assert.Equal(new List<double> { 0, 5, 10 }, offsets);
+        // Two pictures of 5 s, then the video of 2 s.
+        Assert.Equal(12, ((IEnrichmentProps)room).EndMarkerPosition, 1);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    private static void ClickBrowserButton(Component browser, string path)
     {
         TestEnv.Step(1);
         browser.transform.Find(path).GetComponent<InputItem>().Invoke_ClickExtern();

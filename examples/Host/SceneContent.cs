@@ -221,6 +221,23 @@ namespace Host
             networking.SetActive(true);
         }
 
+        /// <summary>
+        /// A style package's 3D scene, as the engine loads it from the package: blank, with the
+        /// "Enrichments" object holding the three picture slots around the viewer that the photo
+        /// wizard lays the photos over.
+        /// </summary>
+        static GameObject BuildStyleScene()
+        {
+            GameObject scene = Inactive(null, "StyleScene");
+            GameObject enrichments = Node(scene, "Enrichments");
+            foreach (float angle in new[] { -60f, 0f, 60f })
+            {
+                GameObject slot = Node(enrichments, "PictureOrVideo_PlaceHolder");
+                slot.transform.SetPositionAndRotation(Quaternion.Euler(0f, angle, 0f) * new Vector3(0f, 0f, 4f), Quaternion.Euler(0f, angle, 0f));
+            }
+            return scene;
+        }
+
         /// <summary>A camera tagged MainCamera, as every scene holds one.</summary>
         static void MainCamera()
         {

@@ -37,6 +37,9 @@ namespace Host
             Register("PlayerIntro", () => Root<IntroSceneHelper>("IntroSceneHelper"));
             Register("PlayerWelcome", BuildPlayerWelcome);
             SceneManager.RegisterScene("PlayerPlay", BuildPlayerPlay);
+
+            // What a style package's 3D scene holds.
+            AssetBundle.RegisterScene(BuildStyleScene);
         }
 
         /// <summary>
