@@ -15,7 +15,7 @@ namespace UnityEngine
         /// <summary>The package at path; null when there is no such file.</summary>
         public static AssetBundle LoadFromFile(string path)
         {
-            return File.Exists(path) ? new AssetBundle { name = Path.GetFileNameWithoutExtension(path) } : null;
+            return File.Exists(path) ? new AssetBundle() : null;
         }
 
         /// <summary>The package's objects of type T: its scene, when one is registered.</summary>
