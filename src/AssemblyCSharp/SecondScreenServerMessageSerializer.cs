@@ -70,6 +70,25 @@ namespace AssemblyCSharp
                
                     }
                 }
+                else if (ServerMessage.MessageType == SecondScreenServerMessageType.DeliverIdentification
+                && ServerMessage.IdData != null)
+                {
+                    writer.WritePropertyName("idata");
+                    writer.WriteStartObject();
+                    if (ServerMessage.IdData.ApplicationInfo != null)
+                    {
+                        writer.WritePropertyName("hstapp");
+                        writer.WriteStartObject();
+                        writer.WritePropertyName("appnm");
+                        writer.WriteValue(ServerMessage.IdData.ApplicationInfo.ApplicationName);
+                        writer.WritePropertyName("appvs");
+                        writer.WriteValue(ServerMessage.IdData.ApplicationInfo.ApplicationVersion);
+                        writer.WritePropertyName("appicn");
+                        writer.WriteValue(ServerMessage.IdData.ApplicationInfo.AppIcon);
+                        writer.WriteEndObject();
+                    }
+                    writer.WriteEndObject();
+                }
                 writer.WriteEndObject();
             }
             messageText = sb.ToString();
