@@ -77,12 +77,15 @@ namespace Assets.SharedElements.Scripts.Helper
         {
             if (!string.IsNullOrEmpty(LutString))
             {
-                // Rows look like "r,g,b;" and every field must parse as a byte, so an empty row
-                // from a trailing ';' throws.
+                // Rows look like "r,g,b;" and every field must parse as a byte; a blank piece
+                // after a trailing ';' is skipped.
                 string[] rows = LutString.Split(new[] { ';' });
 
                 foreach (var r in rows)
                 {
+                    if (r.Trim().Length == 0)
+                        continue;
+
                     var colOfRow = r.Split(new[] { ',' });
 
                     var convertedCol = colOfRow.Select(byte.Parse).ToArray();
