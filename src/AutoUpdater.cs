@@ -101,6 +101,12 @@ public class AutoUpdater : Singleton<AutoUpdater>
 		return false;
 	}
 
+	private bool IsTrustedUpdateUrl(string url)
+	{
+		Uri target;
+		return Uri.TryCreate(url, UriKind.Absolute, out target) && target.Scheme == Uri.UriSchemeHttps;
+	}
+
 	private IEnumerator CheckForUpdate(string url, string localPath)
 	{
 		UnityEngine.Debug.Log("CheckForUpdate - URL: " + url + " - localPath: " + localPath);
@@ -122,6 +128,11 @@ public class AutoUpdater : Singleton<AutoUpdater>
 				if (urlEnd > 0 && urlEnd > urlStart)
 				{
 					updateUrl = resp.Substring(urlStart, urlEnd - urlStart);
+					if (!IsTrustedUpdateUrl(updateUrl))
+					{
+						UnityEngine.Debug.Log("CheckForUpdate - Download URL rejected: " + updateUrl);
+						updateUrl = string.Empty;
+					}
 				}
 			}
 		}
