@@ -208,15 +208,21 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
     }
 
     /// <summary>
-    /// Reads until the reader runs out rather than stopping at the end of this element, so every
-    /// matching element after the start is taken as belonging to this container. Unknown elements
+    /// Reads until the end element of this container and then moves past it, so only elements
+    /// inside this container are taken as belonging to it. Unknown elements
     /// are skipped, and missing ones leave the current values unchanged.
     /// </summary>
     public void ReadXml(XmlReader reader)
     {
         var enrichmentGuids = new List<Guid>();
-        while (reader.Read())
+        int startDepth = reader.Depth;
+        bool isEmpty = reader.IsEmptyElement;
+        while (!isEmpty && reader.Read())
         {
+            if (reader.MoveToContent() == XmlNodeType.EndElement && reader.Depth == startDepth)
+            {
+                break;
+            }
             if (reader.IsStartElement())
             {
                 // Empty elements count only when they carry attributes, such as position or
@@ -377,6 +383,8 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                 }
             }
         }
+
+        reader.Read();
 
         // Only a file that lists at least one child replaces the list, so a file with none keeps
         // whatever list the object already had.
