@@ -119,11 +119,12 @@ public class ContainerViewModel
     /// </summary>
     public void DeactivateAllChildContainerInputItems()
     {
-        // Input items are collected once, on the first call, and then cached. Items added
-        // afterwards are not included, and destroyed ones stay in the list, which is why the reset
-        // checks for null.
-        if(_childContainer != null && _childContrainerInputItems.Count == 0)
+        // Input items are collected again on each call, so items added since the last call are
+        // included. Items destroyed after a call stay in the list, which is why both loops check
+        // for null.
+        if(_childContainer != null)
         {
+            _childContrainerInputItems.Clear();
             InputItem[] inputItems = _childContainer.GetComponentsInChildren<InputItem>(true);
             foreach (InputItem item in inputItems)
             {
@@ -133,7 +134,10 @@ public class ContainerViewModel
 
         foreach (InputItem item in _childContrainerInputItems)
         {
-            item.ActivateCollider(false);
+            if(item != null)
+            {
+                item.ActivateCollider(false);
+            }
         }
     }
 
