@@ -157,9 +157,11 @@ public class ControllerManager : Singleton<ControllerManager>
     /// </summary>
     public void ClearAll()
     {
-        // Only the item cache is emptied; _orderedItems, _positions and _positionDegree keep their
-        // ids.
+        // The item cache is emptied together with the ordered ids and the per-item layout data.
         _currentItems.Clear();
+        _orderedItems.Clear();
+        _positions.Clear();
+        _positionDegree.Clear();
 
         _isValid = true;
     }
