@@ -30,6 +30,7 @@ public class CrossfadeTransition : TransitionBase
     //Crossfade
     private int _width = Screen.width;
     private int _height = Screen.height;
+    private readonly List<RenderTexture> _faceTextures = new List<RenderTexture>();
 
     public CrossfadeTransition()
         : base()
@@ -148,6 +149,14 @@ public class CrossfadeTransition : TransitionBase
 
             Camera.targetTexture = renderTextureBottom;
             Camera.Render();
+
+            foreach (RenderTexture old in _faceTextures)
+            {
+                old.Release();
+                Object.Destroy(old);
+            }
+            _faceTextures.Clear();
+            _faceTextures.AddRange(new[] { renderTextureCube, renderTextureRight, renderTextureFront, renderTextureLeft, renderTextureBack, renderTextureTop, renderTextureBottom });
 
             Singleton<GUIHelper>.Instance.GetChildFromGameObject(CrossCube, Left).GetComponentInChildren<Renderer>().material.mainTexture = renderTextureBack;
             Singleton<GUIHelper>.Instance.GetChildFromGameObject(CrossCube, Right).GetComponentInChildren<Renderer>().material.mainTexture = renderTextureFront;

@@ -25,5 +25,8 @@ namespace UnityEngine
         public new int height { get { return m_Height; } set { m_Height = value; } }
         public TextureDimension dimension { get { return m_Dimension; } set { m_Dimension = value; } }
         public bool useDynamicScale { get { return m_UseDynamicScale; } set { m_UseDynamicScale = value; } }
+
+        // Nothing is drawn into the stand-in, so there is no render target to free.
+        public void Release() { }
     }
 }
