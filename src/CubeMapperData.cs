@@ -105,8 +105,7 @@ public class CubeMapperData
             CubeMapper.eFace face = (CubeMapper.eFace)faceIndex;
 
             _monoFacesImagePaths[faceIndex] = string.Empty;
-            // After a first Cleanup the mono map is null, so the null check keeps a second call
-            // from failing there.
+            // The null check keeps clearing safe should the mono map ever be null.
             if (_facesRawData != null && _facesRawData.Count > 0 && _facesRawData.ContainsKey(face))
                 _facesRawData.Remove(face);
 
@@ -119,9 +118,8 @@ public class CubeMapperData
                 _rightFacesRawData.Remove(face);
         }
 
-        // Only the mono map is set to null; the left and right maps stay usable, while mono raw
-        // data calls on this object will fail until it is rebuilt.
-        _facesRawData = null;
+        // The mono map is replaced by a fresh empty one; all three maps stay usable.
+        _facesRawData = new BlockingDictionary<CubeMapper.eFace, CubeMapper.PictureData>();
         GC.Collect();
     }
 }
