@@ -147,10 +147,10 @@ public class EditSceneManager : Singleton<EditSceneManager> {
                 if (file != null) {
                     thumb = file.GetThumb(true);
                     if (file.HasThumb()) {                        
-                        // PreviewHeight takes the thumbnail width and PreviewWidth its height, so
-                        // a 160x90 thumbnail is stored as height 160, width 90.
-                        room.PreviewHeight = thumb.width;
-                        room.PreviewWidth = thumb.height;
+                        // PreviewHeight takes the thumbnail height and PreviewWidth its width, so
+                        // a 160x90 thumbnail is stored as height 90, width 160.
+                        room.PreviewHeight = thumb.height;
+                        room.PreviewWidth = thumb.width;
                         room.PreviewTextureString = System.Convert.ToBase64String(thumb.EncodeToJPG ());
                     }
                 }
@@ -299,11 +299,11 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     }
     
     /// <summary>
-    /// Leaves to the welcome scene only for a read-only project, and only when the save report is
-    /// for the project's own file path; the success flag is not checked.
+    /// Leaves to the welcome scene only for a read-only project, and only when the save succeeded
+    /// and its report is for the project's own file path.
     /// </summary>
     private void OnExperienceSaved(bool success, string path) {
-        if(_isReadOnly && Singleton<Experience>.Instance.FilePath == path) {
+        if(success && _isReadOnly && Singleton<Experience>.Instance.FilePath == path) {
             Singleton<Experience>.Instance.Clear();
             LevelManager.LoadWelcomeScene();
         }
