@@ -33,9 +33,9 @@ public class EnrichmentContainerDragController : MonoBehaviour {
 
             newPos = newPos.normalized * Experience.ContainerDistance;
             // A move is kept only if the container's height changes the same way as the drag, so
-            // normalising never flips the vertical direction.
+            // normalising never flips the vertical direction. Horizontal orientation marker moves are always kept.
             if (pos.y <= 0) {
-                if (newPos.y <= MediaContainer.transform.position.y) {
+                if (newPos.y <= MediaContainer.transform.position.y || _enrichmentType == MediaType.OrientationMarker) {
                     MediaContainer.transform.position = newPos;
                     MediaContainer.transform.rotation = Quaternion.LookRotation(MediaContainer.transform.position);
                 }
