@@ -59,11 +59,12 @@ public class EnrichmentScaleDragController : MonoBehaviour  {
     }
 
     public void OnDragEnd() {
+        Vector3 endPosition = transform.position;
         transform.position = _position;
         transform.rotation = _rotation;
-        // Reset before the event, so listeners always receive zero as the second position.
+        onMovedEnd.Invoke(DragKnobTypeValue, _position, endPosition);
+        // Reset after the event, so the next drag records a fresh start pose.
         _position = Vector3.zero;
-        onMovedEnd.Invoke(DragKnobTypeValue, transform.position, _position);
 
         if (_buttonParent != null) {
             _buttonParent.SetToolTippVisible(true);
