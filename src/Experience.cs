@@ -244,6 +244,7 @@ public class Experience : Singleton<Experience>, IXmlSerializable
             }
         }
         _mediaManager = new EnrichmentManager();
+        _backgroundAudioID = Guid.Empty;
         _loadedRoomIds = null;
         _filePath = string.Empty;
         _firstVisibleRoomInWorldEdit = Guid.Empty;
@@ -331,6 +332,7 @@ public class Experience : Singleton<Experience>, IXmlSerializable
         for (Guid bkgId = GetBackgroundAudioID(); bkgId != Guid.Empty; bkgId = GetBackgroundAudioID())
         {
             _mediaManager.RemoveMedia(bkgId);
+            _backgroundAudioID = Guid.Empty;
         }
         AudioEnrichment bkgAudio = new AudioEnrichment();
         _backgroundAudioID = AddExistingBackgroundAudio(bkgAudio, GuidToUse);
