@@ -169,9 +169,9 @@ public class ExperienceHierarchyManager : IXmlSerializable
                     IEnrichmentProps e = Singleton<Experience>.Instance.GetEnrichment(entry.ElementId);
                     if (e != null)
                     {
-                        // Renaming goes through the root, which only reaches entries that are
-                        // direct children of the root.
-                        RootHierarchyElement.UpdateElementName(entry, e.Name);
+                        // Renaming walks the whole tree from the root, so nested entries are
+                        // reached too.
+                        InternalUpdateElementName(RootHierarchyElement, entry, e.Name);
                     }
                 }
             }
@@ -312,6 +312,15 @@ public class ExperienceHierarchyManager : IXmlSerializable
         {
             // Create your node in the already found node
             parentElement.AddElement(new ExperienceHierarchyElement(identifier, caption, parentElement.Layer + 1, Type));
+        }
+    }
+
+    private void InternalUpdateElementName(ExperienceHierarchyElement element, ExperienceHierarchyElement entry, string newName)
+    {
+        element.UpdateElementName(entry, newName);
+        foreach (KeyValuePair<Guid, ExperienceHierarchyElement> pair in element.Elements)
+        {
+            InternalUpdateElementName(pair.Value, entry, newName);
         }
     }
 
