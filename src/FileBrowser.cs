@@ -12,7 +12,7 @@ public class FileBrowser : MonoBehaviour
     private FileManager.FileBrowserFilter _currentFilter;
     private bool _filter360;
     private bool _filter360ByDefault;
-    private List<VRMediaItem> _currentItems;
+    private List<VRMediaItem> _currentItems = new List<VRMediaItem>();
     private int _currentFileCount;
     private bool _allowMultiSelect;
     private FileBrowserState _State;
@@ -183,9 +183,14 @@ public class FileBrowser : MonoBehaviour
         int rows = Math.Max(1, areaHeight / itemHeight);
         _countVisibleVRMediaItems = rows * columns;
 
+        foreach (GameObject oldItem in _itemButtons)
+        {
+            Destroy(oldItem);
+        }
+        _itemButtons.Clear();
         int column = 0;
         int row = 0;
-        // The cells are built only once and are reused on every page. Later refreshes rebind them
+        // The cells are built once per Init and are reused on every page. Later refreshes rebind them
         // and never create or destroy cells.
         for (int i = 0; i < _countVisibleVRMediaItems; i++)
         {
@@ -794,7 +799,7 @@ public class FileBrowser : MonoBehaviour
             else if (_type == FileManager.FileBrowserType.SAVE)
             {
                 // Save is allowed only when a name is typed and no file of that exact name exists.
-                // The name is checked as typed, without the .vrx that OnSubmit adds.
+                // The name is checked as typed and also with the .vrx extension that OnSubmit uses.
                 _btnSubmit.Interactable = _editFilename && _editFilename.text.Length > 0 && !CheckIfExist(_editFilename.text);
             }
         }
@@ -817,7 +822,7 @@ public class FileBrowser : MonoBehaviour
     private bool CheckIfExist(string fileName)
     {
         string path = Path.Combine(_currentFolder, fileName);
-        return File.Exists(path);
+        return File.Exists(path) || File.Exists(Path.ChangeExtension(path, ".vrx"));
     }
 
     public class FileBrowserSubmitEvent : UnityEvent<List<VRMediaItem>>
