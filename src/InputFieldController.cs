@@ -225,7 +225,7 @@ public class InputFieldController : MonoBehaviour
     /// </summary>
     private void OnInputFieldValueChanged(string inputText)
     {
-        bool isValid = false;
+        bool isValid = true;
         if (InputField != null && _caretPosition == -1)
         {
             _caretPosition = InputField.caretPosition;
