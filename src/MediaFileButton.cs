@@ -81,6 +81,7 @@ public class MediaFileButton : ControllerItemWithText
     public void Init(string vrxPath)
     {
         _vrxFile = Singleton<FileManager>.Instance.GetVRMediaFileFromPath(vrxPath);
+        _vrxPreviewLoaded = false;
         // Starts loading the file and thumbnail; the thumb may arrive later and is applied in
         // Update.
         _vrxFile.GetTexture(); // load file
