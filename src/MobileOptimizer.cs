@@ -19,8 +19,8 @@ public class MobileOptimizer : MonoBehaviour
         if(vrxFile != null)
         {
             _resultVRXPath = Path.Combine(vrxFile.Directory, vrxFile.Filename + "_mobile" + vrxFile.Fileextension);
-            // File.Copy without overwrite throws if the target already exists.
-            File.Copy(vrxFile.FullPath, _resultVRXPath);
+            // File.Copy with overwrite replaces the target if it already exists.
+            File.Copy(vrxFile.FullPath, _resultVRXPath, true);
         }
         
        
