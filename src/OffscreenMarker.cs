@@ -85,9 +85,9 @@ public abstract class OffscreenMarker : MonoBehaviour, IOffscreenMarker
                 OffscreenMarkerGameObject = gameObject;
             }
 
-            // The view test uses the stored original position rather than the current one, so the
-            // marker's own edge position cannot make the object count as in view.
-            Vector3 viewPos = Camera.main.WorldToViewportPoint(_origPosition);
+            // While in marker mode the view test uses the stored original position rather than the
+            // current one, so the marker's own edge position cannot make the object count as in view.
+            Vector3 viewPos = Camera.main.WorldToViewportPoint(IsInOffscreenMarkerMode ? _origPosition : OffscreenMarkerGameObject.transform.position);
 
             if (!IsInView(viewPos))
             {
