@@ -72,11 +72,10 @@ public class PhotoStoryWizard
         {
             // Create a room
             Singleton<Experience>.Instance.Clear();
-            // Rounds up the share per slot, e.g. 7 items over 3 slots gives round(2.83) = 3, so
-            // the slots take 3, 3 and 1. A whole multiple still gets one extra, e.g. 6 over 3
-            // gives round(2.5) = 2 under banker's rounding, but 8 over 4 gives round(2.5) = 2 and
-            // 9 over 3 gives round(3.5) = 4.
-            int PicturesPerSlot = (int)Math.Round(_items.Count / (float)pictureSlots.Count + 0.5f);
+            // Rounds up the share per slot, e.g. 7 items over 3 slots gives ceil(2.33) = 3, so
+            // the slots take 3, 3 and 1. A whole multiple is spread evenly, e.g. 6 over 3
+            // gives 2 per slot and 9 over 3 gives 3 per slot.
+            int PicturesPerSlot = (int)Math.Ceiling(_items.Count / (float)pictureSlots.Count);
             Guid roomGuid = System.Guid.Empty;
             roomGuid = Singleton<Experience>.Instance.CreateNewRoom(roomGuid);
             AddVRSToRoom(roomGuid, vrs);
