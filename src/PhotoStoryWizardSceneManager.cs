@@ -55,6 +55,7 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
         _step = PhotoStoryWizardStep.CHOOSE_STYLE;
     }
     private void FileBrowser_OnMediaSubmit(List<VRMediaItem> items) {
+        _template = new PhotoStoryWizard();
 
         foreach( VRMediaItem item in items )
         {
@@ -92,10 +93,11 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
     private void OnSaved( bool success, string path)
     {
         // Ignores save results for any path other than the one this wizard requested.
-        if ( success && path == _savePath )
+        if ( path == _savePath )
         {
             Singleton<ControllerManager>.Instance.Show();
-            OnVRXGenerated.Invoke(_savePath);
+            if ( success )
+                OnVRXGenerated.Invoke(_savePath);
         }
     }
 
@@ -111,6 +113,11 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
 
             // An empty path here means the style had no picture slots.
             _savePath = _template.GenerateVRX(_vrsStyle, fileName, items[0].FileItem.FullPath);
+            if (string.IsNullOrEmpty(_savePath))
+            {
+                _step = PhotoStoryWizardStep.CHOOSE_STYLE;
+                return;
+            }
 
             Singleton<ExperienceManager>.Instance.StartSaveExperience(Singleton<Experience>.Instance, _savePath);
         }
