@@ -40,7 +40,7 @@ public class PhotoWizardFileBrowser : MonoBehaviour
     public PhotoWizardFileBrowserSubmitEvent _onSubmit = new PhotoWizardFileBrowserSubmitEvent();
     public UnityEngine.Events.UnityEvent _onCancel = new UnityEngine.Events.UnityEvent();
     public PhotoWizardFileBrowserBeforeClose _onBeforeClose = new PhotoWizardFileBrowserBeforeClose();
-    private List<VRMediaItem> _currentItems;
+    private List<VRMediaItem> _currentItems = new List<VRMediaItem>();
     private int _currentFileCount;
     private string _currentFolder = string.Empty;
     private VRSManager _vrsManager = new VRSManager();
