@@ -117,8 +117,10 @@ public class PlayMachine {
             if (_playerEnrichment.IsLoop() != IsLoop)
                 IsLoop = _playerEnrichment.IsLoop();
 
-            if (_playerEnrichment.GetArrangerStartOffset() != StartPosition)
+            if (_playerEnrichment.GetArrangerStartOffset() != StartPosition) {
                 StartPosition = _playerEnrichment.GetArrangerStartOffset();
+                _endPosition = _startPosition + _duration;
+            }
 
             UpdateDuration();
         }
@@ -340,10 +342,10 @@ public class PlayMachine {
         if (CurrentPlayState == PlayState.ChangingState && CurrentChangingState == ChangingState.Load) {
             CompleteLoading();
         } else if (CurrentPlayState == PlayState.ChangingState && CurrentChangingState == ChangingState.Play) {
-            CurrentPlayState = PlayState.Playing;
+            CurrentPlayState = PlayState.Loaded;
             CurrentChangingState = ChangingState.None;
-            // The state is set to Playing before Play, so Play sees a settled state and changes
-            // nothing.
+            // The state is set to Loaded before Play, so Play issues the play request to the
+            // player.
             this.Play();
         } else {
             CurrentPlayState = PlayState.Seeked;
