@@ -78,8 +78,8 @@ public class PlayerEventManager : MonoBehaviour
 
     private void FileBrowser_OnMediaSubmit(System.Collections.Generic.List<VRMediaItem> items)
     {
-        // The canvas is looked up again by tag here instead of using the cached field.
-        GameObject mainCanvas = GameObject.FindGameObjectWithTag("MainCanvas");
+        // The cached canvas reference is used here, since a tag lookup cannot find an inactive object.
+        GameObject mainCanvas = _MainCanvas;
         if (mainCanvas)
         {
             mainCanvas.SetActive(true);
