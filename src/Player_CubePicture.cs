@@ -30,10 +30,15 @@ public class Player_CubePicture : Player_Picture {
 	}
 
 	/// <summary>
-	/// Only left-eye textures are freed here.
+	/// Left-eye and right-eye textures are freed here.
 	/// </summary>
 	private void OnDestroy() {
 		foreach (var mediaFile in _mediaFiles) {
+			if(mediaFile != null) {
+				mediaFile.FreeTexture();
+			}
+		}
+		foreach (var mediaFile in _mediaFiles_StereoscopicRight) {
 			if(mediaFile != null) {
 				mediaFile.FreeTexture();
 			}
