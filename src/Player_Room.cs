@@ -71,7 +71,7 @@ public class Player_Room : Player_Enrichment, IRoom, IContainer, IEnrichmentPlay
 	}
 
 	/// <summary>
-	/// Decodes a new texture from the stored base64 preview on every call. Bad data yields null,
+	/// Decodes the stored base64 preview into the preview texture on every call. Bad data yields null,
 	/// and with no room data the last texture is returned.
 	/// </summary>
 	public Texture2D GetPreviewTexture()
@@ -82,7 +82,8 @@ public class Player_Room : Player_Enrichment, IRoom, IContainer, IEnrichmentPlay
 			{
 				// The size is only a starting value; LoadImage resizes the texture to the encoded
 				// image.
-				_previewTexture = new Texture2D(RoomEnrichmentProps.PreviewWidth, RoomEnrichmentProps.PreviewHeight);
+				if (_previewTexture == null)
+					_previewTexture = new Texture2D(RoomEnrichmentProps.PreviewWidth, RoomEnrichmentProps.PreviewHeight);
 				_previewTexture.LoadImage(System.Convert.FromBase64String(RoomEnrichmentProps.PreviewTextureString));
 			}
 			catch
