@@ -46,8 +46,10 @@ public class Player_Vrs : Player_Enrichment, IVrsPlayer {
         // the Load state.
         if (CurrentPlayState == PlayMachine.PlayState.ChangingState
             && CurrentChangingState == PlayMachine.ChangingState.Load) {
-            if (_vrsObject != null)
+            if (_vrsObject != null) {
                 Destroy(_vrsObject);
+                _vrsObject = null;
+            }
             LoadIntern();
         }
     }
