@@ -104,7 +104,12 @@ public class RotationHelper
         switch (axis)
         {
             case "x":
-                CurrentRotation = Quaternion.Euler(CurrentRotation.eulerAngles.x, _lastRotationValues.y, _lastRotationValues.z);
+                {
+                    float pitch = rotationValues.eulerAngles.x;
+                    Quaternion direct = Quaternion.Euler(pitch, _lastRotationValues.y, _lastRotationValues.z);
+                    Quaternion mirrored = Quaternion.Euler(180f - pitch, _lastRotationValues.y, _lastRotationValues.z);
+                    CurrentRotation = Quaternion.Angle(rotationValues, mirrored) < Quaternion.Angle(rotationValues, direct) ? mirrored : direct;
+                }
                 break;
             case "y":
                 CurrentRotation = Quaternion.Euler(_lastRotationValues.x, CurrentRotation.eulerAngles.y, _lastRotationValues.z);
