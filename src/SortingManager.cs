@@ -165,7 +165,7 @@ public class SortingManager : Singleton<SortingManager>
 	/// </summary>
 	private void AddSubElements(SortingManagerElement existingElement, SortingManagerElement element)
 	{
-		if (existingElement != null && element != null)
+		if (existingElement != null && element != null && existingElement != element)
 		{
 			existingElement.SubElements.Clear();
 			foreach (SortingManagerSubElement subElement in element.SubElements)
@@ -264,6 +264,10 @@ public class SortingManager : Singleton<SortingManager>
 		// Saves the new orders of every enrichment so the order persists.
 		SetSortingOrderToAllEnrichments();
 		SortingManagerElement element3 = GetElement(element2.SiblingId, SortingManagerElement.SortingLayers.Controller);
+		if (element3 == null)
+		{
+			return;
+		}
 		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, element3.ParentId);
 		sortedListOfLayer.Remove(element3);
 		sortedListOfLayer.Insert(0, element3);
@@ -284,6 +288,10 @@ public class SortingManager : Singleton<SortingManager>
 		ReOrderList(sortedListOfLayer);
 		SetSortingOrderToAllEnrichments();
 		SortingManagerElement element3 = GetElement(element2.SiblingId, SortingManagerElement.SortingLayers.Controller);
+		if (element3 == null)
+		{
+			return;
+		}
 		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, element3.ParentId);
 		sortedListOfLayer.Remove(element3);
 		sortedListOfLayer.Add(element3);
