@@ -693,13 +693,16 @@ public class SphereScrollController : MonoBehaviour
                 field.contentType = UnityEngine.UI.InputField.ContentType.Standard;
 				field.characterLimit = _scrollControllerData.MaximumInputFieldTextLength;
                 	
-				// Handlers are added on every InitInputField call, so calling
-				// ReInitSphereSubController again adds them again.
+				// Handlers are removed before being added, so calling
+				// ReInitSphereSubController again does not add them twice.
+				field.onValidateInput -= OnInputFieldValidate;
 				field.onValidateInput += OnInputFieldValidate;
+                field.onValueChanged.RemoveListener(OnInputFieldValueChanged);
                 field.onValueChanged.AddListener(OnInputFieldValueChanged);
 
                 InputItem inputItem = base.GetComponentInChildren<InputItem>();
 				// Hovering the input field ends any active handle drag.
+				inputItem.OnEnter.RemoveListener(OnHoverInputField);
 				inputItem.OnEnter.AddListener(OnHoverInputField);
 			}
 		}
@@ -1223,7 +1226,10 @@ public class SphereScrollController : MonoBehaviour
 			// path.
 			SetScrollValue(scrollValue);
 
-			_scrollControllerData.ScrollValueDelegate(scrollValue);
+			if (_scrollControllerData.ScrollValueDelegate != null)
+			{
+				_scrollControllerData.ScrollValueDelegate(scrollValue);
+			}
 		}
 
 		// Re-arms the flag so the player's next edit is applied again.
