@@ -105,7 +105,7 @@ public class SphereSubButton : MonoBehaviour {
     private void Init(string id, int spherePosition, Texture2D texture, UnityAction callBack, Image backgroundImage)
     {
         _id = id;
-        _spherePosition = spherePosition;
+        _spherePosition = (spherePosition == 8) ? 0 : spherePosition;
         SetTexture(texture);
         _callBack = callBack;
         _sphereButtonBackgroundImage = backgroundImage;
@@ -156,8 +156,8 @@ public class SphereSubButton : MonoBehaviour {
     /// <returns> True if the handle is in the sector of this button.</returns>
     public bool IsHit(float x, float y)
     {
-        // This compares against GetSphereSector's 0 to 7 result. A button stored with position 8
-        // therefore never matches, and 0 covers the top-left octant.
+        // This compares against GetSphereSector's 0 to 7 result. A button created with position 8
+        // is stored as 0 by Init, which covers the top-left octant.
         if (_spherePosition == GetSphereSector(x, y))
         {
             return true;
