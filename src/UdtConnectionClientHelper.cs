@@ -106,6 +106,7 @@ public class UdtConnectionClientHelper : MonoBehaviour, INetEventListener
     {
         get
         {
+            if (_backgroundWorkerSend == null) return UdtFileCopyState.Unknown;
             if (_backgroundWorkerSend.IsBusy) return UdtFileCopyState.Busy;
             if (CancelCopy) return UdtFileCopyState.Aborted;
             if (_lastError != 0) return UdtFileCopyState.Error;
@@ -198,17 +199,20 @@ public class UdtConnectionClientHelper : MonoBehaviour, INetEventListener
     {
         var fileName = System.IO.Path.GetFileName(FilePath);
         var fileInfo = new System.IO.FileInfo(FilePath);
-        if ((fileInfo == null) || (fileInfo.Length == 0))
+        if ((fileInfo == null) || (!fileInfo.Exists) || (fileInfo.Length == 0))
         {
             return false;
         }
         if ((String.IsNullOrEmpty(fileName)) || (_preparingToConnect) || (_isSending)) { return false; }
+        CancelCopy = false;
+        _lastError = 0;
 
         if (_backgroundWorkerSend != null)
         {
             _backgroundWorkerSend.CancelAsync();
         }
         _backgroundWorkerSend = new BackgroundWorker();
+        _backgroundWorkerSend.WorkerSupportsCancellation = true;
         _backgroundWorkerSend.DoWork += (o, a) =>
         {
             // BackgroundWorker handling
@@ -258,6 +262,7 @@ public class UdtConnectionClientHelper : MonoBehaviour, INetEventListener
                         _lastError = -2;
                     }
                     _isSending = false;
+                    _netClient.DisconnectPeer(peer);
                 }
             }
             return;
