@@ -159,6 +159,22 @@ public class UdtConnectionServerHelper : MonoBehaviour, INetEventListener
     void INetEventListener.OnPeerDisconnected(NetPeer peer, DisconnectInfo disconnectInfo)
     {
         _connected = false;
+        if (_outputStreamWriter != null)
+        {
+            _outputStreamWriter.Close();
+            _outputStreamWriter = null;
+        }
+        if (_outputStream != null)
+        {
+            _outputStream.Close();
+            _outputStream = null;
+        }
+        _fileReceiverState = ReceiverState.WaitingForInfo;
+        if (_isInReceiverMode)
+        {
+            _isInReceiverMode = false;
+            _needToDeactivateWaitSate = true;
+        }
     }
 
     void INetEventListener.OnNetworkError(NetEndPoint endPoint, int socketErrorCode)
