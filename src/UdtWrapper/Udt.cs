@@ -44,7 +44,7 @@ namespace UdtWrapper
         [DllImport(DLL_NAME)]
         public static extern int udt_recv(
             int UdtSocket,
-            [Out, MarshalAs(UnmanagedType.LPArray)] IntPtr Buffer,
+            IntPtr Buffer,
             int BufferLength,
             int Flags
         );
@@ -69,7 +69,7 @@ namespace UdtWrapper
         public static extern long udt_sendfile2(
             int UdtSocket,
             [MarshalAs(UnmanagedType.LPStr)] String FilePath,
-            [In, MarshalAs(UnmanagedType.LPArray)] IntPtr offset,
+            IntPtr offset,
             long size,
             int block = 364000);
 
@@ -77,7 +77,7 @@ namespace UdtWrapper
         public static extern long udt_recvfile2(
             int UdtSocket,
             [MarshalAs(UnmanagedType.LPStr)] String FilePath,
-            [In, MarshalAs(UnmanagedType.LPArray)] IntPtr offset,
+            IntPtr offset,
             long size,
             int block = 7280000);
 
@@ -133,7 +133,7 @@ namespace UdtWrapper
         public static IPEndPoint ConvertSockAddrInPtrToIPEndPoint(SockAddrIn sockAddr)
         {
             SocketAddress s = new SocketAddress((AddressFamily)sockAddr.Family);
-            IPEndPoint result = new IPEndPoint(sockAddr.Addr, sockAddr.Port);
+            IPEndPoint result = new IPEndPoint(sockAddr.Addr, (ushort)IPAddress.NetworkToHostOrder((short)sockAddr.Port));
             ((EndPoint) result).Create(s);
             return result;
         }
