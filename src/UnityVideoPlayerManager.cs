@@ -12,6 +12,7 @@ public class UnityVideoPlayerManager
     private bool _isSeeking = false;
     private bool _isPreparing = false;
     private double _playTime = 0.0;
+    private double _seekTime = 0.0;
     private VideoPlayer _videoPlayer = null;
     private string _filePath = String.Empty;
 
@@ -114,6 +115,7 @@ public class UnityVideoPlayerManager
                 this._isSeeking = true;
 
                 _videoPlayer.seekCompleted += SeekCompleted;
+                this._seekTime = this._playTime;
                 _videoPlayer.time = this._playTime;
             }
         }
@@ -146,7 +148,11 @@ public class UnityVideoPlayerManager
         videoPlayer.seekCompleted -= SeekCompleted;
         _isSeeking = false;
 
-        if (_isPlaying)
+        if (_seekTime != _playTime)
+        {
+            Seek(_playTime);
+        }
+        else if (_isPlaying)
         {
             Play();
         }
