@@ -758,7 +758,7 @@ public class VRMediaFile
             
             // A stream rotated by a quarter turn is shown with width and height swapped. For
             // example, 1080x1920 stored data with rotation 90 reports 1920x1080.
-            if (_rotation == 90 || _rotation == -90)
+            if (_rotation == 90 || _rotation == -90 || _rotation == 270 || _rotation == -270)
             {
                 _textureHeight = videoInfo.VideoResolution.Width;
                 _textureWidth = videoInfo.VideoResolution.Height;
@@ -1050,6 +1050,7 @@ public class VRMediaFile
         
         // Published last. The getter returns it only once LoadTextureOperation is done.
         ThreadSafeTexture = image.ToByteArray();
+        image.Dispose();
     }
 
     private void LoadVideoFrames(IntPtr param)
