@@ -414,7 +414,7 @@ public class VideoPlayerManager : PlayerManager
 		_isLoadingVideoFile = true;
 		_isPlaying = false;
 
-		_mpmpVideoPlayer.MPMPEnrichmentProps.Volume = Volume;
+		_mpmpVideoPlayer.MPMPEnrichmentProps.Volume = IsMuteActivated ? 0f : Volume;
 		_mpmpVideoPlayer.MPMPEnrichmentProps.MediaPath = _filePath;
 
 		// Load is only called directly from the Unloaded state; in any other state Stop must
