@@ -154,8 +154,15 @@ public class VideoReencoder : IDisposable
 
 		int status = 0;
 
-		GCHandle callbackHandle = GCHandle.Alloc(_progressCallbackDelegate, GCHandleType.Pinned);
+		if (ReencodeRunning)
+		{
+			return;
+		}
 
+		GCHandle callbackHandle = GCHandle.Alloc(_progressCallbackDelegate, GCHandleType.Normal);
+
+		try
+		{
 		if (!ReencodeRunning)
 		{
 			if (_startReencode != null)
@@ -187,6 +194,7 @@ public class VideoReencoder : IDisposable
 				{
 					_errorReencode();
 				}
+				return;
 			}
 		}
 
@@ -210,15 +218,19 @@ public class VideoReencoder : IDisposable
 			CopyFallback(InputFilePath, OutputFilePath);
 		}
 
-		_reencodeRunning = false;
-		callbackHandle.Free();
+		}
+		finally
+		{
+			_reencodeRunning = false;
+			callbackHandle.Free();
+		}
 	}
 
 	private static void CopyFallback(string sourcePath, string destPath)
 	{
 		using (Stream source = File.OpenRead(sourcePath))
 		{
-			using (Stream dest = File.OpenWrite(destPath))
+			using (Stream dest = File.Create(destPath))
 			{
 				byte[] buffer = new byte[327680];
 				while (true)
