@@ -57,6 +57,8 @@ public class VideoTimeLine : MonoBehaviour
     public void Init(Guid RoomId)
     {
         _enrichmentPlayer = null;
+        _enrichment = null;
+        _backgroundEnrichment = null;
         _enrichmentId = RoomId;
         var mediaPlayer = Singleton<Experience>.Instance.GetEnrichmentPlayer(Enrichment.BackgroundMediaID);
         if (mediaPlayer != null)
@@ -149,7 +151,7 @@ public class VideoTimeLine : MonoBehaviour
 
             // The player seeks to the marker while dragging, so the viewer sees the frame at the
             // new trim point.
-            EnrichmentPlayer.Seek(seek, PlayMachine.PlayState.Undefined);
+            EnrichmentPlayer.Seek(0, PlayMachine.PlayState.Undefined);
 
             if (_leftSlider != null)
             {
@@ -171,7 +173,7 @@ public class VideoTimeLine : MonoBehaviour
         {
             BackgroundEnrichment.EndMarkerPosition = seek;
 
-            EnrichmentPlayer.Seek(seek, PlayMachine.PlayState.Undefined);
+            EnrichmentPlayer.Seek(seek - BackgroundEnrichment.StartMarkerPosition, PlayMachine.PlayState.Undefined);
 
             if (_rightSlider != null)
             {
@@ -215,6 +217,9 @@ public class VideoTimeLine : MonoBehaviour
 
         foreach (var img in _previewImages)
         {
+            GameObject canvas = Singleton<GUIHelper>.Instance.FindInactiveObject(img, "TimeLineImage_Canvas", false);
+            if (canvas != null)
+                Destroy(canvas.GetComponent<RawImage>().material);
             Destroy(img);
         }
         _previewImages.Clear();
@@ -225,6 +230,11 @@ public class VideoTimeLine : MonoBehaviour
         }
         _sliderBackgroundImages.Clear();
 
+        foreach (var texture in _renderTextures)
+        {
+            texture.Release();
+            Destroy(texture);
+        }
         _renderTextures.Clear();
         _previewImagesProgressFill.Clear();
 
