@@ -127,6 +127,14 @@ public class WelcomePlayerSceneManager : MonoBehaviour {
         Singleton<ExperienceManager>.Instance.ActivateLivePresentationListening();
     }
 
+    void OnDestroy()
+    {
+        if (Singleton<ExperienceManager>.IsInstanceAlive())
+        {
+            Singleton<ExperienceManager>.Instance.OnUpdated.RemoveListener(BuildUserExperiencesControls);
+        }
+    }
+
     private void BuildUserExperiencesControls()
     {
         // remove all vrx controls
