@@ -387,7 +387,7 @@ public class WorldSceneManager : MonoBehaviour
                     }
                     OrderRoomNextTo(roomID, firstRoom);
                 }
-                else if (roomProps.NextRoomID != firstRoom)
+                else if (!nextNeighbour && roomProps.NextRoomID != firstRoom)
                 {
                     if (FirstVisibleRoomId == roomID)
                     {
