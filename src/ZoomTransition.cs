@@ -37,6 +37,7 @@ public class ZoomTransition : TransitionBase
     public float RotValue;
     private bool _rotate = false;
     private Vector3 _rotValues = Vector3.zero;
+    private readonly List<RenderTexture> _screenshotTextures = new List<RenderTexture>();
 
     public ZoomTransition()
         : base()
@@ -97,6 +98,11 @@ public class ZoomTransition : TransitionBase
         if (Camera && CrossCube && CameraGameobject)
         {
             CrossCube.transform.rotation = Quaternion.identity;
+            foreach (RenderTexture rt in _screenshotTextures)
+            {
+                UnityEngine.Object.Destroy(rt);
+            }
+            _screenshotTextures.Clear();
             _height = 4096;
             _width = 4096;
 
@@ -117,6 +123,7 @@ public class ZoomTransition : TransitionBase
             RenderTexture renderTextureRight = new RenderTexture(_width, _height, 24, RenderTextureFormat.ARGBHalf);
 
             Camera.targetTexture = renderTextureRight;
+            UnityEngine.Object.Destroy(renderTextureCube);
             Camera.Render();
 
             Camera.transform.eulerAngles = new Vector3(0, 90, 0);
@@ -147,6 +154,7 @@ public class ZoomTransition : TransitionBase
             RenderTexture renderTextureBottom = new RenderTexture(_width, _height, 24, RenderTextureFormat.ARGBHalf);
 
             Camera.targetTexture = renderTextureBottom;
+            _screenshotTextures.AddRange(new[] { renderTextureRight, renderTextureFront, renderTextureLeft, renderTextureBack, renderTextureTop, renderTextureBottom });
             Camera.Render();
 
             Singleton<GUIHelper>.Instance.GetChildFromGameObject(CrossCube, Left).GetComponentInChildren<Renderer>().material.mainTexture = renderTextureBack;
