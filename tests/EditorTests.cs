@@ -95,6 +95,30 @@ public class EditorTests
     }
 
     [Fact]
+    public void RoomDroppedRightAfterTheRoomItFollowsKeepsTheOrder()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = StartProject(root);
+        Guid hall = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
+        Guid garden = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Garden.jpg"));
+        Load("WorldEdit");
+        WaitForCubemapping();
+        Assert.Equal(garden, ((IRoomProps)experience.GetEnrichment(hall)).NextRoomID);
+
+        // The garden is dragged back, a little after the hall's place, and let go.
+        Vector3 hallPlace = ControllerManager.Instance.GetItem(hall.ToString()).transform.position;
+        RoomControl gardenControl = (RoomControl)ControllerManager.Instance.GetItem(garden.ToString());
+        gardenControl.transform.position = hallPlace + (gardenControl.transform.position - hallPlace) * 0.3f;
+        gardenControl.GetComponent<InputItem>().Invoke_Drag(false, gardenControl.GetComponent<InputItem>());
+        TestEnv.Step(2);
+
+        Assert.Equal(hall, experience.GetFirstRoomID());
+        Assert.Equal(garden, ((IRoomProps)experience.GetEnrichment(hall)).NextRoomID);
+        Assert.Equal(hall, ((IRoomProps)experience.GetEnrichment(garden)).PreviousRoomID);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void EditingARoomsNameRenamesTheRoomAndTheConnectorsCarryingItsOldName()
     {
         string root = TestEnv.Fresh();
@@ -170,6 +194,28 @@ public class EditorTests
     }
 
     [Fact]
+    public void NewProjectSaveBrowserRefusesTheNameOfAnExistingProject()
+    {
+        string root = TestEnv.Fresh();
+        StartProject(root);
+        // The project Tour.vrx lies in the folder the browser opened last for projects.
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
+
+        ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
+        TestEnv.Step(2);
+        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        InputField name = browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>();
+        InputItem submit = browser.transform.Find("FileBrowser_Buttons/Button_Submit").GetComponent<InputItem>();
+        name.text = "Tour 2";
+        TestEnv.Step(1);
+        Assert.True(submit.Interactable);
+        name.text = "Tour";
+        TestEnv.Step(1);
+        Assert.False(submit.Interactable);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void PhotoWizardLaysThePicturesAndTheVideoOverTheStylesSlotsAndOpensTheStory()
     {
         string root = TestEnv.Fresh();
@@ -213,13 +259,17 @@ public class EditorTests
         Assert.Equal(eFinalRoomAction.ActionLoop, room.FinalRoomAction);
         List<IEnrichmentProps> slots = VRSLoader.LoadVRS(Path.Combine(Application.streamingAssetsPath, "vrs", "Garden.vrs")).GetPossibleEnrichments(MediaType.Picture);
         List<double> offsets = new List<double>();
+        HashSet<Vector3> usedSlots = new HashSet<Vector3>();
         foreach (Guid container in experience.EnumerateEnrichments(roomId, MediaType.EnrichmentContainer))
         {
             Assert.Contains(slots, slot => slot.Position == experience.GetEnrichment(container).Position);
+            usedSlots.Add(experience.GetEnrichment(container).Position);
             foreach (Guid item in experience.EnumerateEnrichments(container))
                 offsets.Add(experience.GetEnrichment(item).ArrangerStartOffset);
         }
         Assert.Equal(new List<double> { 0, 5, 10 }, offsets);
+        // Three items over the style's three slots: one each.
+        Assert.Equal(3, usedSlots.Count);
         // Two pictures of 5 s, then the video of 2 s.
         Assert.Equal(12, ((IEnrichmentProps)room).EndMarkerPosition, 1);
         Assert.Empty(Engine.Exceptions);

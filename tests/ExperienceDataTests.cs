@@ -196,6 +196,24 @@ public class ExperienceDataTests
     }
 
     [Fact]
+    public void ClearedExperienceWithoutItsBackgroundAudioIsSavedAndLoads()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = Singleton<Experience>.Instance;
+        experience.Clear();
+        experience.CreateNewRoom(Guid.Empty);
+        experience.CreateNewBackgroundAudio(Guid.Empty);
+        experience.Clear();
+        Assert.Equal(Guid.Empty, experience.GetBackgroundAudioID());
+        Guid room = experience.CreateNewRoom(Guid.Empty);
+        Assert.True(Save(experience, root, "tour.vrx"));
+
+        Assert.True(Load(Path.Combine(root, "tour.vrx")));
+        Assert.Equal(new List<Guid> { room }, experience.GetRoomIDs());
+        Assert.Equal(Guid.Empty, experience.GetBackgroundAudioID());
+    }
+
+    [Fact]
     public void SavedAndLoadedVrxLeadTheRecentListAndAFailedSaveIsReported()
     {
         string root = TestEnv.Fresh();
