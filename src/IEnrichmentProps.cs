@@ -1,184 +1,58 @@
 using UnityEngine;
 
 /// <summary>
-/// File references for the six faces of a cube map. An empty string means unset, and the sources
-/// only use a set when all six are filled.
+/// Joins player flags and media type with the placement, timing, language filters and click
+/// behaviour of one enrichment.
 /// </summary>
-public class CubemapFaces {
-	public string Front = string.Empty;
-	public string Left = string.Empty;
-	public string Right = string.Empty;
-	public string Top = string.Empty;
-	public string Back = string.Empty;
-	public string Bottom = string.Empty;
-}
-
-/// <summary>
-/// Base class holding the properties of an Experience object.
-/// </summary>
-public class EnrichmentPropsImpl : IEnrichmentProps, IMediaPlayerProps, IMediaType
+public interface IEnrichmentProps : IMediaPlayerProps, IMediaType
 {
-    // Properties
+    Vector3 Position { get; set; }
 
-    #region Basic Properties
+    Quaternion Orientation { get; set; }
 
-    public string Name { get; set; }
-    public Vector3 Position { get; set; }
-    public Quaternion Orientation { get; set; }
-    public Vector3 Scale { get; set; }
+    Vector3 Scale { get; set; }
 
-    // Clip related property
-    public double StartMarkerPosition
-    {
-        get { return Clip.StartMarkerPosition; }
-        set { Clip.SetStartMarkerPosition( value ); }
+    double StartMarkerPosition { get; set; }
 
-    }
-    public double EndMarkerPosition
-    {
-        get { return Clip.EndMarkerPosition; }
-        set { Clip.SetEndMarkerPosition( value ); }
+    double EndMarkerPosition { get; set; }
 
-    }
-    public double ArrangerStartOffset { get; set; }
+    double ArrangerStartOffset { get; set; }
 
-    public float Width { get; set; }
-    public float Height { get; set; }
+    float Width { get; set; }
 
-    Clip        _clip = new Clip( 0, 0 );
-    VisibilityMode _visibilityMode = VisibilityMode.Visible;
-    /// <summary>
-    /// By default the sorting order is -1 and one sorting layer is required.
-    /// </summary>
-    int         _sortingOrder = -1;
-    int         _requiredSortingOrderLayers = 1;
+    float Height { get; set; }
 
-    public VisibilityMode VisibilityMode
-    {
-        get { return _visibilityMode; }
-        set { _visibilityMode = value; }
-    }
+    VisibilityMode VisibilityMode { get; set; }
 
-    public bool IsBackgroundMedia { get; set; }
+    bool IsBackgroundMedia { get; set; }
 
+    double PopupDelay { get; set; }
+
+    double Duration { get; }
+
+    double SourceDuration { get; }
+
+    string Name { get; set; }
+
+    Clip Clip { get; set; }
+
+    string ExcludeLanguage { get; set; }
+
+    string IncludeLanguage { get; set; }
+
+    int SortingOrder { get; set; }
+
+    ClickAction ClickAction { get; set; }
+
+    string ClickActionURL { get; set; }
 
     /// <summary>
-    /// Specifies the time in seconds to delay before revealing an enrichment on the next Start into the Trigger State.
+    /// Lets a caller test a marker position before assigning StartMarkerPosition or
+    /// EndMarkerPosition.
     /// </summary>
-	public double PopupDelay { get; set; }
+    bool IsStartMarkerPlacementValid(double MarkerPosition);
 
-	#endregion
+    bool IsEndMarkerPlacementValid(double MarkerPosition);
 
-    #region MathStuff
-   
-    public double Duration { get { return Clip.GetDuration(); } }
-    public double SourceDuration { 
-        get {
-            return Clip.SourceDuration;
-        }
-
-        // The setter stores nothing; the value always comes from Clip.
-        internal set {
-
-        }
-    }
-
-    /// <summary>
-    /// The marker positions, Duration and SourceDuration all read from this Clip, so assigning a
-    /// new one replaces all of them.
-    /// </summary>
-    public Clip Clip { 
-		get {
-            return _clip;
-		} 
-		set	{
-            _clip = value;
-		}
-	}
-
-    #endregion
-
-    #region Editor Methods
-
-
-    public virtual bool IsStartMarkerPlacementValid( double MarkerPosition )
-    {
-        return Clip.IsStartMarkerPlacementValid( MarkerPosition );
-    }
-
-    public virtual bool IsEndMarkerPlacementValid( double MarkerPosition )
-    {
-        return Clip.IsEndMarkerPlacementValid( MarkerPosition );
-    }
-
-    #endregion
-
-    #region Serialization
-
-    /// <summary>
-    /// The base returns null; subclasses that need XML output override this.
-    /// </summary>
-    public virtual string SerializeToXml()
-    {
-        return null;
-    }
-
-    #endregion
-
-    #region Media Player Properties
-
-    public bool IsAutoplay
-    {
-        get;
-        set;
-    }
-    public bool IsLoop
-    {
-        get;
-        set;
-    }
-
-    public bool ShowPlayerControls
-    {
-        get;
-        set;
-    }
-    #endregion
-
-    #region IMediaType Properties
-
-    public MediaType Type
-    {
-        get;
-        set;
-    }
-
-    #endregion
-
-    #region Language Specific Properties
-    public string ExcludeLanguage { get; set; }
-    public string IncludeLanguage { get; set; }
-    #endregion
-
-
-    public int SortingOrder
-    {
-        get { return _sortingOrder; }
-        set { _sortingOrder = value; }
-    }
-
-    public int RequiredSortingOrderLayers
-    {
-        get { return _requiredSortingOrderLayers; }
-        set { _requiredSortingOrderLayers = value; }
-    }
-
-
-    /// <summary>
-    /// Specifies the action to take when the object is clicked.
-    /// </summary>
-    public ClickAction ClickAction { get; set; }
-
-    // Specifies the URL used by the click action
-    public string ClickActionURL { get; set; }
+    string SerializeToXml();
 }
