@@ -127,22 +127,22 @@ public class OrientationMarkerEnrichment : EnrichmentPropsImpl, IOrientationMark
         // worldspace data
         writer.WriteElementString("media_type", ((int)Type).ToString());
         writer.WriteStartElement("position");
-        writer.WriteAttributeString("x", ((Vector3)Position).x.ToString());
-        writer.WriteAttributeString("y", ((Vector3)Position).y.ToString());
-        writer.WriteAttributeString("z", ((Vector3)Position).z.ToString());
+        writer.WriteAttributeString("x", Position.x.ToString());
+        writer.WriteAttributeString("y", Position.y.ToString());
+        writer.WriteAttributeString("z", Position.z.ToString());
         writer.WriteEndElement();
 
         writer.WriteStartElement("orientation");
-        writer.WriteAttributeString("x", ((Quaternion)Orientation).x.ToString());
-        writer.WriteAttributeString("y", ((Quaternion)Orientation).y.ToString());
-        writer.WriteAttributeString("z", ((Quaternion)Orientation).z.ToString());
-        writer.WriteAttributeString("w", ((Quaternion)Orientation).w.ToString());
+        writer.WriteAttributeString("x", Orientation.x.ToString());
+        writer.WriteAttributeString("y", Orientation.y.ToString());
+        writer.WriteAttributeString("z", Orientation.z.ToString());
+        writer.WriteAttributeString("w", Orientation.w.ToString());
         writer.WriteEndElement();
 
         writer.WriteStartElement("scale");
-        writer.WriteAttributeString("x", ((Vector3)Scale).x.ToString());
-        writer.WriteAttributeString("y", ((Vector3)Scale).y.ToString());
-        writer.WriteAttributeString("z", ((Vector3)Scale).z.ToString());
+        writer.WriteAttributeString("x", Scale.x.ToString());
+        writer.WriteAttributeString("y", Scale.y.ToString());
+        writer.WriteAttributeString("z", Scale.z.ToString());
         writer.WriteEndElement();
 
         // worldspace data
