@@ -65,34 +65,34 @@ public class QuickNavigationItem
 
 	private bool InitGameobject()
 	{
-		if ((UnityEngine.Object)_gameObject == (UnityEngine.Object)null)
+		if (_gameObject == null)
 		{
 			UnityEngine.GameObject template = Singleton<Experience>.Instance.GetTemplate("RoomConnector");
-			if ((UnityEngine.Object)template != (UnityEngine.Object)null)
+			if (template != null)
 			{
 				_gameObject = UnityEngine.Object.Instantiate(template, _parent.transform);
-				if ((UnityEngine.Object)_gameObject != (UnityEngine.Object)null)
+				if (_gameObject != null)
 				{
 					_gameObject.transform.rotation = Quaternion.identity;
 					// The flat z scale keeps the canvas-sized template thin in world space. The
 					// same scale is used for every item.
 					_gameObject.transform.localScale = new Vector3(0.01f, 0.01f, 0.001f);
 					UnityEngine.GameObject nameObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_gameObject, "RoomConnectorName");
-					if ((UnityEngine.Object)nameObject != (UnityEngine.Object)null)
+					if (nameObject != null)
 					{
 						_text = nameObject.GetComponent<Text>();
 						_text.color = _initColor;
 					}
 					UnityEngine.GameObject previewObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_gameObject, "RoomPreview");
-					if ((UnityEngine.Object)previewObject != (UnityEngine.Object)null)
+					if (previewObject != null)
 					{
 						_previewMaterial = Singleton<GUIHelper>.Instance.GetMaterialFromGameObject(previewObject);
 					}
 					UnityEngine.GameObject backgroundObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_gameObject, "BackgroundImage");
-					if ((UnityEngine.Object)backgroundObject != (UnityEngine.Object)null)
+					if (backgroundObject != null)
 					{
 						_inputItem = backgroundObject.GetComponent<InputItem>();
-						if ((UnityEngine.Object)_inputItem != (UnityEngine.Object)null)
+						if (_inputItem != null)
 						{
 							// Listeners are attached only on the first creation. Repeat Init calls
 							// skip this block, so handlers are never added twice.
@@ -106,7 +106,7 @@ public class QuickNavigationItem
 						}
 						// The collider is widened to 255 along x while its y and z are kept. This
 						// makes the whole row clickable, not just the visible background.
-						if ((UnityEngine.Object)GetCollider() != (UnityEngine.Object)null)
+						if (GetCollider() != null)
 						{
 							((BoxCollider)GetCollider()).size = new Vector3(255f, ((BoxCollider)GetCollider()).size.y, ((BoxCollider)GetCollider()).size.z);
 						}
@@ -116,19 +116,19 @@ public class QuickNavigationItem
 		}
 		// The layer is only raised when a room is bound. An unbound item keeps the template's
 		// sorting layer.
-		if ((UnityEngine.Object)_gameObject != (UnityEngine.Object)null && _roomId != Guid.Empty)
+		if (_gameObject != null && _roomId != Guid.Empty)
 		{
-			if ((UnityEngine.Object)_gameObject.GetComponent<Canvas>() != (UnityEngine.Object)null)
+			if (_gameObject.GetComponent<Canvas>() != null)
 			{
 				_gameObject.GetComponent<Canvas>().sortingLayerName = "InFrontOfUI";
 			}
 			UnityEngine.GameObject roomPreview = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_gameObject, "RoomPreview");
-			if ((UnityEngine.Object)roomPreview != (UnityEngine.Object)null && (UnityEngine.Object)roomPreview.GetComponent<MeshRenderer>() != (UnityEngine.Object)null)
+			if (roomPreview != null && roomPreview.GetComponent<MeshRenderer>() != null)
 			{
 				roomPreview.GetComponent<MeshRenderer>().sortingLayerName = "InFrontOfUI";
 			}
 		}
-		return (UnityEngine.Object)_gameObject != (UnityEngine.Object)null;
+		return _gameObject != null;
 	}
 
 	private void InitContent()
@@ -138,7 +138,7 @@ public class QuickNavigationItem
 		IRoomProps roomProps = Singleton<Experience>.Instance.GetEnrichment(_roomId) as IRoomProps;
 		if (roomProps != null)
 		{
-			if ((UnityEngine.Object)_text != (UnityEngine.Object)null)
+			if (_text != null)
 			{
 				_text.text = (roomProps as IEnrichmentProps).Name;
 			}
@@ -174,7 +174,7 @@ public class QuickNavigationItem
 	private void OnEnterRoomConnector()
 	{
 		RawImage rawImage = _gameObject.GetComponent<RawImage>();
-		if ((UnityEngine.Object)rawImage != (UnityEngine.Object)null && (UnityEngine.Object)_text != (UnityEngine.Object)null)
+		if (rawImage != null && _text != null)
 		{
 			// Takes the current background colour as the new default before switching the text to
 			// the hover colour. Leaving the item then restores that colour.
@@ -185,7 +185,7 @@ public class QuickNavigationItem
 
 	private void OnLeaveRoomConnector()
 	{
-		if ((UnityEngine.Object)_text != (UnityEngine.Object)null)
+		if (_text != null)
 		{
 			_text.color = _initColor;
 		}
@@ -194,7 +194,7 @@ public class QuickNavigationItem
 
 	private void OnDownRoomConnector()
 	{
-		if ((UnityEngine.Object)_text != (UnityEngine.Object)null)
+		if (_text != null)
 		{
 			_text.color = Colors.PressedBGColor;
 		}
@@ -203,7 +203,7 @@ public class QuickNavigationItem
 	public Collider GetCollider()
 	{
 		UnityEngine.GameObject backgroundObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_gameObject, "BackgroundImage");
-		if ((UnityEngine.Object)backgroundObject != (UnityEngine.Object)null)
+		if (backgroundObject != null)
 		{
 			return backgroundObject.GetComponent<Collider>();
 		}
@@ -216,7 +216,7 @@ public class QuickNavigationItem
 	/// </summary>
 	public void Update()
 	{
-		if (_needToUpdatePreview && (UnityEngine.Object)_previewMaterial != (UnityEngine.Object)null)
+		if (_needToUpdatePreview && _previewMaterial != null)
 		{
 			IRoomProps roomProps = Singleton<Experience>.Instance.GetEnrichment(_roomId) as IRoomProps;
 			if (roomProps != null)
