@@ -99,7 +99,7 @@ public class QuickNavigationItem
 							_inputItem.OnEnter.AddListener(OnEnterRoomConnector);
 							_inputItem.OnLeave.AddListener(OnLeaveRoomConnector);
 							_inputItem.OnDown.AddListener(OnDownRoomConnector);
-							_inputItem.OnClick.AddListener((UnityAction)delegate
+							_inputItem.OnClick.AddListener(delegate
 							{
 								OnClickRoomConnector();
 							});
