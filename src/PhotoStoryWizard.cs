@@ -124,7 +124,7 @@ public class PhotoStoryWizard
             IEnrichmentProps enrich = Singleton<Experience>.Instance.GetEnrichment(roomGuid);
             // The room loops back once the last item has finished, so its end marker is the total
             // length of all placed items.
-            enrich.EndMarkerPosition = (double)currentOffset; 
+            enrich.EndMarkerPosition = currentOffset; 
             ( enrich as IRoomProps ).FinalRoomAction = eFinalRoomAction.ActionLoop;
 
             // Re-init the experience meta data or we end up with thumbnails from the last experience
@@ -218,12 +218,12 @@ public class PhotoStoryWizard
 
             if (AspectRatio > 1.0f)
             {
-                PicScale.z = (float)Math.Min(PicScale.z, PicScale.x / AspectRatio);
+                PicScale.z = Math.Min(PicScale.z, PicScale.x / AspectRatio);
                 PicScale.x = PicScale.z * AspectRatio;
             }
             else
             {
-                PicScale.x = (float)Math.Min(PicScale.x, PicScale.z * AspectRatio);
+                PicScale.x = Math.Min(PicScale.x, PicScale.z * AspectRatio);
                 PicScale.z = PicScale.x / AspectRatio;
             }
 
@@ -269,12 +269,12 @@ public class PhotoStoryWizard
 
             if (AspectRatio > 1.0f)
             {
-                PicScale.z = (float)Math.Min(PicScale.z, PicScale.x / AspectRatio);
+                PicScale.z = Math.Min(PicScale.z, PicScale.x / AspectRatio);
                 PicScale.x = PicScale.z * AspectRatio;
             }
             else
             {
-                PicScale.x = (float)Math.Min(PicScale.x, PicScale.z * AspectRatio);
+                PicScale.x = Math.Min(PicScale.x, PicScale.z * AspectRatio);
                 PicScale.z = PicScale.x / AspectRatio;
             }
 
