@@ -270,8 +270,7 @@ public class PlayMachine {
                 if (IsLoop) {
                     // For looping, the position wraps by the end position, e.g. 35 % 15 = 5; the
                     // result is not offset by the start marker.
-                    double countLoops = position % _endPosition;
-                    standardizedPosition = countLoops;
+                    standardizedPosition = position % _endPosition;
                 } else {
                     standardizedPosition = _enrichmentProperties.EndMarkerPosition;
                 }
