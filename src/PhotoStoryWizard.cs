@@ -184,9 +184,7 @@ public class PhotoStoryWizard
         container.Position = positionTemplate.Position;
         container.Orientation = positionTemplate.Orientation;
 
-        Guid contEnGuid = Singleton<Experience>.Instance.AddEnrichmentToRoom(RoomId, container, System.Guid.Empty );
-
-        return contEnGuid;
+        return Singleton<Experience>.Instance.AddEnrichmentToRoom(RoomId, container, System.Guid.Empty );
     }
 
     private Guid GetRandomContainerGuid( List<Guid> containers)
