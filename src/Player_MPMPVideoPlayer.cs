@@ -27,8 +27,8 @@ public class Player_MPMPVideoPlayer : Player_Enrichment, IVideoPlayer, IEnrichme
 	private bool _isPlaybackCompleted;
 
 	private bool _isStabilizing;
-	private string _stabilizingText = string.Empty;
-	private string _stabilizingText1 = string.Empty;
+	private string _scanningText = string.Empty;
+	private string _exportingText = string.Empty;
 	private float _stabilizingProgress;
 	private float _stabilizationCalculationValue = -1;
 
@@ -205,11 +205,11 @@ public class Player_MPMPVideoPlayer : Player_Enrichment, IVideoPlayer, IEnrichme
 			_isStabilizing = _stabilizer.StabilizationRunning;
 			if (_stabilizer.IsScanning)
 			{
-				Singleton<InputManager>.Instance.ActivateWaitState(_isStabilizing, string.Format(_stabilizingText, _stabilizingProgress.ToString("0.0")), false);
+				Singleton<InputManager>.Instance.ActivateWaitState(_isStabilizing, string.Format(_scanningText, _stabilizingProgress.ToString("0.0")), false);
 			}
 			else if (_stabilizer.IsExporting)
 			{
-				Singleton<InputManager>.Instance.ActivateWaitState(_isStabilizing, string.Format(_stabilizingText1, _stabilizingProgress.ToString("0.0")), false);
+				Singleton<InputManager>.Instance.ActivateWaitState(_isStabilizing, string.Format(_exportingText, _stabilizingProgress.ToString("0.0")), false);
 			}
 			else
 			{
@@ -307,8 +307,8 @@ public class Player_MPMPVideoPlayer : Player_Enrichment, IVideoPlayer, IEnrichme
 	public void StartStabilizationScan()
 	{
 		_stabilizingProgress = 0;
-		_stabilizingText = Singleton<LocalizationManager>.Instance.GetString("TT_RoomEdit_CT_FX_Stabilization_PROGRESS", string.Empty);
-		_stabilizingText1 = Singleton<LocalizationManager>.Instance.GetString("TT_RoomEdit_CT_FX_Stabilization1_PROGRESS", string.Empty);
+		_scanningText = Singleton<LocalizationManager>.Instance.GetString("TT_RoomEdit_CT_FX_Stabilization_PROGRESS", string.Empty);
+		_exportingText = Singleton<LocalizationManager>.Instance.GetString("TT_RoomEdit_CT_FX_Stabilization1_PROGRESS", string.Empty);
 		if (_stabilizer != null && !_stabilizer.StabilizationRunning)
 		{
 			_stabilizer.StereoskopicStabilizationMode = MPMPEnrichmentProps.CameraMode;
