@@ -167,15 +167,15 @@ public abstract class OffscreenMarker : MonoBehaviour, IOffscreenMarker
     private void MoveOffscreenMarker(Vector3 viewPos)
     {
         //UI positions
-        float heightMarginSides = 0.15f;
-        float heightMarginVertical = 0.2f;
+        float sideMargin = 0.15f;
+        float verticalMargin = 0.2f;
         
         // On the desktop the margins are zero, so markers go right to the viewport edge. In other
         // modes they are inset by 15% at the sides and 20% at the top and bottom.
         if (InputManager.Instance.GetInputMode() == InputManager.InputMode.MouseMode)
         {
-            heightMarginSides = 0f;
-            heightMarginVertical = 0f;
+            sideMargin = 0f;
+            verticalMargin = 0f;
         }
 
         // An object that is horizontally within the view but above or below it is pinned to the
@@ -186,17 +186,17 @@ public abstract class OffscreenMarker : MonoBehaviour, IOffscreenMarker
 
             if (viewPos.y < 0.0f)
             {
-                viewPos.y = heightMarginVertical;
+                viewPos.y = verticalMargin;
             }
             else
             {
-                viewPos.y = 1.0f - heightMarginVertical;
+                viewPos.y = 1.0f - verticalMargin;
             }
         }
         else if ((viewPos.x > 1.0f && viewPos.z > 0.0f) || (viewPos.x < 0.0f && viewPos.z < 0.0f))
         {
             viewPos.y = 0.5f;
-            viewPos.x = 1.0f - heightMarginSides;
+            viewPos.x = 1.0f - sideMargin;
 
             // A z at or below the near clip plane is made positive so ViewportToWorldPoint
             // projects in front of the camera.
@@ -208,7 +208,7 @@ public abstract class OffscreenMarker : MonoBehaviour, IOffscreenMarker
         else
         {
             viewPos.y = 0.5f;
-            viewPos.x = 0.0f + heightMarginSides;
+            viewPos.x = 0.0f + sideMargin;
 
             if (viewPos.z <= Camera.main.nearClipPlane)
             {
