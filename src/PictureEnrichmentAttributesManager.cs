@@ -40,14 +40,14 @@ public class PictureEnrichmentAttributesManager : EnrichmentAttributesManager
     /// </summary>
     private void InitComponents()
     {
-        GameObject picturePlaneRenderer = Singleton<GUIHelper>.Instance.FindInactiveObject(gameObject, "ImagePlane", false);
-        if (picturePlaneRenderer)
+        GameObject picturePlane = Singleton<GUIHelper>.Instance.FindInactiveObject(gameObject, "ImagePlane", false);
+        if (picturePlane)
         {
-            _picturePlaneRenderer = picturePlaneRenderer.GetComponent<Renderer>();
+            _picturePlaneRenderer = picturePlane.GetComponent<Renderer>();
             // Must be read before the container scale is set to _resetScale, while the prefab
             // scale is still in place.
             _origScale = gameObject.transform.localScale;
-            Material picturePlaneMaterial = Singleton<GUIHelper>.Instance.GetMaterialFromGameObject(picturePlaneRenderer);
+            Material picturePlaneMaterial = Singleton<GUIHelper>.Instance.GetMaterialFromGameObject(picturePlane);
             // set transparency value of the image plane
             if (PictureEnrichment != null && picturePlaneMaterial != null)
             {
@@ -56,7 +56,7 @@ public class PictureEnrichmentAttributesManager : EnrichmentAttributesManager
                 temp.a = PictureEnrichment.Transparency;
                 picturePlaneMaterial.SetColor("_Color", temp);
             }
-            SetCanvas(picturePlaneRenderer);
+            SetCanvas(picturePlane);
         }
 
         ContainerEnrichment containerEnrichment = _containerViewModel != null ? Singleton<Experience>.Instance.GetEnrichment(_containerViewModel.ContainerID) as ContainerEnrichment : null;
