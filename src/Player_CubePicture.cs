@@ -181,8 +181,8 @@ public class Player_CubePicture : Player_Picture {
 	/// picked by order of calls, not by which object is passed.
 	/// </summary>
 	private Material GetMaterialFromGameObjectFace(GameObject faceGameObject, CubeMapper.eFace face) {
-		GameObject gameObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(faceGameObject, face.ToString());
-		Material material = Singleton<GUIHelper>.Instance.GetMaterialFromGameObject(gameObject);
+		GameObject faceChild = Singleton<GUIHelper>.Instance.GetChildFromGameObject(faceGameObject, face.ToString());
+		Material material = Singleton<GUIHelper>.Instance.GetMaterialFromGameObject(faceChild);
 		if (material == null) {
 			return null;
 		}
