@@ -182,12 +182,12 @@ public class Player_Enrichment : MonoBehaviour, IEnrichmentPlayer, IPlayMachine,
 	public bool SetEnrichmentParent() {
 		bool ok = false;
 		if (_container == null) {
-			GameObject gameObject1 = Singleton<GUIHelper>.Instance.GetParentFromGameObject(gameObject);
-			if (GetVRXContainer(gameObject1)) {
+			GameObject parentObject = Singleton<GUIHelper>.Instance.GetParentFromGameObject(gameObject);
+			if (GetVRXContainer(parentObject)) {
 				ok = true;
 			} else {
-				GameObject gameObject2 = Singleton<GUIHelper>.Instance.GetParentFromGameObject(gameObject1);
-				if (GetVRXContainer(gameObject2)) {
+				GameObject grandparentObject = Singleton<GUIHelper>.Instance.GetParentFromGameObject(parentObject);
+				if (GetVRXContainer(grandparentObject)) {
 					ok = true;
 				}
 			}
