@@ -675,16 +675,16 @@ public abstract class PlayerManager : IPlayerManager {
 		Singleton<GUIHelper>.Instance.ShowGameObject (gameObject);
 	}
 
-	private void ActivateSideBySideOrTopBottomMode (GameObject gameObject1, GameObject gameObject2, monoflow.VRVideoMode mode1, monoflow.VRVideoMode mode2) {
-		ShowViewGameObject (gameObject1);
+	private void ActivateSideBySideOrTopBottomMode (GameObject leftOrTopView, GameObject rightOrBottomView, monoflow.VRVideoMode leftOrTopMode, monoflow.VRVideoMode rightOrBottomMode) {
+		ShowViewGameObject (leftOrTopView);
 
 		// The left view or top half always goes to the first object; the second is shown only when
 		// a second display is in use.
-		Singleton<GUIHelper>.Instance.SwitchMpmpVrSetup (gameObject1, mode1);
+		Singleton<GUIHelper>.Instance.SwitchMpmpVrSetup (leftOrTopView, leftOrTopMode);
 
 		if (Singleton<InputManager>.Instance.GetInputMode() != InputManager.InputMode.CandangModeMagicLeap && Singleton<InputManager>.Instance.GetInputMode() != InputManager.InputMode.MobileTouchMode) {
-			Singleton<GUIHelper>.Instance.ShowGameObject (gameObject2);
-			Singleton<GUIHelper>.Instance.SwitchMpmpVrSetup (gameObject2, mode2);
+			Singleton<GUIHelper>.Instance.ShowGameObject (rightOrBottomView);
+			Singleton<GUIHelper>.Instance.SwitchMpmpVrSetup (rightOrBottomView, rightOrBottomMode);
 		}
 		else if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.CandangModeMagicLeap || Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.MobileTouchMode) {
 			// Without a second output, the left camera's viewport is reset so one eye fills the
