@@ -128,10 +128,10 @@ public class LevelManager : Singleton<LevelManager>
         Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
-    private void SceneManager_sceneLoaded(Scene arg0, LoadSceneMode arg1)
+    private void SceneManager_sceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // Shift the current scene to previous before storing the newly loaded one.
         _PreviousScene = _CurrentScene;
-        _CurrentScene = arg0.name;
+        _CurrentScene = scene.name;
     }
 }
