@@ -43,8 +43,8 @@ public class LanguageStringsDeserializer : IXmlSerializable
 	{
 		// Stops after two language elements have been read, so later elements are never consumed
 		// from the reader.
-		int num = 0;
-		while (num < 2 && reader.Read())
+		int languagesRead = 0;
+		while (languagesRead < 2 && reader.Read())
 		{
 			// Skips end tags, text and self-closing elements without attributes, which have no
 			// value to read.
@@ -58,12 +58,12 @@ public class LanguageStringsDeserializer : IXmlSerializable
 				// Moves onto the text node so that Value holds the element's content.
 				reader.Read();
 				IncludeLanguage = reader.Value;
-				num++;
+				languagesRead++;
 				break;
 			case "excludeLanguage":
 				reader.Read();
 				ExcludeLanguage = reader.Value;
-				num++;
+				languagesRead++;
 				break;
 			}
 		}
@@ -80,14 +80,14 @@ public class LanguageStringsDeserializer : IXmlSerializable
 	/// </summary>
 	public bool IsOKForSystemLanguage()
 	{
-		string text = LocalizationManager.GetSystemLanguageAsISO();
-		text = text.ToLower();
+		string systemLanguage = LocalizationManager.GetSystemLanguageAsISO();
+		systemLanguage = systemLanguage.ToLower();
 		// This is a substring check, so the include value "en,de" accepts "en" and also "de".
-		if (!string.IsNullOrEmpty(IncludeLanguage) && !IncludeLanguage.Contains(text))
+		if (!string.IsNullOrEmpty(IncludeLanguage) && !IncludeLanguage.Contains(systemLanguage))
 		{
 			return false;
 		}
-		if (!string.IsNullOrEmpty(ExcludeLanguage) && ExcludeLanguage.Contains(text))
+		if (!string.IsNullOrEmpty(ExcludeLanguage) && ExcludeLanguage.Contains(systemLanguage))
 		{
 			return false;
 		}
