@@ -1617,11 +1617,11 @@ public class InputManager : Singleton<InputManager>
                 {
                     // On touch devices in look mode a tap clicks the tapped item directly, in
                     // addition to the gaze-based selection that follows.
-                    Ray oneR = Camera.main.ScreenPointToRay(t.position);
-                    RaycastHit oneHit = new RaycastHit();
-                    if (Physics.Raycast(oneR, out oneHit, _RayLength))
+                    Ray tapRay = Camera.main.ScreenPointToRay(t.position);
+                    RaycastHit tapHit = new RaycastHit();
+                    if (Physics.Raycast(tapRay, out tapHit, _RayLength))
                     {
-                        InputItem item = oneHit.collider.GetComponent<InputItem>();
+                        InputItem item = tapHit.collider.GetComponent<InputItem>();
                         if (item != null)
                         {
                             item.Invoke_ClickExtern();
