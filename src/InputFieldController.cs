@@ -88,10 +88,10 @@ public class InputFieldController : MonoBehaviour
         inputFieldWrapper.gameObject.transform.localScale = new Vector3(1, 1, 1);
         inputFieldWrapper.gameObject.transform.localPosition = Vector3.zero;
 
-        InputFieldController ofc = inputFieldWrapper.AddComponent<InputFieldController>();
-        ofc.Init(initData, buttonParent);
+        InputFieldController controller = inputFieldWrapper.AddComponent<InputFieldController>();
+        controller.Init(initData, buttonParent);
 
-        return ofc;
+        return controller;
     }
 
     /// <summary>
@@ -137,7 +137,7 @@ public class InputFieldController : MonoBehaviour
         }
     }
 
-    private static void CreateInputFieldGameObject(GameObject scrollControl, string name)
+    private static void CreateInputFieldGameObject(GameObject wrapper, string name)
     {
         GameObject template = Singleton<TemplateManager>.Instance.GetTemplate("InputField");
         if (template != null)
@@ -145,7 +145,7 @@ public class InputFieldController : MonoBehaviour
             GameObject go = Instantiate(template);
             if (go != null)
             {
-                go.transform.parent = scrollControl.transform;
+                go.transform.parent = wrapper.transform;
                 go.name = name;
                 go.SetActive(true);
             }
