@@ -39,33 +39,33 @@ public class PhotoWizardFileManager : Singleton<PhotoWizardFileManager>
             HomeFolder = Singleton<FileManager>.Instance.GetHomeFolder(FileManager.FileBrowserFilter.VIDEOANDPICTURES);
         }
         GameObject PhotoWizardFileBrowserPrefab = Singleton<GUIHelper>.Instance.FindInactiveObject(gameObject, "PhotoWizardFileBrowser");
-        GameObject obj = GameObject.Instantiate(PhotoWizardFileBrowserPrefab);
+        GameObject browserObject = GameObject.Instantiate(PhotoWizardFileBrowserPrefab);
 
-        if (obj)
+        if (browserObject)
         {
             if (Parent != null)
             {
                 // Keeps the template's distance from the origin but places the panel in Parent's
                 // direction. LookRotation turns it to face outward along that direction.
-                float newMagnitude = obj.transform.position.magnitude;
-                obj.transform.position = Parent.transform.position.normalized * newMagnitude;
-                obj.transform.rotation = Quaternion.LookRotation(Parent.transform.position);
+                float distance = browserObject.transform.position.magnitude;
+                browserObject.transform.position = Parent.transform.position.normalized * distance;
+                browserObject.transform.rotation = Quaternion.LookRotation(Parent.transform.position);
             }
             else
             {
-                obj.transform.rotation = Quaternion.LookRotation(obj.transform.position);
+                browserObject.transform.rotation = Quaternion.LookRotation(browserObject.transform.position);
             }
-            obj.SetActive(true);
-            PhotoWizardFileBrowser pwfb = obj.GetComponent<PhotoWizardFileBrowser>();
-            if (pwfb)
+            browserObject.SetActive(true);
+            PhotoWizardFileBrowser browser = browserObject.GetComponent<PhotoWizardFileBrowser>();
+            if (browser)
             {
-                pwfb._onCancel.AddListener(OnCancel);
-                pwfb._onSubmit.AddListener(OnSubmit);
+                browser._onCancel.AddListener(OnCancel);
+                browser._onSubmit.AddListener(OnSubmit);
                 // Init is called after SetActive, and it only sets state. The grid is built on the
                 // instance's next Update.
-                pwfb.Init(HomeFolder, Type, preSelectedFiles);
+                browser.Init(HomeFolder, Type, preSelectedFiles);
             }
-            _PhotoWizardFileBrowsers.Add(obj);
+            _PhotoWizardFileBrowsers.Add(browserObject);
         }
     }
 
