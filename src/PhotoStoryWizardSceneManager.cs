@@ -13,14 +13,14 @@ using UnityEngine.SceneManagement;
 public class PhotoStoryWizardSceneManager : MonoBehaviour
 {
     public OnVRXGeneratedEvent OnVRXGenerated = new OnVRXGeneratedEvent();
-    private PhotoStoryWizard _template;
+    private PhotoStoryWizard _wizard;
     private PhotoStoryWizardStep _step;
     private List<string> _preSelectedFiles;
     private VRS _vrsStyle;
     private string _savePath = string.Empty;
 
     public void StartWizard(List<string> files = null) {
-        _template = new PhotoStoryWizard();
+        _wizard = new PhotoStoryWizard();
         _preSelectedFiles = files;
 
         // A single preselected file skips the media browser and goes straight to style selection;
@@ -55,12 +55,12 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
         _step = PhotoStoryWizardStep.CHOOSE_STYLE;
     }
     private void FileBrowser_OnMediaSubmit(List<VRMediaItem> items) {
-        _template = new PhotoStoryWizard();
+        _wizard = new PhotoStoryWizard();
 
         foreach( VRMediaItem item in items )
         {
             if ( item.FileItem != null )
-                _template.AddItem(item.FileItem);
+                _wizard.AddItem(item.FileItem);
         }
 
         _step = PhotoStoryWizardStep.CHOOSE_STYLE;
@@ -112,7 +112,7 @@ public class PhotoStoryWizardSceneManager : MonoBehaviour
             Singleton<ExperienceManager>.Instance.OnSaved.AddListener(OnSaved);
 
             // An empty path here means the style had no picture slots.
-            _savePath = _template.GenerateVRX(_vrsStyle, fileName, items[0].FileItem.FullPath);
+            _savePath = _wizard.GenerateVRX(_vrsStyle, fileName, items[0].FileItem.FullPath);
             if (string.IsNullOrEmpty(_savePath))
             {
                 _step = PhotoStoryWizardStep.CHOOSE_STYLE;
