@@ -84,32 +84,32 @@ public class PhotoStoryWizard
 
             double currentOffset = 0; 
 
-            for (int ImageSlots = 0; ImageSlots < pictureSlots.Count; ++ImageSlots)
+            for (int slotIndex = 0; slotIndex < pictureSlots.Count; ++slotIndex)
             {
-                for (int ImgIdx = index; ImgIdx < Math.Min(index + PicturesPerSlot, _items.Count); ++ImgIdx)
+                for (int itemIndex = index; itemIndex < Math.Min(index + PicturesPerSlot, _items.Count); ++itemIndex)
                 {
                     // Width, Height and Duration are read below, so each file is loaded before it
                     // is placed; the loop polls GetTexture until the file reports itself ready.
-                    _items[ImgIdx].InitIfNecessary();
+                    _items[itemIndex].InitIfNecessary();
 
-                    while (!_items[ImgIdx].IsInitialized())
-                        _items[ImgIdx].GetTexture();
+                    while (!_items[itemIndex].IsInitialized())
+                        _items[itemIndex].GetTexture();
 
                     //Generate enrichments based on position
-                    if (_items[ImgIdx].MediaType == MediaType.Picture)
+                    if (_items[itemIndex].MediaType == MediaType.Picture)
                     {
-                        Guid containerGuid = AddContainerToRoom(roomGuid, pictureSlots[ImageSlots]);
-                        AddPictureToContainer(containerGuid, _items[ImgIdx], pictureSlots[ImageSlots], currentOffset);
+                        Guid containerGuid = AddContainerToRoom(roomGuid, pictureSlots[slotIndex]);
+                        AddPictureToContainer(containerGuid, _items[itemIndex], pictureSlots[slotIndex], currentOffset);
                         // Pictures play one after another, so each starts where the previous item
                         // ended; pictures advance the shared clock by the fixed default duration.
                         currentOffset = currentOffset + _defaultPictureDurationInSeconds;
                     }
-                    else if (_items[ImgIdx].MediaType == MediaType.Video)
+                    else if (_items[itemIndex].MediaType == MediaType.Video)
                     {
-                        Guid containerGuid = AddContainerToRoom(roomGuid, pictureSlots[ImageSlots]);
-                        AddVideoToContainer(containerGuid, _items[ImgIdx], pictureSlots[ImageSlots], currentOffset);
+                        Guid containerGuid = AddContainerToRoom(roomGuid, pictureSlots[slotIndex]);
+                        AddVideoToContainer(containerGuid, _items[itemIndex], pictureSlots[slotIndex], currentOffset);
                         // Videos advance the shared clock by their own length instead.
-                        currentOffset = currentOffset + _items[ImgIdx].Duration.TotalSeconds;
+                        currentOffset = currentOffset + _items[itemIndex].Duration.TotalSeconds;
                     }
                 }
 
