@@ -167,22 +167,22 @@ public class PhotoWizardFileBrowser : MonoBehaviour
         
         // At least one column, so a template wider than the area still yields a grid. The
         // horizontal spacing computed next is only widened when there is more than one column.
-        int horizontalMin = Math.Max(1, availableWidth / itemWidth);
-        if (horizontalMin > 1)
+        int columnCount = Math.Max(1, availableWidth / itemWidth);
+        if (columnCount > 1)
         {
             // Leftover width is spread over the gaps so the last column ends at the right edge.
             // Example: area 1000 and item 300 give 3 columns, 100 spare, and a 350 step.
-            itemWidth = itemWidth + (availableWidth - horizontalMin * itemWidth) / (horizontalMin - 1);
+            itemWidth = itemWidth + (availableWidth - columnCount * itemWidth) / (columnCount - 1);
         }
 
-        int verticalMax = Math.Max(1, availableHeight / itemHeight);
-        _countVisibleVRMediaItems = verticalMax * horizontalMin;
+        int rowCount = Math.Max(1, availableHeight / itemHeight);
+        _countVisibleVRMediaItems = rowCount * columnCount;
         int horizontalCnt = 0;
         int verticalCnt = 0;
 
         for (int i=0; i<_countVisibleVRMediaItems; i++)
         {
-            if (horizontalCnt >= horizontalMin)
+            if (horizontalCnt >= columnCount)
             {
                 horizontalCnt = 0;
                 verticalCnt++;
