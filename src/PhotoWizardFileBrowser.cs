@@ -200,17 +200,17 @@ public class PhotoWizardFileBrowser : MonoBehaviour
             
             _itemButtons.Add(buttonTmp);
 
-            InputItem ii = buttonTmp.GetComponent<InputItem>();
+            InputItem inputItem = buttonTmp.GetComponent<InputItem>();
             VRMediaItemButton mediaButton = buttonTmp.GetComponent<VRMediaItemButton>();
 
 
             // Enter and leave depend only on the button, so they are bound once here. Click
             // depends on the item and is rebound in RefreshButtons.
-            ii.OnLeave.RemoveAllListeners();
-            ii.OnLeave.AddListener(() => OnLeaveItem(mediaButton));
+            inputItem.OnLeave.RemoveAllListeners();
+            inputItem.OnLeave.AddListener(() => OnLeaveItem(mediaButton));
 
-            ii.OnEnter.RemoveAllListeners();
-            ii.OnEnter.AddListener(() => OnEnterItem(mediaButton));
+            inputItem.OnEnter.RemoveAllListeners();
+            inputItem.OnEnter.AddListener(() => OnEnterItem(mediaButton));
 
             horizontalCnt++;
         }
@@ -260,13 +260,13 @@ public class PhotoWizardFileBrowser : MonoBehaviour
                 VRMediaItem item = _currentItems[currentDataItemIndex];
 
                 GameObject buttonTmp = _itemButtons[i];
-                InputItem ii = buttonTmp.GetComponent<InputItem>();
+                InputItem inputItem = buttonTmp.GetComponent<InputItem>();
                 VRMediaItemButton mediaButton = buttonTmp.GetComponent<VRMediaItemButton>();
 
                 // The lambda captures this iteration's item, so each rebind replaces the previous
                 // item's handler.
-                ii.OnClick.RemoveAllListeners();
-                ii.OnClick.AddListener(() => ClickItem(item, ii, mediaButton));
+                inputItem.OnClick.RemoveAllListeners();
+                inputItem.OnClick.AddListener(() => ClickItem(item, inputItem, mediaButton));
 
                 buttonTmp.SetActive(true);
                 mediaButton.SetItem(item);
@@ -443,7 +443,7 @@ public class PhotoWizardFileBrowser : MonoBehaviour
     /// Folders navigate. Files toggle in LOADMEDIA mode, allowing multiple selection. In the other
     /// mode a file replaces the selection, allowing only one.
     /// </summary>
-    private void ClickItem(VRMediaItem item, InputItem ii, VRMediaItemButton mediaButton)
+    private void ClickItem(VRMediaItem item, InputItem inputItem, VRMediaItemButton mediaButton)
     {
         if (item != null)
         {
