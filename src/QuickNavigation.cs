@@ -35,17 +35,17 @@ public class QuickNavigation : MonoBehaviour
     {
         if (gameObject.activeSelf)
         {
-            Collider rayCastHit = Singleton<InputManager>.Instance.GetLastRaycastHit().collider;
+            Collider hitCollider = Singleton<InputManager>.Instance.GetLastRaycastHit().collider;
 
             foreach (QuickNavigationItem item in _quickNavigationItems)
             {
-                if (rayCastHit == item.GetCollider())
+                if (hitCollider == item.GetCollider())
                 {
                     return true;
                 }
             }
 
-            return rayCastHit == _btnLeft.gameObject.GetComponent<Collider>() || rayCastHit == _btnRight.gameObject.GetComponent<Collider>();
+            return hitCollider == _btnLeft.gameObject.GetComponent<Collider>() || hitCollider == _btnRight.gameObject.GetComponent<Collider>();
         }
 
         return false;
