@@ -26,21 +26,21 @@ public class Player_RoomConnector : Player_Enrichment, IRoomConnector {
     {
         // The enrichment's scene object is looked up by its GUID string; if none exists yet,
         // nothing is registered with the sorting manager.
-        var go = GameObject.Find(EnrichmentGuid.ToString());
-        if(go != null)
+        var enrichmentHolder = GameObject.Find(EnrichmentGuid.ToString());
+        if(enrichmentHolder != null)
         {
-            SetContainerRendererSortingOrder(go);
+            SetContainerRendererSortingOrder(enrichmentHolder);
             var playerElement = new SortingManagerElement
             {
                 ElementId = EnrichmentGuid,
                 ParentId = Singleton<EditSceneManager>.Instance.CurrentRoomID,
-                ElementGameObject = go
+                ElementGameObject = enrichmentHolder
             };
             // The room preview child comes from this component's own object, not from the object
             // found by GUID, and gets sub-order 1.
             playerElement.AddSubElement(new SortingManagerSubElement((Singleton<GUIHelper>.Instance.GetChildFromGameObject(gameObject, "RoomPreview")), 1));
 
-            var controllerElement = PrepareControllerSortingManagerElement(go);
+            var controllerElement = PrepareControllerSortingManagerElement(enrichmentHolder);
             // The controller element takes the player's id and room so the sorting manager can
             // pair the two.
             controllerElement.ElementId = playerElement.ElementId;
