@@ -19,19 +19,19 @@ public class Player_Text : Player_Enrichment {
     }
 
     public override void SetRendererSortingOrder() {
-        var go = GameObject.Find(EnrichmentGuid.ToString());
-        if (go != null) {
-            SetContainerRendererSortingOrder(go);
+        var enrichmentHolder = GameObject.Find(EnrichmentGuid.ToString());
+        if (enrichmentHolder != null) {
+            SetContainerRendererSortingOrder(enrichmentHolder);
             
             var playerElement = new SortingManagerElement {
                 ElementId = EnrichmentGuid,
                 ParentId = Singleton<EditSceneManager>.Instance.CurrentRoomID,
-                ElementGameObject = go
+                ElementGameObject = enrichmentHolder
             };
             // The text child gets sub-order 1 inside the enrichment's sorting element.
             playerElement.AddSubElement(new SortingManagerSubElement((Singleton<GUIHelper>.Instance.GetChildFromGameObject(gameObject, "Text")), 1));
 
-            var controllerElement = PrepareControllerSortingManagerElement(go);
+            var controllerElement = PrepareControllerSortingManagerElement(enrichmentHolder);
             // The controller element shares the player's id and room so both sort as one
             // enrichment.
             controllerElement.ElementId = playerElement.ElementId;
