@@ -188,19 +188,19 @@ public class Player_UnityVideoPlayer : Player_Enrichment, IVideoPlayer {
 
     public override void SetRendererSortingOrder()
     {
-        var go = GameObject.Find(EnrichmentGuid.ToString());
-        if (go != null)
+        var enrichmentHolder = GameObject.Find(EnrichmentGuid.ToString());
+        if (enrichmentHolder != null)
         {
-            SetContainerRendererSortingOrder(go);
+            SetContainerRendererSortingOrder(enrichmentHolder);
             var playerElement = new SortingManagerElement
             {
                 ElementId = EnrichmentGuid,
                 ParentId = Singleton<EditSceneManager>.Instance.CurrentRoomID,
-                ElementGameObject = go
+                ElementGameObject = enrichmentHolder
             };
-            playerElement.AddSubElement(new SortingManagerSubElement((Singleton<GUIHelper>.Instance.GetChildFromGameObject(go, "ImagePlane")), 1));
+            playerElement.AddSubElement(new SortingManagerSubElement((Singleton<GUIHelper>.Instance.GetChildFromGameObject(enrichmentHolder, "ImagePlane")), 1));
 
-            var controllerElement = PrepareControllerSortingManagerElement(go);
+            var controllerElement = PrepareControllerSortingManagerElement(enrichmentHolder);
             controllerElement.ElementId = playerElement.ElementId;
             controllerElement.ParentId = playerElement.ParentId;
 
