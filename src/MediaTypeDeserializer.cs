@@ -69,10 +69,10 @@ public class MediaTypeDeserializer : IMediaType, IXmlSerializable
 
 	public void ReadXml(XmlReader reader)
 	{
-		bool flag = false;
-		// The flag is never set, so the loop reads to the end of the reader and consumes
+		bool finished = false;
+		// finished is never set, so the loop reads to the end of the reader and consumes
 		// everything after the root.
-		while (!flag && reader.Read())
+		while (!finished && reader.Read())
 		{
 			if (!reader.IsStartElement() || (reader.IsEmptyElement && reader.AttributeCount <= 0))
 			{
