@@ -64,7 +64,7 @@ public class RoomControl : SphereButton
 	{
 		get
 		{
-			if ((UnityEngine.Object)_connectLine == (UnityEngine.Object)null)
+			if (_connectLine == null)
 			{
 				_connectLine = Singleton<GUIHelper>.Instance.FindInactiveObject(base.gameObject, "ConnectLine", false);
 			}
@@ -223,11 +223,11 @@ public class RoomControl : SphereButton
 	/// </summary>
 	public void SwitchConnectMode(bool Activate, Guid mainRoom, bool isConnected)
 	{
-		if ((UnityEngine.Object)_btnDisconnect != (UnityEngine.Object)null)
+		if (_btnDisconnect != null)
 		{
 			_btnDisconnect.SetActive(false);
 		}
-		if ((UnityEngine.Object)_btnConnect != (UnityEngine.Object)null)
+		if (_btnConnect != null)
 		{
 			_btnConnect.SetActive(false);
 		}
@@ -243,7 +243,7 @@ public class RoomControl : SphereButton
 				_connectedObjects = 0;
 				HoldSubButton("WorldEdit_CT_RoomConnect");
 				IgnoreForLayout = true;
-				if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+				if (ConnectLine != null)
 				{
 					ConnectLine.SetActive(false);
 				}
@@ -254,15 +254,15 @@ public class RoomControl : SphereButton
 				if (isConnected)
 				{
 					_connectedObject = Singleton<ControllerManager>.Instance.GetItem(mainRoom.ToString()).gameObject;
-					if ((UnityEngine.Object)_connectedObject.GetComponent<RoomControl>() != (UnityEngine.Object)null)
+					if (_connectedObject.GetComponent<RoomControl>() != null)
 					{
 						_relativeConnectedPosition = _connectedObject.GetComponent<RoomControl>().GetConnectedPosition();
 					}
-					if ((UnityEngine.Object)_btnDisconnect != (UnityEngine.Object)null)
+					if (_btnDisconnect != null)
 					{
 						_btnDisconnect.SetActive(true);
 					}
-					if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+					if (ConnectLine != null)
 					{
 						ConnectLine.SetActive(true);
 					}
@@ -273,12 +273,12 @@ public class RoomControl : SphereButton
 				else
 				{
 					Singleton<ControllerManager>.Instance.ResetPosition(Id, false);
-					if ((UnityEngine.Object)_btnConnect != (UnityEngine.Object)null)
+					if (_btnConnect != null)
 					{
 						_btnConnect.SetActive(true);
 					}
 					_connectedObject = null;
-					if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+					if (ConnectLine != null)
 					{
 						ConnectLine.SetActive(false);
 					}
@@ -293,7 +293,7 @@ public class RoomControl : SphereButton
 			SetDragable(true);
 			// _connectMode is cleared first, because Reset does nothing while link mode is on.
 			Reset();
-			if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+			if (ConnectLine != null)
 			{
 				ConnectLine.SetActive(false);
 			}
@@ -313,16 +313,16 @@ public class RoomControl : SphereButton
 			_refreshRoom = true;
 			_connectedObject = null;
 			GetComponent<InputItem>().Interactable = true;
-			if ((UnityEngine.Object)_btnConnect != (UnityEngine.Object)null)
+			if (_btnConnect != null)
 			{
 				_btnConnect.SetActive(false);
 			}
-			if ((UnityEngine.Object)_btnDisconnect != (UnityEngine.Object)null)
+			if (_btnDisconnect != null)
 			{
 				_btnDisconnect.SetActive(false);
 			}
 			IgnoreForLayout = false;
-			if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+			if (ConnectLine != null)
 			{
 				ConnectLine.SetActive(false);
 			}
@@ -352,7 +352,7 @@ public class RoomControl : SphereButton
 			InternalOnSubRemoveClick(_roomId);
 		});
 		_btnConnect = Singleton<GUIHelper>.Instance.FindInactiveObject(base.gameObject, "BorderBtnConnect", false);
-		if ((UnityEngine.Object)_btnConnect != (UnityEngine.Object)null)
+		if (_btnConnect != null)
 		{
 			_btnConnect.SetActive(false);
 			_btnConnect.GetComponent<StaticButton>().Init(null);
@@ -362,7 +362,7 @@ public class RoomControl : SphereButton
 			_btnConnect.GetComponent<StaticButton>().OnClick.AddListener(InternalOnBtnConnectClick);
 		}
 		_btnDisconnect = Singleton<GUIHelper>.Instance.FindInactiveObject(base.gameObject, "BorderBtnDisconnect", false);
-		if ((UnityEngine.Object)_btnDisconnect != (UnityEngine.Object)null)
+		if (_btnDisconnect != null)
 		{
 			_btnDisconnect.SetActive(false);
 			_btnDisconnect.GetComponent<StaticButton>().Init(null);
@@ -370,10 +370,10 @@ public class RoomControl : SphereButton
 			_btnDisconnect.GetComponent<StaticButton>().OnClick.AddListener(InternalOnBtnDisconnectClick);
 		}
 		GameObject subDescription = Singleton<GUIHelper>.Instance.FindInactiveObject(base.gameObject, "ButtonSubDescription", false);
-		if ((UnityEngine.Object)subDescription != (UnityEngine.Object)null)
+		if (subDescription != null)
 		{
 			_roomNameField = Singleton<GUIHelper>.Instance.FindInactiveObject(subDescription, "NameEdit", false).GetComponent<InputField>();
-			if ((UnityEngine.Object)_roomNameField != (UnityEngine.Object)null)
+			if (_roomNameField != null)
 			{
 				_roomNameField.text = _enrichment.Name;
 				_roomNameField.onEndEdit.AddListener(delegate
@@ -381,7 +381,7 @@ public class RoomControl : SphereButton
 					UpdateRoomName();
 				});
 				InputItem nameInputItem = _roomNameField.GetComponent<InputItem>();
-				if ((UnityEngine.Object)nameInputItem != (UnityEngine.Object)null)
+				if (nameInputItem != null)
 				{
 					// This and the listeners below are added on every Init and are never removed
 					// here, so repeated Init calls stack them.
@@ -561,13 +561,13 @@ public class RoomControl : SphereButton
 			// Keeps retrying each frame until a preview string has been cached.
 			_refreshRoom = string.IsNullOrEmpty(_roomEnrichment.PreviewTextureString);
 		}
-		if ((UnityEngine.Object)_connectedObject != (UnityEngine.Object)null)
+		if (_connectedObject != null)
 		{
 			// _relativeConnectedPosition is in the main room's local space, so the linked room
 			// follows the main room when it moves or turns.
 			Vector3 newPos = _connectedObject.transform.TransformPoint(_relativeConnectedPosition);
 			SetPosition(newPos, false);
-			if ((UnityEngine.Object)ConnectLine != (UnityEngine.Object)null)
+			if (ConnectLine != null)
 			{
 				// The line is measured from the disconnect button. This assumes _btnDisconnect
 				// exists whenever a room is linked.
