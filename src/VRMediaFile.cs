@@ -165,7 +165,7 @@ public class VRMediaFile
             if (LoadVideoFramesOperation == null)
             {
                 LoadVideoFramesOperation =
-                    new ThreadOperation(LoadVideoFrames, (IntPtr) 0);
+                    new ThreadOperation(LoadVideoFrames, IntPtr.Zero);
             }
 
             if (LoadVideoFramesOperation != null)
@@ -280,7 +280,7 @@ public class VRMediaFile
             if (LoadTextureOperation == null)
             {
                 LoadTextureOperation =
-                    new ThreadOperation(LoadTexture, (IntPtr) 0);
+                    new ThreadOperation(LoadTexture, IntPtr.Zero);
                 LoadTextureOperation.Start();
             }
 
@@ -1208,19 +1208,19 @@ public class VRMediaFile
 
     private void ReadMetadataFromPicture()
     {
-        LoadPreviewOperation = new ThreadOperation(LoadPreviewPicture, (IntPtr) 0);
+        LoadPreviewOperation = new ThreadOperation(LoadPreviewPicture, IntPtr.Zero);
         LoadPreviewOperation.Start();
     }
 
     private void ReadMetadataFromVideo()
     {
-        LoadPreviewOperation = new ThreadOperation(LoadPreviewVideo, (IntPtr) 0);
+        LoadPreviewOperation = new ThreadOperation(LoadPreviewVideo, IntPtr.Zero);
         LoadPreviewOperation.Start();
     }
 
     private void ReadMetadataFromAudio()
     {
-        LoadPreviewOperation = new ThreadOperation(LoadPreviewAudio, (IntPtr) 0);
+        LoadPreviewOperation = new ThreadOperation(LoadPreviewAudio, IntPtr.Zero);
         LoadPreviewOperation.Start();
     }
     private void ReadMetadataFromVRX()
@@ -1241,7 +1241,7 @@ public class VRMediaFile
         _isInitialized = true;
 
         // load preview async
-        LoadPreviewOperation = new ThreadOperation(LoadPreviewVRX, (IntPtr) 0);
+        LoadPreviewOperation = new ThreadOperation(LoadPreviewVRX, IntPtr.Zero);
         LoadPreviewOperation.Start();
     }
 
