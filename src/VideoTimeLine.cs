@@ -586,7 +586,7 @@ public class VideoTimeLine : MonoBehaviour
                                 var localScale = _previewImagesProgressFill[index].transform.localScale;
                                 // Only the image containing the playhead is partly filled. Images
                                 // behind it are capped at 1.
-                                localScale.x = (float)Math.Min(1.0f, baseIndexValue - index);
+                                localScale.x = Math.Min(1.0f, baseIndexValue - index);
                                 _previewImagesProgressFill[index].transform.localScale = localScale;
                             }
                         }
@@ -626,7 +626,7 @@ public class VideoTimeLine : MonoBehaviour
 
                             // Images before the start marker are shaded from the left, partly for
                             // the one the marker falls in.
-                            img.GetComponent<Image>().fillAmount = (float)Math.Min(1.0f, startIndexValue - index);
+                            img.GetComponent<Image>().fillAmount = Math.Min(1.0f, startIndexValue - index);
                         }
 
                     }
