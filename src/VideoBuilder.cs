@@ -69,7 +69,7 @@ public class VideoBuilder : Builder
         }
         // AddComponent runs on every call, so repeated calls stack several flip components on one
         // object.
-        var mpScaleFlipEnrichment = _creationObject.EnrichmentGameObject.AddComponent<MPMPScaleFlip>() as MPMPScaleFlip;
+        var mpScaleFlipEnrichment = _creationObject.EnrichmentGameObject.AddComponent<MPMPScaleFlip>();
         mpScaleFlipEnrichment.axisMode = axisMode;
     }
 
