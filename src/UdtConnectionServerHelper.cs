@@ -189,7 +189,7 @@ public class UdtConnectionServerHelper : MonoBehaviour, INetEventListener
     {
         // Dataprocessing is a state machine. This way will make a dos attack harder.
         var deliveredBytes = (byte[])null;
-        var availableBytes = (int)reader.AvailableBytes;
+        var availableBytes = reader.AvailableBytes;
         switch (_fileReceiverState)
         {
             case ReceiverState.WaitingForInfo:
