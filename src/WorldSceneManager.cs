@@ -442,12 +442,12 @@ public class WorldSceneManager : MonoBehaviour
         _rooms.Remove(roomID);
         if (FirstVisibleRoomId == roomID 
             || FirstVisibleRoomId == System.Guid.Empty
-            || _rooms.Count <= 6)
+            || _rooms.Count <= _numOfRoomsToShow)
         {
             FirstVisibleRoomId = Singleton<Experience>.Instance.GetFirstRoomID();
             _activeRoomId = FirstVisibleRoomId;
         }
-        else if (_rooms.Count > 6)
+        else if (_rooms.Count > _numOfRoomsToShow)
         {
             // With more than six rooms left, the page steps back one from the stored page start so
             // it stays full after the removal.
@@ -643,7 +643,7 @@ public class WorldSceneManager : MonoBehaviour
                 InitRoomButton(addedRoomID);
                 // Adding after the rightmost shown room scrolls the page one step so the new room
                 // becomes visible.
-                if (roomBefore == _lastVisibleRoomId && _rooms.Count > 6)
+                if (roomBefore == _lastVisibleRoomId && _rooms.Count > _numOfRoomsToShow)
                 {
                     FirstVisibleRoomId = _rooms[FirstVisibleRoomId].NextRoomID;
                     _lastVisibleRoomId = addedRoomID;
@@ -671,7 +671,7 @@ public class WorldSceneManager : MonoBehaviour
                         addedRoomID = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(item.FileItem);
                         OrderRoomNextTo(addedRoomID, roomBefore);
                         InitRoomButton(addedRoomID);
-                        if (roomBefore == _lastVisibleRoomId && _rooms.Count > 6)
+                        if (roomBefore == _lastVisibleRoomId && _rooms.Count > _numOfRoomsToShow)
                         {
                             FirstVisibleRoomId = _rooms[FirstVisibleRoomId].NextRoomID;
                             _lastVisibleRoomId = addedRoomID;
@@ -709,7 +709,7 @@ public class WorldSceneManager : MonoBehaviour
                     addedRoomID = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(item.FileItem);
                     OrderRoomNextTo(addedRoomID, roomBefore);
                     InitRoomButton(addedRoomID);
-                    if (roomBefore == _lastVisibleRoomId && _rooms.Count > 6)
+                    if (roomBefore == _lastVisibleRoomId && _rooms.Count > _numOfRoomsToShow)
                     {
                         FirstVisibleRoomId = _rooms[FirstVisibleRoomId].NextRoomID;
                         _lastVisibleRoomId = addedRoomID;
