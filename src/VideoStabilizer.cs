@@ -388,7 +388,7 @@ public class VideoStabilizer : MonoBehaviour
                 {
                     // Use main GPU
                     ulong VRS_PARAM_USE_MAIN_GPU = ((ulong)NativeStabilizerMethods.VRS_Fundamental << 32) + (ulong)NativeStabilizerMethods.VRS_PARAM_USE_MAIN_GPU;
-                    status = NativeStabilizerMethods.SetParam(_stabilizerContext, VRS_PARAM_USE_MAIN_GPU, new IntPtr(1)); // enable gpu
+                    status = NativeStabilizerMethods.SetParam(_stabilizerContext, VRS_PARAM_USE_MAIN_GPU, new IntPtr(NativeStabilizerMethods.VRS_TRUE)); // enable gpu
                     if (NativeStabilizerMethods.VRS_FAILED(status))
                     {
                         //  Ok, errors occured. Fire the error event.
