@@ -61,7 +61,6 @@ public class SortingManager : Singleton<SortingManager>
 	/// </summary>
 	public int AddBackgroundSortingElement(SortingManagerElement element)
 	{
-		int result = -1;
 		if (element != null && element.ElementId != Guid.Empty && !_backgroundSortingElements.ContainsKey(element.ElementId))
 		{
 			element.SortingLayer = SortingManagerElement.SortingLayers.Background;
@@ -76,12 +75,11 @@ public class SortingManager : Singleton<SortingManager>
 		}
 		SetElementSortingOrders(element);
 		AddDestroyListener(element);
-		return result;
+		return -1;
 	}
 
 	public int AddEnrichmentSortingElement(SortingManagerElement element, SortingManagerElement controller = null)
 	{
-		int result = -1;
 		if (element != null && element.ElementId != Guid.Empty && !_enrichmentSortingElements.ContainsKey(element.ElementId))
 		{
 			element.SortingLayer = SortingManagerElement.SortingLayers.Enrichment;
@@ -113,12 +111,11 @@ public class SortingManager : Singleton<SortingManager>
 		}
 		SetElementSortingOrders(element);
 		AddDestroyListener(element);
-		return result;
+		return -1;
 	}
 
 	public int AddControllerSortingElement(SortingManagerElement element)
 	{
-		int result = -1;
 		if (element != null && element.ElementId != Guid.Empty && !_controllerSortingElements.ContainsKey(element.ElementId))
 		{
 			element.SortingLayer = SortingManagerElement.SortingLayers.Controller;
@@ -138,7 +135,7 @@ public class SortingManager : Singleton<SortingManager>
 			ReOrderList(sortedListOfLayer);
 		}
 		AddDestroyListener(element);
-		return result;
+		return -1;
 	}
 
 	private void AddDestroyListener(SortingManagerElement element)
