@@ -204,10 +204,7 @@ public class TransitionBase : MonoBehaviour, ITransition
     /// <returns></returns>
     public static TransitionBase StartTransition(TransitionData data)
     {
-        TransitionBase transition = null;
-
-        transition = StartTransitionInternal(data);
-        return transition;
+        return StartTransitionInternal(data);
     }
 
     /// <summary>
