@@ -507,10 +507,8 @@ public class ScaleHelper
         Vector3 localPositionOrigin = _childsContainerGameObject.transform.InverseTransformPoint(origin);
         Vector3 localPositionCurrent = _childsContainerGameObject.transform.InverseTransformPoint(currentPosition);
 
-        Vector3 vector = localPositionOrigin;
-        Vector3 vector2 = localPositionCurrent;
-        float xOffsetInPercentage = (vector2.x * 100 / vector.x) - 100;
-        float yOffsetInPercentage = (vector2.y * 100 / vector.y) - 100;
+        float xOffsetInPercentage = (localPositionCurrent.x * 100 / localPositionOrigin.x) - 100;
+        float yOffsetInPercentage = (localPositionCurrent.y * 100 / localPositionOrigin.y) - 100;
 
         List<GameObject> childs =
             Singleton<GUIHelper>.Instance.GetChildsFromGameObject(_childsContainerGameObject);
