@@ -835,7 +835,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
             // we need to spin the parent, not the sphere!
             var player = CreationObject.EnrichmentPlayer as Player_Vrs;
-            this._currentRoomEnrichmentParent = (CreationObject.EnrichmentPlayer as Player_Vrs).VRSObject;
+            this._currentRoomEnrichmentParent = player.VRSObject;
             vrsBuilder.Rotate(CreationObject.Enrichment.Orientation);
         }
         else if (iMediaType != null)
@@ -1514,7 +1514,6 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
                 minimizeBtnStartPos.z += Math.Abs(meshMaxExtents.z);
 
                 var worldCorrectPos = mesh.transform.TransformPoint(minimizeBtnStartPos);
-                var worldCenter = mesh.transform.TransformPoint(mesh.mesh.bounds.center);
                 
                 
                 var meshOrigin = childsContainerGameObject.transform.InverseTransformPoint(worldCorrectPos);
