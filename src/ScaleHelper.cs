@@ -336,8 +336,6 @@ public class ScaleHelper
                 Renderer enrichmentRenderer = _childsContainerGameObject.GetComponentInChildren<Renderer>();
                 if (enrichmentRenderer != null)
                 {
-                    // This value is computed but not used in the result.
-                    float distanceFromContainer = _enrichmentControl.transform.position.magnitude;
                     Vector3 globalPosition =
                         _enrichmentControl.transform.parent.transform.InverseTransformPoint(enrichmentRenderer.bounds
                             .min);
