@@ -1317,7 +1317,6 @@ public class SphereScrollController : MonoBehaviour
 			Vector2 hitPoint = GetLocalHitPointFromRaycast();
 			CalculateHitPoint(hitPoint);
 
-			Vector2 startAngleVec = Vector2.zero, endAngleVec = Vector2.zero;
 			float circleMidRadius = (_scrollControllerData.FillAreaSphereInnerRadius + _scrollControllerData.FillAreaSphereOuterRadius) / 2.0f;
 
 			// Projects the pointer onto the ring's mid radius so the radius test in IsFillAreaHit
