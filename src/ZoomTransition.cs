@@ -186,7 +186,6 @@ public class ZoomTransition : TransitionBase
     private GameObject GetCurrentBackgroundGO()
     {
         List<System.Guid> eList = Singleton<Experience>.Instance.EnumerateAllEnrichments(MediaType.All);
-        System.Guid eUUID = System.Guid.Empty;
         GameObject eGO = null;
         foreach (System.Guid e in eList)
         {
