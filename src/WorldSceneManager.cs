@@ -238,7 +238,7 @@ public class WorldSceneManager : MonoBehaviour
                 actID = _nextRoomId;
             }
 
-            var rightControl = Singleton<ControllerManager>.Instance.AddButton("BTN_RIGHT", "Right", OnRight);
+            Singleton<ControllerManager>.Instance.AddButton("BTN_RIGHT", "Right", OnRight);
         }
         else
         {
