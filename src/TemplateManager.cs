@@ -71,7 +71,7 @@ public class TemplateManager : Singleton<TemplateManager> {
 		}
 
 		GameObject preItem = null;
-		bool suc = _templates.TryGetValue(templateId, out preItem);
+		_templates.TryGetValue(templateId, out preItem);
 		return preItem;
 	}
 
