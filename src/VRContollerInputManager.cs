@@ -27,8 +27,7 @@ public class VRContollerInputManager
 		{
 			// The remote counts as pressed while Fire1 is held, not only on the frame the press
 			// begins.
-			bool fire1 = Input.GetButton("Fire1");
-			return fire1;
+			return Input.GetButton("Fire1");
 		}
 		return false;
 	}
