@@ -141,8 +141,7 @@ public class SettingsControl : SphereButton
                 OnHoverSubButtons( "CT_Settings" );
                 string desc = Singleton<LocalizationManager>.Instance.GetString( "Settings_COMMON_USECASE_INFO_HEADER", " " );
                 desc = desc.Trim();
-                string text = string.Empty;
-                SetToolTippText( desc, text );
+                SetToolTippText( desc, string.Empty );
                 break;
             case MenuState.setInputType:
                 OnHoverSubButtons( "CT_Set_InputType" );
