@@ -472,7 +472,7 @@ public class RoomControl : SphereButton
 	{
 		if (_enrichment != null)
 		{
-			string name = _enrichment.Name;
+			string oldName = _enrichment.Name;
 			_enrichment.Name = _roomNameField.text;
 			List<Guid> connectorIds = Singleton<Experience>.Instance.EnumerateAllEnrichments(MediaType.RoomConnector);
 			foreach (Guid connectorId in connectorIds)
@@ -480,7 +480,7 @@ public class RoomControl : SphereButton
 				if ((Singleton<Experience>.Instance.GetEnrichment(connectorId) as IRoomConnectorProps).ConnectedRoomId == _roomId)
 				{
 					RoomConnectorEnrichment roomConnectorEnrichment = Singleton<Experience>.Instance.GetEnrichment(connectorId) as RoomConnectorEnrichment;
-					if (roomConnectorEnrichment.Name == name)
+					if (roomConnectorEnrichment.Name == oldName)
 					{
 						roomConnectorEnrichment.Name = _roomNameField.text;
 					}
@@ -574,13 +574,13 @@ public class RoomControl : SphereButton
 				Vector3 direction = _connectedObject.transform.position - _btnDisconnect.transform.position;
 				float index = 0f;
 				float count = ConnectLine.GetComponentsInChildren<Transform>().Length;
-				Transform[] componentsInChildren = ConnectLine.GetComponentsInChildren<Transform>();
-				foreach (Transform transform in componentsInChildren)
+				Transform[] linePoints = ConnectLine.GetComponentsInChildren<Transform>();
+				foreach (Transform point in linePoints)
 				{
 					// GetComponentsInChildren includes the ConnectLine root, so the root is the
 					// first point. Dividing by count+2 stops the last point short of the main
 					// room. Example: 5 transforms are placed at 0, 1/7, …, 4/7 of the way.
-					transform.position = _btnDisconnect.transform.position + direction * index / (count + 2f);
+					point.position = _btnDisconnect.transform.position + direction * index / (count + 2f);
 					index += 1f;
 				}
 			}
