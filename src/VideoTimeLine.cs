@@ -190,9 +190,9 @@ public class VideoTimeLine : MonoBehaviour
             return Double.NaN;
         }
 
-        var draggedItem = Singleton<InputManager>.Instance.GetCurrentRay();
+        var ray = Singleton<InputManager>.Instance.GetCurrentRay();
 
-        var seek = GetSeekFromRay(draggedItem);
+        var seek = GetSeekFromRay(ray);
 
         if (seek >= 0)
         {
@@ -361,7 +361,7 @@ public class VideoTimeLine : MonoBehaviour
 
                     //Scale
                     _previewImages[i].transform.localScale = previewImage.transform.localScale;
-                    GameObject Canvas = Singleton<GUIHelper>.Instance.FindInactiveObject(_previewImages[i], "TimeLineImage_Canvas", false);
+                    GameObject canvasObject = Singleton<GUIHelper>.Instance.FindInactiveObject(_previewImages[i], "TimeLineImage_Canvas", false);
                     _sliderBackgroundImages.Add(Singleton<GUIHelper>.Instance.FindInactiveObject(_previewImages[i], "TimeLineImage_SliderBackground", false));
                     _sliderBackgroundImages[i].SetActive(true);
 
@@ -415,9 +415,9 @@ public class VideoTimeLine : MonoBehaviour
                     localScale.y = localScale.x/imageFrameRatio;
                     _previewImages[i].transform.localScale = localScale;
 
-                    Material renderTexture = new Material(Canvas.GetComponent<RawImage>().material);
-                    renderTexture.mainTexture = _renderTextures[i];
-                    Canvas.GetComponent<RawImage>().material = renderTexture;
+                    Material imageMaterial = new Material(canvasObject.GetComponent<RawImage>().material);
+                    imageMaterial.mainTexture = _renderTextures[i];
+                    canvasObject.GetComponent<RawImage>().material = imageMaterial;
                     _previewImages[i].SetActive(true);
 
                     #endregion
