@@ -274,7 +274,7 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
     public void ReadXml(XmlReader reader) 
     {
         // Collect contained enrichments first and assign them once reading is done
-        List<Guid> tempDictionary = new List<Guid>();
+        List<Guid> containedEnrichmentIds = new List<Guid>();
 
         while (reader.Read())
         {
@@ -387,7 +387,7 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
                             reader.Read();
                             // Each id must be valid GUID text; a malformed value makes the Guid
                             // constructor throw and aborts the whole read.
-                            tempDictionary.Add(new Guid(reader.Value.Trim()));
+                            containedEnrichmentIds.Add(new Guid(reader.Value.Trim()));
                             break;
 
                         case "previous_room":
@@ -460,9 +460,9 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
 
         // Assigned only when at least one id was read, so a room with no contained ids keeps any
         // list it already had.
-        if (tempDictionary.Count > 0)
+        if (containedEnrichmentIds.Count > 0)
         {
-            ContainedEnrichments = tempDictionary;
+            ContainedEnrichments = containedEnrichmentIds;
         }
     }
 
