@@ -168,7 +168,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
     public override void UpdateSliderPosition()
     {
         var currentPositionInSeconds = 0.0f;
-        var lengthHHmmssInSeconds = 0.0f;
+        var lengthInSeconds = 0.0f;
 
         // set bar progress and time
         var player = Singleton<Experience>.Instance.GetEnrichmentPlayer(this._currentRoomId) as Player_Room;
@@ -177,12 +177,12 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             this._currentPosition = player.ActualPosition;
             this._mediaLength = player.Duration;
             currentPositionInSeconds = System.Convert.ToSingle(this._currentPosition);
-            lengthHHmmssInSeconds = System.Convert.ToSingle(this._mediaLength);
+            lengthInSeconds = System.Convert.ToSingle(this._mediaLength);
         }
 
-        SetPlaybackTextCurrentPosition(currentPositionInSeconds, lengthHHmmssInSeconds);
-        SetPlaybackTextLeftOver(currentPositionInSeconds, lengthHHmmssInSeconds);
-        SetPlaybackProgressBar(currentPositionInSeconds, lengthHHmmssInSeconds);
+        SetPlaybackTextCurrentPosition(currentPositionInSeconds, lengthInSeconds);
+        SetPlaybackTextLeftOver(currentPositionInSeconds, lengthInSeconds);
+        SetPlaybackProgressBar(currentPositionInSeconds, lengthInSeconds);
     }
 
     /// <summary>
@@ -222,8 +222,8 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
     /// <param name="hitPoint">x, y value of the progressbar</param>
     public override void SeekPlayer(Vector2 hitPoint)
     {
-        var seekToPositionHH = GetSeekToPosition(hitPoint, this._mediaLength);
-        SeekToPosition(seekToPositionHH, PlayMachine.PlayState.Undefined);
+        var seekPosition = GetSeekToPosition(hitPoint, this._mediaLength);
+        SeekToPosition(seekPosition, PlayMachine.PlayState.Undefined);
     }
 
     public override void SetVolume(float volume)
@@ -825,20 +825,20 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
     private void ArrangeBackgroundEnrichment(Guid roomId, Guid enrichmentId, GameObject parent)
     {
-        CreationObject CreationObject = null;
-        var iMediaType = Singleton<Experience>.Instance.GetEnrichment(enrichmentId);
-        if (iMediaType != null && iMediaType.Type == MediaType.Vrs)
+        CreationObject creationObject = null;
+        var backgroundEnrichment = Singleton<Experience>.Instance.GetEnrichment(enrichmentId);
+        if (backgroundEnrichment != null && backgroundEnrichment.Type == MediaType.Vrs)
         {
             // arrange vrs
-            CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentVRS");
-            var vrsBuilder = new VRSBuilder(CreationObject);
+            creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentVRS");
+            var vrsBuilder = new VRSBuilder(creationObject);
 
             // we need to spin the parent, not the sphere!
-            var player = CreationObject.EnrichmentPlayer as Player_Vrs;
+            var player = creationObject.EnrichmentPlayer as Player_Vrs;
             this._currentRoomEnrichmentParent = player.VRSObject;
-            vrsBuilder.Rotate(CreationObject.Enrichment.Orientation);
+            vrsBuilder.Rotate(creationObject.Enrichment.Orientation);
         }
-        else if (iMediaType != null)
+        else if (backgroundEnrichment != null)
         {
             // show both cameras
             var camLeft = GameObject.Find("Main Camera (Left)");
@@ -851,7 +851,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             LayerCullingShow(camLeft, "Left");
 
             // arrange window media
-            if (iMediaType.Type == MediaType.Picture)
+            if (backgroundEnrichment.Type == MediaType.Picture)
             {
                 var picture = Singleton<Experience>.Instance.GetEnrichment(enrichmentId) as PictureEnrichment;
                 // A picture counts as stereoscopic only when both the left and right cube faces
@@ -868,45 +868,45 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
                     if (picture != null && picture.IsCubeMapped)
                     {
-                        CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Cube6S3D");
-                        var builder = new PictureBuilder(CreationObject);
+                        creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Cube6S3D");
+                        var builder = new PictureBuilder(creationObject);
                         builder.SetParent(parent);
                         builder.SetStateMachine(roomId);
                     }
                     else
                     {
-                        CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentPictureStereoscopic");
-                        var builder = new StereoscopicPictureBuilder(CreationObject);
+                        creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentPictureStereoscopic");
+                        var builder = new StereoscopicPictureBuilder(creationObject);
                         builder.SetParent(parent);
                         builder.SetStateMachine(roomId);
                         builder.SetMaterial();
                         builder.FlipAxis(MPMPScaleFlip.Axis.Z);
-                        builder.Rotate(CreationObject.Enrichment.Orientation);
+                        builder.Rotate(creationObject.Enrichment.Orientation);
                     }
                 }
                 else
                 {
                     if (picture != null && picture.IsCubeMapped)
                     {
-                        CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Cube6S");
-                        var builder = new CubePictureBuilder(CreationObject);
+                        creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Cube6S");
+                        var builder = new CubePictureBuilder(creationObject);
                         builder.SetParent(parent);
                         builder.SetStateMachine(roomId);
                     }
                     else
                     {
-                        CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Sphere");
-                        var builder = new PictureBuilder(CreationObject);
+                        creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Sphere");
+                        var builder = new PictureBuilder(creationObject);
                         builder.SetParent(parent);
                         builder.SetStateMachine(roomId);
                         builder.SetMaterial();
                         builder.FlipAxis(MPMPScaleFlip.Axis.X);
                         builder.FlipAxis(MPMPScaleFlip.Axis.Z);
-                        builder.Rotate(CreationObject.Enrichment.Orientation);
+                        builder.Rotate(creationObject.Enrichment.Orientation);
                     }
                 }
             }
-            else if (iMediaType.Type == MediaType.Video)
+            else if (backgroundEnrichment.Type == MediaType.Video)
             {
                 var mediaDisplayMode = Singleton<Experience>.Instance.GetEnrichment(enrichmentId) as IMediaDisplayMode;
                 // A video is stereoscopic when its camera mode is TopBottom or SideBySide; unlike
@@ -915,27 +915,27 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
                 if (stereoscopic)
                 {
-                    CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentVideoStereoscopic");
-                    var builder = new StereoscopicVideoBuilder(CreationObject);
+                    creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "EnrichmentVideoStereoscopic");
+                    var builder = new StereoscopicVideoBuilder(creationObject);
                     builder.SetParent(parent);
                     builder.SetStateMachine(roomId);
                     builder.SetMaterial();
                     builder.FlipAxis(MPMPScaleFlip.Axis.Z);
                     builder.FlipAxis(MPMPScaleFlip.Axis.Y);
-                    builder.Rotate(CreationObject.Enrichment.Orientation);
+                    builder.Rotate(creationObject.Enrichment.Orientation);
                     builder.SetInitialVolume();
                 }
                 else
                 {
-                    CreationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Sphere");
-                    var builder = new VideoBuilder(CreationObject);
+                    creationObject = Singleton<EnrichmentFactory>.Instance.Create(enrichmentId, "360Sphere");
+                    var builder = new VideoBuilder(creationObject);
                     builder.SetParent(parent);
                     builder.SetStateMachine(roomId);
                     builder.SetMaterial();
                     builder.FlipAxis(MPMPScaleFlip.Axis.Y);
                     builder.FlipAxis(MPMPScaleFlip.Axis.X);
                     builder.FlipAxis(MPMPScaleFlip.Axis.Z);
-                    builder.Rotate(CreationObject.Enrichment.Orientation);
+                    builder.Rotate(creationObject.Enrichment.Orientation);
                     builder.SetInitialVolume();
                 }
             }
@@ -988,15 +988,15 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
         }
     }
 
-    private Texture2D GetMinimizeIconForContainer(CreationObject CreationObject)
+    private Texture2D GetMinimizeIconForContainer(CreationObject creationObject)
     {
         Texture2D icon = null;
-        if (CreationObject == null)
+        if (creationObject == null)
         {
             return icon;
         }
 
-        var containerEnrichment = CreationObject.Enrichment as ContainerEnrichment;
+        var containerEnrichment = creationObject.Enrichment as ContainerEnrichment;
         if (containerEnrichment != null)
         {
             var containedEnrichments = containerEnrichment.EnumerateEnrichments(MediaType.All);
@@ -1031,20 +1031,20 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
         return icon;
     }
 
-    private void ArrangeEnrichmentControlsManager(CreationObject creationObejct, EnrichmentControlsManager.ManagerType managerType, MediaType mediaType)
+    private void ArrangeEnrichmentControlsManager(CreationObject creationObject, EnrichmentControlsManager.ManagerType managerType, MediaType mediaType)
     {
-        if (creationObejct == null)
+        if (creationObject == null)
         {
             return;
         }
 
-        var enrichment = Singleton<Experience>.Instance.GetEnrichment(creationObejct.EnrichmentId);
+        var enrichment = Singleton<Experience>.Instance.GetEnrichment(creationObject.EnrichmentId);
         if (enrichment == null)
         {
             return;
         }
 
-        var ctrlsEnrichment = Singleton<GUIHelper>.Instance.GetChildFromGameObject(creationObejct.EnrichmentGameObject, "Ctrls_EnrichmentInteraction");
+        var ctrlsEnrichment = Singleton<GUIHelper>.Instance.GetChildFromGameObject(creationObject.EnrichmentGameObject, "Ctrls_EnrichmentInteraction");
         var manager = EnrichmentControlsManager.GetManagerFromGameObject(ctrlsEnrichment);
         if (manager == null)
         {
@@ -1053,7 +1053,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
             if (manager != null)
             {
-                manager.SetParent(creationObejct.EnrichmentGameObject);
+                manager.SetParent(creationObject.EnrichmentGameObject);
                 manager.SetLocalPosition(new Vector3(0.0f, 0.0f, 0.0f));
                 if (mediaType == MediaType.Text)
                 {
@@ -1074,25 +1074,25 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             if (mediaType == MediaType.Text)
             {
                 // get space for buttons                    
-                controlsSize = Singleton<GUIHelper>.Instance.GetSizesFromGameObject(creationObejct.EnrichmentGameObject);
+                controlsSize = Singleton<GUIHelper>.Instance.GetSizesFromGameObject(creationObject.EnrichmentGameObject);
                 // Text controls take the text object's own size times its scale, plus 10 on each
                 // side for the buttons.
-                controlsSize *= (Vector2)creationObejct.EnrichmentGameObject.transform.localScale;
+                controlsSize *= (Vector2)creationObject.EnrichmentGameObject.transform.localScale;
                 controlsSize.x += 10f;
                 controlsSize.y += 10f;
             }
             else
             {
-                if (creationObejct.EnrichmentGameObject != null)
+                if (creationObject.EnrichmentGameObject != null)
                 {
                     // The controls are sized as 150 per unit of x and z scale, and the inverse
                     // scale is set so the buttons are not stretched; zero or negative scales keep
                     // the default size of 0 by 0.
-                    if (creationObejct.EnrichmentGameObject.transform.localScale.x > 0.0f && creationObejct.EnrichmentGameObject.transform.localScale.z > 0.0f)
+                    if (creationObject.EnrichmentGameObject.transform.localScale.x > 0.0f && creationObject.EnrichmentGameObject.transform.localScale.z > 0.0f)
                     {
-                        controlsSize.x = 150f * creationObejct.EnrichmentGameObject.transform.localScale.x;
-                        controlsSize.y = 150f * creationObejct.EnrichmentGameObject.transform.localScale.z;
-                        manager.SetLocalScale(new Vector3(1.0f / creationObejct.EnrichmentGameObject.transform.localScale.x, 1.0f / creationObejct.EnrichmentGameObject.transform.localScale.z, 1.0f));
+                        controlsSize.x = 150f * creationObject.EnrichmentGameObject.transform.localScale.x;
+                        controlsSize.y = 150f * creationObject.EnrichmentGameObject.transform.localScale.z;
+                        manager.SetLocalScale(new Vector3(1.0f / creationObject.EnrichmentGameObject.transform.localScale.x, 1.0f / creationObject.EnrichmentGameObject.transform.localScale.z, 1.0f));
                     }
                 }
             }
@@ -1103,7 +1103,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
             if (managerType == EnrichmentControlsManager.ManagerType.Video)
             {
-                var videoplayer = Singleton<Experience>.Instance.GetEnrichmentPlayer(creationObejct.EnrichmentId) as IVideoPlayer;
+                var videoplayer = Singleton<Experience>.Instance.GetEnrichmentPlayer(creationObject.EnrichmentId) as IVideoPlayer;
                 if (enrichment == null)
                 {
                     return;
@@ -1114,7 +1114,7 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
             }
             else if (managerType == EnrichmentControlsManager.ManagerType.ClickAction)
             {
-                manager.Link = creationObejct.Enrichment.ClickActionURL;
+                manager.Link = creationObject.Enrichment.ClickActionURL;
             }
         }
     }
@@ -1222,22 +1222,22 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
         var backgroundEnrichmentId = roomEnrichmentModel.BackgroundMediaID;
         // A fresh CreationObject is built for the background id; if it has no game object yet, one
         // is looked up by name under the room object.
-        var CreationObject = new CreationObject(backgroundEnrichmentId);
-        if (CreationObject.EnrichmentGameObject == null)
+        var creationObject = new CreationObject(backgroundEnrichmentId);
+        if (creationObject.EnrichmentGameObject == null)
         {
             var backgroundEnrichmentGameObject = Singleton<GUIHelper>.Instance.GetChildFromGameObject(roomGameObject, backgroundEnrichmentId.ToString());
-            CreationObject.EnrichmentGameObject = backgroundEnrichmentGameObject;
+            creationObject.EnrichmentGameObject = backgroundEnrichmentGameObject;
         }
 
-        var iMediaType = Singleton<Experience>.Instance.GetEnrichment(backgroundEnrichmentId);
+        var backgroundEnrichment = Singleton<Experience>.Instance.GetEnrichment(backgroundEnrichmentId);
         var mediaDisplayMode = Singleton<Experience>.Instance.GetEnrichment(backgroundEnrichmentId) as IMediaDisplayMode;
         // When the background model or its display mode is missing, the camera viewports are left
         // unchanged.
-        if (iMediaType != null && mediaDisplayMode != null)
+        if (backgroundEnrichment != null && mediaDisplayMode != null)
         {
-            if (iMediaType.Type == MediaType.Picture && (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom || mediaDisplayMode.CameraMode == MediaCameraMode.SideBySide))
+            if (backgroundEnrichment.Type == MediaType.Picture && (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom || mediaDisplayMode.CameraMode == MediaCameraMode.SideBySide))
             {
-                var stereoscopic = new StereoscopicPictureBuilder(CreationObject);
+                var stereoscopic = new StereoscopicPictureBuilder(creationObject);
                 if (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom)
                 {
                     stereoscopic.SwitchMpmpVrSetup(VRVideoMode.TOP, VRVideoMode.BOTTOM);
@@ -1249,9 +1249,9 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
 
                 SetCamerasByInputMode();
             }
-            else if (iMediaType.Type == MediaType.Video && (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom || mediaDisplayMode.CameraMode == MediaCameraMode.SideBySide))
+            else if (backgroundEnrichment.Type == MediaType.Video && (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom || mediaDisplayMode.CameraMode == MediaCameraMode.SideBySide))
             {
-                var stereoscopic = new StereoscopicVideoBuilder(CreationObject);
+                var stereoscopic = new StereoscopicVideoBuilder(creationObject);
                 if (mediaDisplayMode.CameraMode == MediaCameraMode.TopBottom)
                 {
                     stereoscopic.SwitchMpmpVrSetup(VRVideoMode.TOP, VRVideoMode.BOTTOM);
@@ -1374,10 +1374,10 @@ public class VRXPlayerManager : PlayerManager, IInputManagerSceneEvents
         {
             // Enrichment objects are looked up by their id string as the object name, so each one
             // is hidden one at a time.
-            GameObject child1 = GameObject.Find(elementId.ToString());
-            if (child1)
+            GameObject enrichmentObject = GameObject.Find(elementId.ToString());
+            if (enrichmentObject)
             {
-                child1.SetActive(false);
+                enrichmentObject.SetActive(false);
             }
         }
     }
