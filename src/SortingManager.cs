@@ -12,8 +12,8 @@ public class SortingManager : Singleton<SortingManager>
 		/// </summary>
 		public int Compare(SortingManagerElement firstElement, SortingManagerElement secondElement)
 		{
-			int num = 0;
-			int num2 = 0;
+			int firstOrder = 0;
+			int secondOrder = 0;
 			if (firstElement != null && secondElement != null)
 			{
 				if (firstElement.IsMainElement && secondElement.IsMainElement)
@@ -28,14 +28,14 @@ public class SortingManager : Singleton<SortingManager>
 				{
 					return -1;
 				}
-				num = firstElement.SortingOrder;
-				num2 = secondElement.SortingOrder;
+				firstOrder = firstElement.SortingOrder;
+				secondOrder = secondElement.SortingOrder;
 			}
-			if (num > num2)
+			if (firstOrder > secondOrder)
 			{
 				return 1;
 			}
-			if (num < num2)
+			if (firstOrder < secondOrder)
 			{
 				return -1;
 			}
@@ -142,13 +142,13 @@ public class SortingManager : Singleton<SortingManager>
 	{
 		if (element != null && element.ElementGameObject != null)
 		{
-			PropertyChangedEventPublisher component = element.ElementGameObject.GetComponent<PropertyChangedEventPublisher>();
-			if (component != null)
+			PropertyChangedEventPublisher publisher = element.ElementGameObject.GetComponent<PropertyChangedEventPublisher>();
+			if (publisher != null)
 			{
 				// Clearing earlier listeners first means only one removal callback stays on the
 				// object when it is registered again.
-				component.OnDestroyEvent.RemoveAllListeners();
-				component.OnDestroyEvent.AddListener(delegate
+				publisher.OnDestroyEvent.RemoveAllListeners();
+				publisher.OnDestroyEvent.AddListener(delegate
 				{
 					RemoveElement(element);
 				});
@@ -200,17 +200,17 @@ public class SortingManager : Singleton<SortingManager>
 		{
 			return;
 		}
-		Renderer component = element.GetComponent<Renderer>();
-		if (component != null)
+		Renderer elementRenderer = element.GetComponent<Renderer>();
+		if (elementRenderer != null)
 		{
-			component.sortingLayerName = sortingLayer;
-			component.sortingOrder = sortingOrder;
+			elementRenderer.sortingLayerName = sortingLayer;
+			elementRenderer.sortingOrder = sortingOrder;
 		}
-		SpriteRenderer component2 = element.GetComponent<SpriteRenderer>();
-		if (component2 != null)
+		SpriteRenderer spriteRenderer = element.GetComponent<SpriteRenderer>();
+		if (spriteRenderer != null)
 		{
-			component2.sortingLayerName = sortingLayer;
-			component2.sortingOrder = sortingOrder;
+			spriteRenderer.sortingLayerName = sortingLayer;
+			spriteRenderer.sortingOrder = sortingOrder;
 		}
 		Canvas canvas = element.GetComponent<Canvas>();
 		if (canvas == null)
@@ -250,48 +250,48 @@ public class SortingManager : Singleton<SortingManager>
 	/// </summary>
 	public void ReorderEnrichmentToBack(Guid enrichmentId, Guid containerId)
 	{
-		SortingManagerElement element = GetElement(containerId, SortingManagerElement.SortingLayers.Enrichment);
-		SortingManagerElement element2 = GetElement(enrichmentId, SortingManagerElement.SortingLayers.Enrichment);
-		List<SortingManagerElement> sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Enrichment, element2.ParentId);
-		sortedListOfLayer.Remove(element);
-		sortedListOfLayer.Remove(element2);
-		sortedListOfLayer.Insert(0, element2);
-		sortedListOfLayer.Insert(0, element);
+		SortingManagerElement containerElement = GetElement(containerId, SortingManagerElement.SortingLayers.Enrichment);
+		SortingManagerElement enrichmentElement = GetElement(enrichmentId, SortingManagerElement.SortingLayers.Enrichment);
+		List<SortingManagerElement> sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Enrichment, enrichmentElement.ParentId);
+		sortedListOfLayer.Remove(containerElement);
+		sortedListOfLayer.Remove(enrichmentElement);
+		sortedListOfLayer.Insert(0, enrichmentElement);
+		sortedListOfLayer.Insert(0, containerElement);
 		ReOrderList(sortedListOfLayer);
 		// Saves the new orders of every enrichment so the order persists.
 		SetSortingOrderToAllEnrichments();
-		SortingManagerElement element3 = GetElement(element2.SiblingId, SortingManagerElement.SortingLayers.Controller);
-		if (element3 == null)
+		SortingManagerElement controllerElement = GetElement(enrichmentElement.SiblingId, SortingManagerElement.SortingLayers.Controller);
+		if (controllerElement == null)
 		{
 			return;
 		}
-		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, element3.ParentId);
-		sortedListOfLayer.Remove(element3);
-		sortedListOfLayer.Insert(0, element3);
+		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, controllerElement.ParentId);
+		sortedListOfLayer.Remove(controllerElement);
+		sortedListOfLayer.Insert(0, controllerElement);
 		ReOrderList(sortedListOfLayer);
 	}
 
 	public void ReorderEnrichmentToFront(Guid enrichmentId, Guid containerId)
 	{
-		SortingManagerElement element = GetElement(containerId, SortingManagerElement.SortingLayers.Enrichment);
-		SortingManagerElement element2 = GetElement(enrichmentId, SortingManagerElement.SortingLayers.Enrichment);
-		List<SortingManagerElement> sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Enrichment, element2.ParentId);
-		sortedListOfLayer.Remove(element);
-		sortedListOfLayer.Remove(element2);
+		SortingManagerElement containerElement = GetElement(containerId, SortingManagerElement.SortingLayers.Enrichment);
+		SortingManagerElement enrichmentElement = GetElement(enrichmentId, SortingManagerElement.SortingLayers.Enrichment);
+		List<SortingManagerElement> sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Enrichment, enrichmentElement.ParentId);
+		sortedListOfLayer.Remove(containerElement);
+		sortedListOfLayer.Remove(enrichmentElement);
 		// The container is added before the enrichment, so the enrichment stays directly above its
 		// container.
-		sortedListOfLayer.Add(element);
-		sortedListOfLayer.Add(element2);
+		sortedListOfLayer.Add(containerElement);
+		sortedListOfLayer.Add(enrichmentElement);
 		ReOrderList(sortedListOfLayer);
 		SetSortingOrderToAllEnrichments();
-		SortingManagerElement element3 = GetElement(element2.SiblingId, SortingManagerElement.SortingLayers.Controller);
-		if (element3 == null)
+		SortingManagerElement controllerElement = GetElement(enrichmentElement.SiblingId, SortingManagerElement.SortingLayers.Controller);
+		if (controllerElement == null)
 		{
 			return;
 		}
-		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, element3.ParentId);
-		sortedListOfLayer.Remove(element3);
-		sortedListOfLayer.Add(element3);
+		sortedListOfLayer = GetSortedListOfLayer(SortingManagerElement.SortingLayers.Controller, controllerElement.ParentId);
+		sortedListOfLayer.Remove(controllerElement);
+		sortedListOfLayer.Add(controllerElement);
 		if (CheckIsMainControllerExists())
 		{
 			List<SortingManagerElement> isMainControllerList = GetIsMainControllerList();
@@ -395,7 +395,7 @@ public class SortingManager : Singleton<SortingManager>
 	/// </summary>
 	private int GetNextSortingOrder(SortingManagerElement.SortingLayers layer, Guid parentId)
 	{
-		int num = -1;
+		int maxOrder = -1;
 		Dictionary<Guid, SortingManagerElement> layerDictonary = GetLayerDictonary(layer);
 		if (layerDictonary != null)
 		{
@@ -403,11 +403,11 @@ public class SortingManager : Singleton<SortingManager>
 			{
 				if (value.ParentId == Guid.Empty || value.ParentId == parentId)
 				{
-					num = Math.Max(num, value.SortingOrder + value.MaxSubElementSubSortingOrder);
+					maxOrder = Math.Max(maxOrder, value.SortingOrder + value.MaxSubElementSubSortingOrder);
 				}
 			}
 		}
-		return ++num;
+		return ++maxOrder;
 	}
 
 	private SortingManagerElement GetElement(Guid elementId, SortingManagerElement.SortingLayers layer)
@@ -468,16 +468,16 @@ public class SortingManager : Singleton<SortingManager>
 	/// Numbers the list from 0, leaving each element room for its sub-elements. Orders of 0 with a
 	/// maximum sub of 2, then the next at 3.
 	/// </summary>
-	private void ReOrderList(List<SortingManagerElement> helperList)
+	private void ReOrderList(List<SortingManagerElement> sortedElements)
 	{
-		if (helperList != null)
+		if (sortedElements != null)
 		{
-			int num = 0;
-			foreach (SortingManagerElement helperList2 in helperList)
+			int nextOrder = 0;
+			foreach (SortingManagerElement element in sortedElements)
 			{
-				helperList2.SortingOrder = num;
-				SetElementSortingOrders(helperList2);
-				num += helperList2.MaxSubElementSubSortingOrder + 1;
+				element.SortingOrder = nextOrder;
+				SetElementSortingOrders(element);
+				nextOrder += element.MaxSubElementSubSortingOrder + 1;
 			}
 		}
 	}
