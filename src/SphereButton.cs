@@ -208,10 +208,10 @@ public class SphereButton: ControllerItemWithText {
         {
             if (_TTsubTextComponent == null)
             {
-                GameObject obj = GUIHelper.Instance.FindInactiveObject(ToolTippArea, "TTSubText", true);
-                if (obj != null)
+                GameObject textObject = GUIHelper.Instance.FindInactiveObject(ToolTippArea, "TTSubText", true);
+                if (textObject != null)
                 {
-                    _TTsubTextComponent = obj.GetComponent<Text>();
+                    _TTsubTextComponent = textObject.GetComponent<Text>();
                 }
             }
 
@@ -226,10 +226,10 @@ public class SphereButton: ControllerItemWithText {
         {
             if (_TTtextComponent == null)
             {
-                GameObject obj = GUIHelper.Instance.FindInactiveObject(ToolTippArea, "TTText", true);
-                if (obj != null)
+                GameObject textObject = GUIHelper.Instance.FindInactiveObject(ToolTippArea, "TTText", true);
+                if (textObject != null)
                 {
-                    _TTtextComponent = obj.GetComponent<Text>();
+                    _TTtextComponent = textObject.GetComponent<Text>();
                 }
             }
 
@@ -495,10 +495,10 @@ public class SphereButton: ControllerItemWithText {
         {
             // A leave event that lands on one of this button's own descendants, such as a
             // sub-button collider, is treated as still inside; the button is not deactivated.
-            RaycastHit ray = InputManager.Instance.GetLastRaycastHit();
-            if (ray.collider != null)
+            RaycastHit hit = InputManager.Instance.GetLastRaycastHit();
+            if (hit.collider != null)
             {
-                Transform parent = ray.collider.gameObject.transform.parent;
+                Transform parent = hit.collider.gameObject.transform.parent;
                 while (parent != null)
                 {
                     if (parent == this.gameObject.transform)
