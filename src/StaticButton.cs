@@ -280,7 +280,7 @@ public class StaticButton : ControllerItemWithText
 
         // The tooltip texts are looked up under the tooltip background, so their sort entries
         // depend on that child existing.
-        GameObject textObject = GUIHelper.Instance.GetChildFromGameObject(gameObject, "ToolTippBackground");
+        GameObject toolTipBackground = GUIHelper.Instance.GetChildFromGameObject(gameObject, "ToolTippBackground");
 
         // Sort layers go 0 for the sphere, 1 for the captions, 2 for the tooltip background, and 3
         // for the icon and tooltip text, so higher numbers draw over lower ones.
@@ -297,7 +297,7 @@ public class StaticButton : ControllerItemWithText
             , 1));
 
         item.AddSubElement(new SortingManagerSubElement(
-            textObject
+            toolTipBackground
             , 2));
 
         item.AddSubElement(new SortingManagerSubElement(
@@ -305,11 +305,11 @@ public class StaticButton : ControllerItemWithText
             , 3));
 
         item.AddSubElement(new SortingManagerSubElement(
-            GUIHelper.Instance.GetChildFromGameObject(textObject, "TTSubText")
+            GUIHelper.Instance.GetChildFromGameObject(toolTipBackground, "TTSubText")
             , 3));
         
         item.AddSubElement(new SortingManagerSubElement(
-            GUIHelper.Instance.GetChildFromGameObject(textObject, "TTText")
+            GUIHelper.Instance.GetChildFromGameObject(toolTipBackground, "TTText")
             , 3));
 
         SortingManager.Instance.AddControllerSortingElement(item);
