@@ -45,8 +45,8 @@ public class TextQuickNavigation : MonoBehaviour
     {
         if (!gameObject.activeSelf)
             return false;
-        Collider rayCastHit = Singleton<InputManager>.Instance.GetLastRaycastHit().collider;
-        return rayCastHit != null && _elements.Exists(element => element.GetComponent<Collider>() == rayCastHit);
+        Collider hitCollider = Singleton<InputManager>.Instance.GetLastRaycastHit().collider;
+        return hitCollider != null && _elements.Exists(element => element.GetComponent<Collider>() == hitCollider);
     }
 
     public void CleanUp()
