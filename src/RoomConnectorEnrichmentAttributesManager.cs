@@ -137,9 +137,9 @@ public class RoomConnectorEnrichmentAttributesManager : EnrichmentAttributesMana
             {
                 // Reading .material gives this renderer its own material instance, so other
                 // previews are not affected.
-                Color testColor = rend.material.color;
-                testColor.a = value;
-                rend.material.color = testColor;
+                Color color = rend.material.color;
+                color.a = value;
+                rend.material.color = color;
             }
         }
         if (RoomConnectorEnrichment != null)
