@@ -8,7 +8,7 @@ using UnityEngine.UI;
 public class RoomConnectorEnrichmentAttributesManager : EnrichmentAttributesManager
 {
     /// <summary>
-    /// Not read in the shown code.
+    /// Never read.
     /// </summary>
     private Guid _enrichmentID = Guid.Empty;
     private Vector3 _origScale = Vector3.zero;
