@@ -126,16 +126,16 @@ public class Separator : ControllerItem
                 go = Singleton<GUIHelper>.Instance.FindInactiveObject(gameObject, "SubTextBottom");
                 if (go != null)
                 {
-                    Text txt2 = go.GetComponent<Text>();
+                    Text linkText = go.GetComponent<Text>();
                     _linkBtn = go.GetComponent<InputItem>();
-                    if (txt2 != null)
+                    if (linkText != null)
                     {
                         // The link rests at 40% alpha of the hover colour; EnterLinkBtn raises it
                         // to full and LeaveLinkBtn returns it to 0.4.
-                        txt2.color = new Color(Colors.HoverBGColor.r, Colors.HoverBGColor.g, Colors.HoverBGColor.b, 0.4f);
+                        linkText.color = new Color(Colors.HoverBGColor.r, Colors.HoverBGColor.g, Colors.HoverBGColor.b, 0.4f);
                         if (string.IsNullOrEmpty(_headlineSubTextBottom) == false)
                         {
-                            txt2.text = _headlineSubTextBottom;
+                            linkText.text = _headlineSubTextBottom;
                         }
                         else
                         {
