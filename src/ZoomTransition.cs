@@ -175,11 +175,11 @@ public class ZoomTransition : TransitionBase
             float length = target.magnitude;
             // The camera forward is scaled to the target's distance from the origin. Example:
             // target (0,0,10) gives length 10, and forward (1,0,0) becomes (10,0,0).
-            Vector3 connectorectorPos = Camera.main.transform.forward.normalized * length;
+            Vector3 scaledForward = Camera.main.transform.forward.normalized * length;
 
             // The angles come back in 0..360. For the example above, forward to target is a -90
             // yaw, so y = 270.
-            _rotValues = Quaternion.FromToRotation(connectorectorPos, target).eulerAngles;
+            _rotValues = Quaternion.FromToRotation(scaledForward, target).eulerAngles;
         }
     }
 
