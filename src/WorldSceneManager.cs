@@ -368,10 +368,10 @@ public class WorldSceneManager : MonoBehaviour
     private void OnMoved(System.Guid roomID)
     {
         bool nextNeighbour = false;
-        var firstRoom = new System.Guid(Singleton<ControllerManager>.Instance.BringItemBackInLine(roomID.ToString(), ref nextNeighbour));
+        var targetRoomId = new System.Guid(Singleton<ControllerManager>.Instance.BringItemBackInLine(roomID.ToString(), ref nextNeighbour));
 
 
-        if (firstRoom != roomID)
+        if (targetRoomId != roomID)
         {
             Singleton<UATracker>.Instance.Track_Project_ReorderRooms();
             var roomProps = Singleton<Experience>.Instance.GetEnrichment(roomID) as IRoomProps;
@@ -379,15 +379,15 @@ public class WorldSceneManager : MonoBehaviour
             if (roomProps != null)
             {
                 // Skips the reorder when the room already sits right after or before its target.
-                if (nextNeighbour && roomProps.PreviousRoomID != firstRoom)
+                if (nextNeighbour && roomProps.PreviousRoomID != targetRoomId)
                 {
                     if (FirstVisibleRoomId == roomID && roomProps.NextRoomID != System.Guid.Empty)
                     {
                         FirstVisibleRoomId = roomProps.NextRoomID;  //if active moved to far right, then visible space moved to left 
                     }
-                    OrderRoomNextTo(roomID, firstRoom);
+                    OrderRoomNextTo(roomID, targetRoomId);
                 }
-                else if (!nextNeighbour && roomProps.NextRoomID != firstRoom)
+                else if (!nextNeighbour && roomProps.NextRoomID != targetRoomId)
                 {
                     if (FirstVisibleRoomId == roomID)
                     {
@@ -396,11 +396,11 @@ public class WorldSceneManager : MonoBehaviour
                             FirstVisibleRoomId = roomProps.NextRoomID;       //if active moved to far left, then visible space moved to right
                         }
                     }
-                    else if (firstRoom == FirstVisibleRoomId)
+                    else if (targetRoomId == FirstVisibleRoomId)
                     {
                         FirstVisibleRoomId = roomID;
                     }
-                    OrderRoomBefore(roomID, firstRoom);
+                    OrderRoomBefore(roomID, targetRoomId);
                 }
             }
         }
@@ -721,10 +721,10 @@ public class WorldSceneManager : MonoBehaviour
                         ExperienceHierarchyElement root = Singleton<Experience>.Instance.HierarchyManager.FindElement(System.Guid.Empty);
                         root.AddElement(new ExperienceHierarchyElement(addedRoomID, roomProps.Name, 0, ExperienceHierarchyElement.ElementType.Entry));
                     }
-                    IRoomProps roomProps2 = Singleton<Experience>.Instance.GetEnrichment(addedRoomID) as IRoomProps;
-                    if (roomProps2 != null && _cubemappingQueueManager != null)
+                    IRoomProps addedRoomProps = Singleton<Experience>.Instance.GetEnrichment(addedRoomID) as IRoomProps;
+                    if (addedRoomProps != null && _cubemappingQueueManager != null)
                     {
-                        _cubemappingQueueManager.AddRoomToList(addedRoomID, roomProps2);
+                        _cubemappingQueueManager.AddRoomToList(addedRoomID, addedRoomProps);
                     }
                 }
             }
