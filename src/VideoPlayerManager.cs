@@ -255,7 +255,7 @@ public class VideoPlayerManager : PlayerManager
 
 	private void InitVideoPlayer()
 	{
-		GameObject _video = new GameObject("Player_VideoPlayer.instance");
+		GameObject videoObject = new GameObject("Player_VideoPlayer.instance");
 
 		_roomEnrichmentId = Singleton<Experience>.Instance.CreateNewRoom(Guid.Empty);
 		_enrichment = new MPMPVideoPlayerEnrichment();
@@ -297,7 +297,7 @@ public class VideoPlayerManager : PlayerManager
 		// The player is attached to a new GameObject and linked to the enrichment created above.
 		// It shares this class's state machine, so the events registered above fire for its
 		// playback.
-		_mpmpVideoPlayer = EnrichmentPlayerFactory.CreateEnrichmentPlayer(_enrichmentId, _video) as Player_MPMPVideoPlayer;		
+		_mpmpVideoPlayer = EnrichmentPlayerFactory.CreateEnrichmentPlayer(_enrichmentId, videoObject) as Player_MPMPVideoPlayer;		
 		_mpmpVideoPlayer.MPMPEnrichmentProps.IsBackgroundMedia = true; 
 													
 		_mpmpVideoPlayer.SetStateMachine(_stateMachine);
