@@ -70,9 +70,9 @@ public class TemplateManager : Singleton<TemplateManager> {
 			}
 		}
 
-		GameObject preItem = null;
-		_templates.TryGetValue(templateId, out preItem);
-		return preItem;
+		GameObject template = null;
+		_templates.TryGetValue(templateId, out template);
+		return template;
 	}
 
 	public void ClearTemplates()
