@@ -12,11 +12,11 @@ public class TextBuilder : Builder
         _creationObject = creationObject;
     }
 
-    public void SetText(string name)
+    public void SetText(string text)
     {
         // An empty or null text is skipped, so an existing text cannot be cleared through this
         // method.
-        if (_creationObject == null || _creationObject.EnrichmentGameObject == null || _creationObject.Enrichment == null || string.IsNullOrEmpty(name))
+        if (_creationObject == null || _creationObject.EnrichmentGameObject == null || _creationObject.Enrichment == null || string.IsNullOrEmpty(text))
         {
             return;
         }
@@ -24,7 +24,7 @@ public class TextBuilder : Builder
         // Text content goes to the "InputField" child, while alignment and colour go to the "Text"
         // child.
         GameObject inputField = Singleton<GUIHelper>.Instance.GetChildFromGameObject(_creationObject.EnrichmentGameObject, "InputField");
-        Singleton<GUIHelper>.Instance.SetTextToInputFieldGameObject(inputField, name);
+        Singleton<GUIHelper>.Instance.SetTextToInputFieldGameObject(inputField, text);
     }
 
     public void SetTextAlignment(TextAnchor alignment)
