@@ -267,12 +267,12 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     private void FileBrowser_OnMediaSubmit(List<VRMediaItem> items) {
         ShowEnrichmentGUI();
         if(items.Count > 0 && items[0].Type == VRMediaItem.MediaItemType.FILE) {
-            Guid backgroundRoom = ReplaceBackgroundMedia(items[0].FileItem);
+            Guid backgroundMediaGuid = ReplaceBackgroundMedia(items[0].FileItem);
             // The room edit control is reset after the swap so its state matches the new
             // background.
             Singleton<ControllerManager>.Instance.GetItem("EDIT_" + CurrentRoomID.ToString()).Reset();
             
-            PictureEnrichment graphicalEnrichment = Singleton<Experience>.Instance.GetEnrichment(backgroundRoom) as PictureEnrichment;
+            PictureEnrichment graphicalEnrichment = Singleton<Experience>.Instance.GetEnrichment(backgroundMediaGuid) as PictureEnrichment;
             if (graphicalEnrichment != null) {
                 // The queue manager is added to this GameObject the first time it is needed and
                 // reused after that.
@@ -283,7 +283,7 @@ public class EditSceneManager : Singleton<EditSceneManager> {
                 foreach (System.Guid roomID in rooms) {
                     IRoomProps room = Singleton<Experience>.Instance.GetEnrichment(roomID) as IRoomProps;
                     if (room != null) {
-                        if (backgroundRoom.Equals(room.BackgroundMediaID)) {
+                        if (backgroundMediaGuid.Equals(room.BackgroundMediaID)) {
                             if (_cubemappingQueueManager != null) {
                                 _cubemappingQueueManager.AddRoomToList(roomID, room);
                                 break;
@@ -459,8 +459,8 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     }
 
     private void InitializeCurrentRoomEnrichments() {
-        List<Guid> containedRooms = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
-        foreach (Guid eachEnrichmentGuid in containedRooms) {
+        List<Guid> containerGuids = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
+        foreach (Guid eachEnrichmentGuid in containerGuids) {
             InititalizeContainerEnrichment(eachEnrichmentGuid);
         }
     }
@@ -473,8 +473,8 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     {
         bool hasOrientationMarker = false;
 
-        List<Guid> containedRooms = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
-        foreach (Guid eachEnrichmentGuid in containedRooms)
+        List<Guid> containerGuids = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
+        foreach (Guid eachEnrichmentGuid in containerGuids)
         {
             List<Guid> containedElements = Singleton<Experience>.Instance.EnumerateEnrichments(eachEnrichmentGuid, MediaType.OrientationMarker);
             if (containedElements.Count > 0)
@@ -637,16 +637,16 @@ public class EditSceneManager : Singleton<EditSceneManager> {
                         if (mediaObject != null)
                         {
                             Player_Room room = Singleton<Experience>.Instance.GetEnrichmentPlayer(CurrentRoomID) as Player_Room;
-                            Player_Enrichment ene = mediaObject as Player_Enrichment;
+                            Player_Enrichment enrichmentPlayer = mediaObject as Player_Enrichment;
                             // The play machine's duration comes from the video's end marker, so
                             // playback stops at that marker.
-                            ene.GetPlayMachine().Duration = backgroundMedia.EndMarkerPosition;
-                            var plattMono = mediaObject as Player_MPMPVideoPlayer;
-                            SetStateMachineToEnrichmentPlayer(plattMono);
-                            plattMono.gameObject.tag = _backgroundEnrichmentTag;
-                            plattMono.MPMPEnrichmentProps.MediaPath = backgroundMediaPath;
-                            plattMono.Material = material;
-                            plattMono.Load();
+                            enrichmentPlayer.GetPlayMachine().Duration = backgroundMedia.EndMarkerPosition;
+                            var videoPlayer = mediaObject as Player_MPMPVideoPlayer;
+                            SetStateMachineToEnrichmentPlayer(videoPlayer);
+                            videoPlayer.gameObject.tag = _backgroundEnrichmentTag;
+                            videoPlayer.MPMPEnrichmentProps.MediaPath = backgroundMediaPath;
+                            videoPlayer.Material = material;
+                            videoPlayer.Load();
                         }
                     }
                     else if (mediaType.Type == MediaType.Picture)
@@ -789,11 +789,11 @@ public class EditSceneManager : Singleton<EditSceneManager> {
             Destroy (bakcgroundEnrichmentObject);
         }
         
-        Player_MPMPVideoPlayer[] plattMonos = FindObjectsOfType<Player_MPMPVideoPlayer>();
+        Player_MPMPVideoPlayer[] videoPlayers = FindObjectsOfType<Player_MPMPVideoPlayer>();
         
-        foreach (Player_MPMPVideoPlayer plattMono in plattMonos)
+        foreach (Player_MPMPVideoPlayer videoPlayer in videoPlayers)
         {
-            Destroy(plattMono.gameObject);
+            Destroy(videoPlayer.gameObject);
         }
     }
 
@@ -856,8 +856,8 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     }
 
     public void AddVideoInContainer() {
-        var plattEnrichment = new MPMPVideoPlayerEnrichment();
-        CreateContainerWithEnrichment(plattEnrichment);
+        var videoEnrichment = new MPMPVideoPlayerEnrichment();
+        CreateContainerWithEnrichment(videoEnrichment);
     }
 
 
@@ -866,8 +866,8 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     /// there is none or its player does not exist.
     /// </summary>
     private EnrichmentControl GetOrientationMarkerCtrl() {
-        List<Guid> containedRooms = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
-        foreach (Guid containerGuid in containedRooms) {
+        List<Guid> containerGuids = Singleton<Experience>.Instance.EnumerateEnrichments(CurrentRoomID, MediaType.EnrichmentContainer);
+        foreach (Guid containerGuid in containerGuids) {
             IContainerProps container = Singleton<Experience>.Instance.GetEnrichment(containerGuid) as IContainerProps;
             if(container != null) {
                 List<Guid> containedElements = container.EnumerateEnrichments(MediaType.OrientationMarker);
