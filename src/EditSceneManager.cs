@@ -933,12 +933,10 @@ public class EditSceneManager : Singleton<EditSceneManager> {
     /// </summary>
     private IEnrichmentPlayer CreateAndInitPermanentEnrichmentPlayer (Guid guid, string tag)
     {
-        IEnrichmentPlayer playerObject = null;
         GameObject enrichmentPlayerObject = new GameObject ();
         enrichmentPlayerObject.name = guid.ToString()+"_Player";
         enrichmentPlayerObject.tag = tag;
-        playerObject = EnrichmentPlayerFactory.CreateEnrichmentPlayer (guid, enrichmentPlayerObject);
-        return playerObject;
+        return EnrichmentPlayerFactory.CreateEnrichmentPlayer (guid, enrichmentPlayerObject);
     }
 
     /// <summary>
