@@ -1389,9 +1389,9 @@ using Assets.SharedElements.Scripts.Helper;
         private float GetColorPositionOnTexture(Color32 Color, int Variance = 10)
         {
             float ColorPosition = 0f;
-            for (int Rotation = Variance; Rotation <= 360; Rotation += 5)
+            for (int tolerance = Variance; tolerance <= 360; tolerance += 5)
             {
-                if (Singleton<LookUpTableHelper>.Instance.TryGetScrollerPositionFromLUTTexture(Color, Rotation, out ColorPosition))
+                if (Singleton<LookUpTableHelper>.Instance.TryGetScrollerPositionFromLUTTexture(Color, tolerance, out ColorPosition))
                 {
                     break;
                 }
@@ -2153,11 +2153,11 @@ using Assets.SharedElements.Scripts.Helper;
 		/// </summary>
 		private void SetViewPort()
 		{
-			var markers = EditSceneManager.Instance.GetActiveSphere();
+			var spheres = EditSceneManager.Instance.GetActiveSphere();
 
-			foreach (var marker in markers)
+			foreach (var sphere in spheres)
 			{
-				GameObject playObject = GameObject.Instantiate(marker);
+				GameObject playObject = GameObject.Instantiate(sphere);
 				playObject.transform.LookAt(this.gameObject.transform.parent.transform);
 				IEnrichmentProps roomProps = Experience.Instance.GetEnrichment(this._roomID);
 
@@ -2186,11 +2186,11 @@ using Assets.SharedElements.Scripts.Helper;
         {
             this.gameObject.transform.parent.transform.position = this._initialPosition;
             this.gameObject.transform.parent.transform.rotation = this._initialRotation;
-            var markers = EditSceneManager.Instance.GetActiveSphere();
+            var spheres = EditSceneManager.Instance.GetActiveSphere();
 
-            foreach (var marker in markers)
+            foreach (var sphere in spheres)
             {
-                GameObject playObject = GameObject.Instantiate(marker);
+                GameObject playObject = GameObject.Instantiate(sphere);
                 playObject.transform.LookAt(this.gameObject.transform.parent.transform);
                 IEnrichmentProps roomProps = Experience.Instance.GetEnrichment(this._roomID);
 
@@ -2210,7 +2210,7 @@ using Assets.SharedElements.Scripts.Helper;
                     }
                 }
 
-                marker.transform.eulerAngles = new Vector3();
+                sphere.transform.eulerAngles = new Vector3();
                 this.GetComponent<EnrichmentContainerDragController>().onMoved.Invoke();
                 GameObject.Destroy(playObject);
                 playObject = null;
