@@ -256,10 +256,10 @@ public class Experience : Singleton<Experience>, IXmlSerializable
     public string SerializeToXml()
     {
         XmlSerializer xmlSerializer = new XmlSerializer(typeof(Experience));
-        StringWriter testWrite = new StringWriter();
-        xmlSerializer.Serialize(testWrite, this);
+        StringWriter writer = new StringWriter();
+        xmlSerializer.Serialize(writer, this);
 
-        return testWrite.ToString();
+        return writer.ToString();
     }
 
     public string SerializeToXml(Guid MediaID)
@@ -423,8 +423,8 @@ public class Experience : Singleton<Experience>, IXmlSerializable
             // Inform the previous
             if (roomToMove.PreviousRoomID != Guid.Empty)
             {
-                IRoomProps prevOfMoved2 = _mediaManager.GetEnrichment(roomToMove.PreviousRoomID) as IRoomProps;
-                prevOfMoved2.NextRoomID = RoomToMove;
+                IRoomProps newPrevOfMoved = _mediaManager.GetEnrichment(roomToMove.PreviousRoomID) as IRoomProps;
+                newPrevOfMoved.NextRoomID = RoomToMove;
             }
         }
         return res;
@@ -470,8 +470,8 @@ public class Experience : Singleton<Experience>, IXmlSerializable
             // Inform the next
             if (roomToMove.NextRoomID != Guid.Empty)
             {
-                IRoomProps nextOfMoved2 = _mediaManager.GetEnrichment(roomToMove.NextRoomID) as IRoomProps;
-                nextOfMoved2.PreviousRoomID = RoomToMove;
+                IRoomProps newNextOfMoved = _mediaManager.GetEnrichment(roomToMove.NextRoomID) as IRoomProps;
+                newNextOfMoved.PreviousRoomID = RoomToMove;
             }
         }
         return res;
@@ -787,20 +787,20 @@ public class Experience : Singleton<Experience>, IXmlSerializable
                             {
                                 // The sorting elements register the connector ids, not the
                                 // container ids, under each room.
-                                SortingManagerElement containerElement1 = new SortingManagerElement
+                                SortingManagerElement connectorElement1 = new SortingManagerElement
                                 {
                                     ElementId = room_connector_id_1,
                                     ParentId = RoomID_1
                                 };
-                                Singleton<SortingManager>.Instance.AddEnrichmentSortingElement(containerElement1, null);
+                                Singleton<SortingManager>.Instance.AddEnrichmentSortingElement(connectorElement1, null);
                             }
                             {
-                                SortingManagerElement containerElement2 = new SortingManagerElement
+                                SortingManagerElement connectorElement2 = new SortingManagerElement
                                 {
                                     ElementId = room_connector_id_2,
                                     ParentId = RoomID_2
                                 };
-                                Singleton<SortingManager>.Instance.AddEnrichmentSortingElement(containerElement2, null);
+                                Singleton<SortingManager>.Instance.AddEnrichmentSortingElement(connectorElement2, null);
                             }
                             res = true;
                         }
@@ -1057,10 +1057,10 @@ public class Experience : Singleton<Experience>, IXmlSerializable
                         case "room":
                             // Throws if the id attribute is missing or is not a valid Guid. The
                             // room itself is only recorded here, not created.
-                            Guid TmpRootRoomID = new Guid(reader["id"]);
+                            Guid roomId = new Guid(reader["id"]);
                             if (null != _loadedRoomIds)
                             {
-                                _loadedRoomIds.Add(TmpRootRoomID);
+                                _loadedRoomIds.Add(roomId);
                             }
                             break;
                         case "background_audio":
@@ -1083,10 +1083,10 @@ public class Experience : Singleton<Experience>, IXmlSerializable
             writer.WriteAttributeString("id", RoomId.ToString("D"));
             writer.WriteEndElement();
         }
-        Guid BackgroungAudioID = GetBackgroundAudioID();
-        if (BackgroungAudioID != Guid.Empty)
+        Guid backgroundAudioId = GetBackgroundAudioID();
+        if (backgroundAudioId != Guid.Empty)
         {
-            writer.WriteElementString("background_audio", BackgroungAudioID.ToString("D"));
+            writer.WriteElementString("background_audio", backgroundAudioId.ToString("D"));
         }
     }
 
