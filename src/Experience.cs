@@ -108,7 +108,6 @@ public class Experience : Singleton<Experience>, IXmlSerializable
     /// </summary>
     public static string CombinePath_hybrid(string RootPath, string Filename)
     {
-        string filePath;
         if (IsWebPath(RootPath))
         {
             string RootPath_combined = RootPath + "/" + Filename;
@@ -127,8 +126,7 @@ public class Experience : Singleton<Experience>, IXmlSerializable
         {
             // Local paths are normalised to the platform's separator (a backslash on Windows),
             // whatever separators the caller used.
-            filePath = Path.Combine(RootPath, Filename).Replace('/', Path.DirectorySeparatorChar);
-            return filePath;
+            return Path.Combine(RootPath, Filename).Replace('/', Path.DirectorySeparatorChar);
         }
     }
 
@@ -997,7 +995,7 @@ public class Experience : Singleton<Experience>, IXmlSerializable
             return null;
         }
         GameObject TemplateGameObject = null;
-        bool ret = _templates.TryGetValue(TemplateID, out TemplateGameObject);
+        _templates.TryGetValue(TemplateID, out TemplateGameObject);
         return TemplateGameObject;
     }
 
