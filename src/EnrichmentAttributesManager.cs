@@ -473,11 +473,11 @@ public class EnrichmentAttributesManager : MonoBehaviour, IContainerChildEvent {
 
     public double SecondsForAutoShow {
         get {
-            double distance = 0;
+            double popupDelay = 0;
             if(Enrichment != null) {
-                distance = Enrichment.PopupDelay;
+                popupDelay = Enrichment.PopupDelay;
             }
-            return distance;
+            return popupDelay;
         }
         set {
             if(Enrichment != null) {
