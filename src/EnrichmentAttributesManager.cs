@@ -501,7 +501,7 @@ public class EnrichmentAttributesManager : MonoBehaviour, IContainerChildEvent {
     public IEnrichmentPlayer EnrichmentPlayer {
         get {
             if(_enrichmentPlayer == null) {
-                _enrichmentPlayer = Singleton<Experience>.Instance.GetEnrichmentPlayer(_enrichmentID) as IEnrichmentPlayer;
+                _enrichmentPlayer = Singleton<Experience>.Instance.GetEnrichmentPlayer(_enrichmentID);
             }
             return _enrichmentPlayer;
         }
