@@ -44,11 +44,11 @@ public class AutoUpdater : Singleton<AutoUpdater>
 		DateTime lastCheck = new DateTime(0);
 		if (DateTime.TryParse(Singleton<SettingsManager>.Instance.GetSetting("update", "lastcheck"), out lastCheck))
 		{
-			TimeSpan nextCheck = DateTime.Now - lastCheck;
-			if (nextCheck.TotalDays < 10)
+			TimeSpan timeSinceLastCheck = DateTime.Now - lastCheck;
+			if (timeSinceLastCheck.TotalDays < 10)
 			{
 				_skipCheck = true;
-				UnityEngine.Debug.Log("Skip Update-Check, last check only " + nextCheck.TotalDays + " days before today");
+				UnityEngine.Debug.Log("Skip Update-Check, last check only " + timeSinceLastCheck.TotalDays + " days before today");
 			}
 		}
 
