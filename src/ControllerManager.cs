@@ -1123,10 +1123,10 @@ public class ControllerManager : Singleton<ControllerManager>
         if (_positions.ContainsKey(id))
         {
             // Come 'to the right of the current in the current list?
-            float dotRight = Vector3.SignedAngle(positionToCheck, _positions[id], new Vector3(0, 1, 0));
+            float signedAngle = Vector3.SignedAngle(positionToCheck, _positions[id], new Vector3(0, 1, 0));
             // A negative signed angle about +y, from the query point to the nearest slot, sets
             // isRight. MoveItemToPosition then inserts after that item rather than before it.
-            isRight = dotRight < 0;
+            isRight = signedAngle < 0;
         }
 
         return id;
