@@ -142,8 +142,7 @@ public class ControllerManager : Singleton<ControllerManager>
         _currentItems.TryGetValue(key, out roomItem);
 
         if (roomItem != null){
-            Matrix4x4 mat = roomItem.gameObject.transform.localToWorldMatrix;
-            return mat;
+            return roomItem.gameObject.transform.localToWorldMatrix;
         }
 
         // Matrix4x4.zero marks that no such control is cached; callers must test for it rather
