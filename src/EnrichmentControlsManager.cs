@@ -178,7 +178,7 @@ public class EnrichmentControlsManager : MonoBehaviour
     /// colour. All InputItem state colours get the background colour, so hover and press tints
     /// cannot override the fade.
     /// </summary>
-    public void SetAnimationColor(Color animationColor, Color animationColor2)
+    public void SetAnimationColor(Color iconColor, Color backgroundColor)
     {
         if (_type == ManagerType.Video)
         {
@@ -186,41 +186,41 @@ public class EnrichmentControlsManager : MonoBehaviour
             {
                 if (_pauseImage != null)
                 {
-                    _pauseImage.color = animationColor;
+                    _pauseImage.color = iconColor;
                 }
             }
             else
             {
                 if (_playImage != null)
                 {
-                    _playImage.color = animationColor;
+                    _playImage.color = iconColor;
                 }
             }
 
             if (_replayImage != null)
             {
-                _replayImage.color = animationColor;
+                _replayImage.color = iconColor;
             }
         }
         else if (_type == ManagerType.ClickAction)
         {
             if (_linkImage != null)
             {
-                _linkImage.color = animationColor;
+                _linkImage.color = iconColor;
             }
         }
 
         if (BackgroundImage != null)
         {
-            BackgroundImage.color = animationColor2;
+            BackgroundImage.color = backgroundColor;
         }
 
         if (this.InputItem != null)
         {
-            this.InputItem.ColorDefault = animationColor2;
-            this.InputItem.ColorActivated = animationColor2;
-            this.InputItem.ColorOver = animationColor2;
-            this.InputItem.ColorDown = animationColor2;
+            this.InputItem.ColorDefault = backgroundColor;
+            this.InputItem.ColorActivated = backgroundColor;
+            this.InputItem.ColorOver = backgroundColor;
+            this.InputItem.ColorDown = backgroundColor;
         }
     }
 
