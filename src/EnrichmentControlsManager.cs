@@ -679,11 +679,11 @@ public class EnrichmentControlsManager : MonoBehaviour
             // the play button afterwards.
             if (_isPlaying)
             {
-                ((IMediaPlayer)VideoPlayer).Seek(0d, PlayMachine.PlayState.Playing);
+                VideoPlayer.Seek(0d, PlayMachine.PlayState.Playing);
             }
             else
             {
-                ((IMediaPlayer)VideoPlayer).Seek(0d, PlayMachine.PlayState.Pausing);
+                VideoPlayer.Seek(0d, PlayMachine.PlayState.Pausing);
             }
 
             _isPlaying = false;
