@@ -276,15 +276,15 @@ public class ExperienceManager : Singleton<ExperienceManager>
 					xml.XmlResolver = null;
 					xml.LoadXml(File.ReadAllText(this._saveFilePath));
 
-					foreach (XmlElement e0 in xml.GetElementsByTagName("Experiences"))
+					foreach (XmlElement root in xml.GetElementsByTagName("Experiences"))
 					{
 						// Only a root with the current version is read; files written with another
 						// version are ignored entirely.
-						if (e0.HasAttribute("version") && e0.GetAttribute("version") == _version)
+						if (root.HasAttribute("version") && root.GetAttribute("version") == _version)
 						{
-							foreach (XmlNode n0 in e0.ChildNodes)
+							foreach (XmlNode node in root.ChildNodes)
 							{
-								XmlElement e = (XmlElement)n0;
+								XmlElement e = (XmlElement)node;
 
 								bool isUrl = false;
 								if (e.HasAttribute("url") && e.GetAttribute("url") == "1")
@@ -292,16 +292,16 @@ public class ExperienceManager : Singleton<ExperienceManager>
 									isUrl = true;
 								}
 
-								if (n0["Path"] != null && n0["Name"] != null)
+								if (node["Path"] != null && node["Name"] != null)
 								{
-									string path = n0["Path"].InnerText;
+									string path = node["Path"].InnerText;
 									// Make sure file exists so as not to save invalid experience paths
 									if (File.Exists(path) || isUrl)
 									{
 										string preview = String.Empty;
-										if (n0["Preview"] != null)
+										if (node["Preview"] != null)
 										{
-											preview = n0["Preview"].InnerText;
+											preview = node["Preview"].InnerText;
 										}
 
 										if (!isUrl)
@@ -325,7 +325,7 @@ public class ExperienceManager : Singleton<ExperienceManager>
 
 										if (exists == false)
 										{
-											UserExperience ue = new UserExperience(path, n0["Name"].InnerText, preview, isUrl);
+											UserExperience ue = new UserExperience(path, node["Name"].InnerText, preview, isUrl);
 											this._userExperiences.Add(ue);
 										}
 									}
@@ -507,9 +507,9 @@ public class ExperienceManager : Singleton<ExperienceManager>
 				path.InnerText = ue.Path;
 				e.AppendChild(path);
 
-				XmlElement prev = xml.CreateElement(string.Empty, "Preview", string.Empty);
-				prev.InnerText = ue.Preview;
-				e.AppendChild(prev);
+				XmlElement preview = xml.CreateElement(string.Empty, "Preview", string.Empty);
+				preview.InnerText = ue.Preview;
+				e.AppendChild(preview);
 
 				e0.AppendChild(e);
 			}
@@ -578,16 +578,16 @@ public class ExperienceManager : Singleton<ExperienceManager>
 					xml.XmlResolver = null;
 					xml.LoadXml(File.ReadAllText(this._mediaFilePath));
 
-					foreach (XmlElement e0 in xml.GetElementsByTagName("MediaFiles"))
+					foreach (XmlElement root in xml.GetElementsByTagName("MediaFiles"))
 					{
-						if (e0.HasAttribute("version") && e0.GetAttribute("version") == _version)
+						if (root.HasAttribute("version") && root.GetAttribute("version") == _version)
 						{
-							foreach (XmlNode n0 in e0.ChildNodes)
+							foreach (XmlNode node in root.ChildNodes)
 							{
-								if (n0["Path"] != null && n0["Name"] != null)
+								if (node["Path"] != null && node["Name"] != null)
 								{
-									string path = n0["Path"].InnerText;
-									AddMediaFileByPathIfNew(path, n0["Name"].InnerText);
+									string path = node["Path"].InnerText;
+									AddMediaFileByPathIfNew(path, node["Name"].InnerText);
 								}
 							}
 						}
@@ -718,10 +718,10 @@ public class ExperienceManager : Singleton<ExperienceManager>
 		UserExperience uExp = new UserExperience(VRXUrl, VRXUrl, string.Empty, true);
 		if (ExperienceToSave != null)
 		{
-			var rProp = ExperienceToSave.GetEnrichment(ExperienceToSave.GetFirstRoomID()) as IRoomProps;
-			if (rProp != null)
+			var firstRoom = ExperienceToSave.GetEnrichment(ExperienceToSave.GetFirstRoomID()) as IRoomProps;
+			if (firstRoom != null)
 			{
-				uExp.Preview = rProp.PreviewTextureString;
+				uExp.Preview = firstRoom.PreviewTextureString;
 			}
 		}
 
@@ -765,11 +765,11 @@ public class ExperienceManager : Singleton<ExperienceManager>
 			UserExperience ue = new UserExperience(experiencePath);
 
 			bool exists = false;
-			foreach (UserExperience uE in _userExperiences)
+			foreach (UserExperience existing in _userExperiences)
 			{
-				if (uE.Path.Equals(ue.Path))
+				if (existing.Path.Equals(ue.Path))
 				{
-					int index = _userExperiences.IndexOf(uE);
+					int index = _userExperiences.IndexOf(existing);
 					if (index >= 0 && index < _userExperiences.Count)
 					{
 						_userExperiences[index] = ue;
@@ -832,10 +832,10 @@ public class ExperienceManager : Singleton<ExperienceManager>
 		if (fi.Exists)
 		{
 			bool exists = false;
-			foreach (UserExperience uE in _mediaExperiences)
+			foreach (UserExperience existing in _mediaExperiences)
 			{
 				// Unlike the other lookups, the path is compared as given, not as a full path.
-				if (uE.Path.Equals(mediaPath))
+				if (existing.Path.Equals(mediaPath))
 				{
 					exists = true;
 					break;
