@@ -156,16 +156,16 @@ public class ExperienceHierarchyManager : IXmlSerializable
         // Entries are kept only if their id is a room enrichment at top level; kept entries get
         // their name refreshed from the experience.
         List<ExperienceHierarchyElement> entries = EnumerateElements(_rootElement, ExperienceHierarchyElement.ElementType.Entry);
-        List<Guid> rootElements = Singleton<Experience>.Instance.EnumerateEnrichments(Guid.Empty, MediaType.Room);
+        List<Guid> roomIds = Singleton<Experience>.Instance.EnumerateEnrichments(Guid.Empty, MediaType.Room);
 
         foreach (ExperienceHierarchyElement entry in entries)
         {
-            bool isASubElement = false;
-            foreach (Guid eInfo in rootElements)
+            bool isExistingRoom = false;
+            foreach (Guid roomId in roomIds)
             {
-                if (eInfo.Equals(entry.ElementId))
+                if (roomId.Equals(entry.ElementId))
                 {
-                    isASubElement = true;
+                    isExistingRoom = true;
                     IEnrichmentProps e = Singleton<Experience>.Instance.GetEnrichment(entry.ElementId);
                     if (e != null)
                     {
@@ -176,7 +176,7 @@ public class ExperienceHierarchyManager : IXmlSerializable
                 }
             }
 
-            if (!isASubElement)
+            if (!isExistingRoom)
             {
                 // Removing nodes is possible inside this loop because entries is a separate list,
                 // not the live dictionaries.
