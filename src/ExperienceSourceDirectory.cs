@@ -28,10 +28,10 @@ public class ExperienceSourceDirectory : IExperienceSource
         {
             string enrichmentsPath = Path.Combine( _sourceDirectory, "enrichments/" );
 
-            DirectoryInfo fileInfo = new DirectoryInfo( enrichmentsPath );
-            if ( fileInfo.Exists )
+            DirectoryInfo enrichmentsDirectory = new DirectoryInfo( enrichmentsPath );
+            if ( enrichmentsDirectory.Exists )
             {
-                FileInfo[] files = fileInfo.GetFiles( "*.xml" );
+                FileInfo[] files = enrichmentsDirectory.GetFiles( "*.xml" );
                 foreach ( FileInfo file in files )
                 {
                     using (StreamReader sr = File.OpenText(file.FullName))
