@@ -307,11 +307,11 @@ public class CubeMapper : MonoBehaviour
                     {
                         // Cropping to half size yields the two eye images in order, so tile 0 and
                         // tile 1 can be compared.
-                        var images = image.CropToTiles((uint)halfWidth, (uint)halfHeight);
+                        var halves = image.CropToTiles((uint)halfWidth, (uint)halfHeight);
                         var imageList = new List<IMagickImage>();
-                        foreach (var image0 in images)
+                        foreach (var half in halves)
                         {
-                            imageList.Add(image0);
+                            imageList.Add(half);
                         }
 
                         // The compared halves must differ by more than 0.5 under the chosen metric
@@ -349,10 +349,10 @@ public class CubeMapper : MonoBehaviour
 
                 // In mono mode this yields one tile. In stereo it yields two tiles, left eye
                 // first, and each is mapped in turn with _actualSubPano as the eye index.
-                var images2 = image.CropToTiles((uint)_sourceImageWidth, (uint)_sourceImageHeight);
+                var eyeTiles = image.CropToTiles((uint)_sourceImageWidth, (uint)_sourceImageHeight);
 
                 bool previewGenerated = false;
-                foreach (var imageTile in images2)
+                foreach (var imageTile in eyeTiles)
                 {
                     // The preview is built from the first tile only, which is the left eye for
                     // stereo input.
