@@ -591,7 +591,7 @@ public class CubeMapper : MonoBehaviour
             double topY = ReadPicture.Data[ulOffset + i] * (1 - xInterpolation) + ReadPicture.Data[urOffset + i] * xInterpolation;
             double bottomY = ReadPicture.Data[blOffset + i] * (1 - xInterpolation) + ReadPicture.Data[brOffset + i] * xInterpolation;
             // Rounds up, which biases the result slightly brighter.
-            WritePicture.Data[ToIndex + i] = (byte)Math.Ceiling(((double)topY) * (1 - yInterpolation) + ((double)bottomY) * yInterpolation);
+            WritePicture.Data[ToIndex + i] = (byte)Math.Ceiling(topY * (1 - yInterpolation) + bottomY * yInterpolation);
         }
     }
 
@@ -737,7 +737,7 @@ public class CubeMapper : MonoBehaviour
     /// </summary>
     private PictureData RenderFace(ref PictureData ReadData, eFace CubemapFace, double RotationAngle, eInterpolation Interpolation, int FromTopOffset, int MaxWidth=16384)
     {
-        int faceWidth = (int)Math.Min(MaxWidth,ReadData.Width / 4);
+        int faceWidth = Math.Min(MaxWidth,ReadData.Width / 4);
         int faceHeight = faceWidth;
         
         Orientation GetOrientation = GetOrientationDelegate(CubemapFace);
@@ -923,7 +923,7 @@ public class CubeMapper : MonoBehaviour
         eInterpolation interpolation = eInterpolation.Bilinear;
 
         // This value is passed in the FromTopOffset position. MaxWidth keeps its default of 16384.
-        int max = (int)Math.Min(16384, outFaceSize);
+        int max = Math.Min(16384, outFaceSize);
 
         PictureData CubemapRawData = RenderFace(ref inputData, Face, 0, interpolation, max);
 
