@@ -117,7 +117,7 @@ public class CubeMapper : MonoBehaviour
                     break;
             }
             // For example, six faces at 40 average to 40, or to 90 for the second eye.
-            float calculatedPercentage = (_backPercentage + _bottomPercentage + _frontPercentage + _leftPercentage + _rightPercentage + _topPercentage) / 6.0f;
+            float calculatedPercentage = (_backPercentage + _bottomPercentage + _frontPercentage + _leftPercentage + _rightPercentage + _topPercentage) / CubeMapperData.FaceCount;
             if(_isStereoscopic && _actualSubPano > 0)
             {
                 calculatedPercentage += 50.0f;
