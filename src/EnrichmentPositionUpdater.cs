@@ -25,9 +25,9 @@ public class EnrichmentPositionUpdater : MonoBehaviour {
     // Etwas holzig weil ich
     // ein Update Methode haben möchte.
     private void Start() {
-        var ecdc = gameObject.GetComponentInChildren<EnrichmentContainerDragController>();
-        if(ecdc) {
-            ecdc.onMoved.AddListener(TogglePositionChanged);
+        var dragController = gameObject.GetComponentInChildren<EnrichmentContainerDragController>();
+        if(dragController) {
+            dragController.onMoved.AddListener(TogglePositionChanged);
         }
     }
 
