@@ -189,10 +189,10 @@ public class GUIHelper : Singleton<GUIHelper>
 
         if (gameObject != null)
         {
-            Transform transform = gameObject.transform.parent;
-            if (transform != null)
+            Transform parentTransform = gameObject.transform.parent;
+            if (parentTransform != null)
             {
-                goParent = transform.gameObject;
+                goParent = parentTransform.gameObject;
             }
         }
 
