@@ -382,11 +382,11 @@ public class FileManager : Singleton<FileManager>
             // native Magick libraries there can be found. The Contains check keeps repeated starts
             // from appending it again.
             string PATH = Environment.GetEnvironmentVariable("PATH").ToLower();
-            string MaticLibPath = Path.Combine(Application.dataPath, "Plugins").ToLower().Replace("/", @"\");
+            string magickLibPath = Path.Combine(Application.dataPath, "Plugins").ToLower().Replace("/", @"\");
 
-            if (!PATH.Contains(MaticLibPath))
+            if (!PATH.Contains(magickLibPath))
             {
-                PATH = PATH + ";" + MaticLibPath;
+                PATH = PATH + ";" + magickLibPath;
                 Environment.SetEnvironmentVariable("PATH", PATH);
             }
 
