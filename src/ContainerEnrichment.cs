@@ -406,22 +406,22 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
         writer.WriteStartElement("position");
         // Floats are written with the current culture, so a comma-decimal locale writes "1,5",
         // which only reads back under a culture that parses it the same way.
-        writer.WriteAttributeString("x", ((Vector3)Position).x.ToString());
-        writer.WriteAttributeString("y", ((Vector3)Position).y.ToString());
-        writer.WriteAttributeString("z", ((Vector3)Position).z.ToString());
+        writer.WriteAttributeString("x", Position.x.ToString());
+        writer.WriteAttributeString("y", Position.y.ToString());
+        writer.WriteAttributeString("z", Position.z.ToString());
         writer.WriteEndElement();
 
         writer.WriteStartElement("orientation");
-        writer.WriteAttributeString("x", ((Quaternion)Orientation).x.ToString());
-        writer.WriteAttributeString("y", ((Quaternion)Orientation).y.ToString());
-        writer.WriteAttributeString("z", ((Quaternion)Orientation).z.ToString());
-        writer.WriteAttributeString("w", ((Quaternion)Orientation).w.ToString());
+        writer.WriteAttributeString("x", Orientation.x.ToString());
+        writer.WriteAttributeString("y", Orientation.y.ToString());
+        writer.WriteAttributeString("z", Orientation.z.ToString());
+        writer.WriteAttributeString("w", Orientation.w.ToString());
         writer.WriteEndElement();
 
         writer.WriteStartElement("scale");
-        writer.WriteAttributeString("x", ((Vector3)Scale).x.ToString());
-        writer.WriteAttributeString("y", ((Vector3)Scale).y.ToString());
-        writer.WriteAttributeString("z", ((Vector3)Scale).z.ToString());
+        writer.WriteAttributeString("x", Scale.x.ToString());
+        writer.WriteAttributeString("y", Scale.y.ToString());
+        writer.WriteAttributeString("z", Scale.z.ToString());
         writer.WriteEndElement();
 
         // worldspace data
