@@ -146,9 +146,9 @@ public class AudioEnrichmentAttributesManager : EnrichmentAttributesManager
     {
         ShowController();
         // Only the first selected item counts, and only when it is a file.
-        if (items.Count > 0 && ((VRMediaItem)items[0]).Type == VRMediaItem.MediaItemType.FILE)
+        if (items.Count > 0 && items[0].Type == VRMediaItem.MediaItemType.FILE)
         {
-            SetNewAudioSource(((VRMediaItem)items[0]).FileItem.FullPath);
+            SetNewAudioSource(items[0].FileItem.FullPath);
         }
     }
 
