@@ -150,7 +150,7 @@ public class ExperienceSourceMemory : IExperienceSource
                             // Single media item
                             mediaProps.MediaPath = replacementFiles[0];
                         }
-                        else if ( mediaFiles.Count == 6 && pictureEnrichment != null )
+                        else if ( mediaFiles.Count == CubeMapperData.FaceCount && pictureEnrichment != null )
                         {
                             pictureEnrichment.CubeFaces.Left    = replacementFiles[0];
                             pictureEnrichment.CubeFaces.Front   = replacementFiles[1];
@@ -159,7 +159,7 @@ public class ExperienceSourceMemory : IExperienceSource
                             pictureEnrichment.CubeFaces.Back    = replacementFiles[4];
                             pictureEnrichment.CubeFaces.Bottom  = replacementFiles[5];
                         }
-                        else if ( mediaFiles.Count == 12 && pictureEnrichment != null )
+                        else if ( mediaFiles.Count == 2 * CubeMapperData.FaceCount && pictureEnrichment != null )
                         {
                             pictureEnrichment.LeftCubeFaces.Left    = replacementFiles[0];
                             pictureEnrichment.LeftCubeFaces.Front   = replacementFiles[1];
@@ -194,7 +194,7 @@ public class ExperienceSourceMemory : IExperienceSource
                     {
                         mediaProps.MediaPath = mediaFiles[0];
                     }
-                    else if ( mediaFiles.Count == 6 && pictureEnrichment != null )
+                    else if ( mediaFiles.Count == CubeMapperData.FaceCount && pictureEnrichment != null )
                     {
                         pictureEnrichment.CubeFaces.Left    = mediaFiles[0];
                         pictureEnrichment.CubeFaces.Front   = mediaFiles[1];
@@ -203,7 +203,7 @@ public class ExperienceSourceMemory : IExperienceSource
                         pictureEnrichment.CubeFaces.Back    = mediaFiles[4];
                         pictureEnrichment.CubeFaces.Bottom  = mediaFiles[5];
                     }
-                    else if ( mediaFiles.Count == 12 && pictureEnrichment != null )
+                    else if ( mediaFiles.Count == 2 * CubeMapperData.FaceCount && pictureEnrichment != null )
                     {
                         pictureEnrichment.LeftCubeFaces.Left    = mediaFiles[0];
                         pictureEnrichment.LeftCubeFaces.Front   = mediaFiles[1];
