@@ -29,7 +29,6 @@ public class GUIToggler : MonoBehaviour
 
     private void ToggleGUI()
     {
-        var val = true;
         if(_GUIObject != null)
         {
             var active = _GUIObject.activeSelf;
@@ -37,7 +36,7 @@ public class GUIToggler : MonoBehaviour
             {
                 _GUIObject.SetActive(true);
             }
-            else if(active == val)
+            else if(active)
             {
                 _GUIObject.SetActive(false);
             }
