@@ -190,8 +190,6 @@ public class EnrichmentManager
     /// </summary>
     public bool RemoveMedia(Guid MediaID)
     {
-        bool status = false;
-
         // Children are removed from the container itself; whether they also leave the two maps
         // depends on the container's RemoveEnrichment.
         IContainerProps parent = GetEnrichment(MediaID) as IContainerProps;
@@ -203,8 +201,7 @@ public class EnrichmentManager
 
         // The && short-circuits: when the Guid is missing from the static map the local map is not
         // touched, and the result is false.
-        status = _allEnrichments.Remove(MediaID) && _localEnrichments.Remove(MediaID);
-        return status;
+        return _allEnrichments.Remove(MediaID) && _localEnrichments.Remove(MediaID);
     }
 
     /// <summary>
