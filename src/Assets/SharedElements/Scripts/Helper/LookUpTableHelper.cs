@@ -24,9 +24,7 @@ namespace Assets.SharedElements.Scripts.Helper
         /// </summary>
         public void Init(string CSVPath)
         {
-            var filePath = CSVPath;
-
-            StreamReader file = new StreamReader(filePath);
+            StreamReader file = new StreamReader(CSVPath);
 
             _lut = new List<Color32>();
 
@@ -163,8 +161,7 @@ namespace Assets.SharedElements.Scripts.Helper
                         // centre of the segment: 12 colours, index 0 gives (30-15)/3.6 ≈ 4.17.
                         int index = _lut.IndexOf(col) + 1;
                         int deltaDegree = 360 / CSVColorCount;
-                        float scroll = (deltaDegree * index - (deltaDegree / 2)) / 3.6f;
-                        return scroll;
+                        return (deltaDegree * index - (deltaDegree / 2)) / 3.6f;
                     }
                 }
             }
