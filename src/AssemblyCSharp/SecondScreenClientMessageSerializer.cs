@@ -35,7 +35,6 @@ namespace AssemblyCSharp
         /// </summary>
         public static string SerializeSecondScreenClientMessage(SecondScreenClientMessage Message)
         {
-            string messageText = string.Empty;
             StringBuilder sb = new StringBuilder();
             using (StringWriter sw = new StringWriter(sb))
             using (JsonWriter writer = new JsonTextWriter(sw))
@@ -61,8 +60,7 @@ namespace AssemblyCSharp
 
                 writer.WriteEndObject();
             }
-            messageText = sb.ToString();
-            return messageText;
+            return sb.ToString();
         }
     }
 }

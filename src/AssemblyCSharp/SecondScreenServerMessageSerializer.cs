@@ -35,7 +35,6 @@ namespace AssemblyCSharp
 
         public static string SerializeSecondScreenServerMessage(SecondScreenServerMessage ServerMessage)
         {
-            string messageText = string.Empty;
 
     
             
@@ -91,8 +90,7 @@ namespace AssemblyCSharp
                 }
                 writer.WriteEndObject();
             }
-            messageText = sb.ToString();
-            return messageText;
+            return sb.ToString();
         }
 
     }
