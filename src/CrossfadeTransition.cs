@@ -184,7 +184,6 @@ public class CrossfadeTransition : TransitionBase
     private GameObject GetCurrentBackgroundGO()
     {
         List<System.Guid> eList = Singleton<Experience>.Instance.EnumerateAllEnrichments(MediaType.All);
-        System.Guid eUUID = System.Guid.Empty;
         GameObject eGO = null;
         foreach (System.Guid e in eList)
         {
