@@ -159,14 +159,11 @@ public class EditorTests
         Load("Welcome");
         Directory.CreateDirectory(Path.Combine(root, "Pictures"));
         MediaFile(root, "Pictures/Garden.jpg");
-        // The folders the browser opened last for projects and for pictures.
-        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
+        // The folder the browser opened last for pictures.
         Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VIDEOANDPICTURES.ToString(), Path.Combine(root, "Pictures"));
 
         // New project: the save browser takes a name.
-        ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
-        TestEnv.Step(2);
-        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        FileBrowser browser = OpenNewProjectBrowser(root);
         browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>().text = "Tour";
         ClickBrowserButton(browser, "FileBrowser_Buttons/Button_Submit");
         TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "WorldEdit");
@@ -197,13 +194,9 @@ public class EditorTests
     public void NewProjectSaveBrowserRefusesTheNameOfAnExistingProject()
     {
         string root = TestEnv.Fresh();
+        // The project Tour.vrx lies in the folder the browser opens.
         StartProject(root);
-        // The project Tour.vrx lies in the folder the browser opened last for projects.
-        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
-
-        ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
-        TestEnv.Step(2);
-        FileBrowser browser = UnityEngine.Object.FindObjectOfType<FileBrowser>();
+        FileBrowser browser = OpenNewProjectBrowser(root);
         InputField name = browser.transform.Find("FileBrowser_Items/Edit_Filename").GetComponent<InputField>();
         InputItem submit = browser.transform.Find("FileBrowser_Buttons/Button_Submit").GetComponent<InputItem>();
         name.text = "Tour 2";
@@ -279,6 +272,15 @@ public class EditorTests
     {
         TestEnv.Step(1);
         browser.transform.Find(path).GetComponent<InputItem>().Invoke_ClickExtern();
+    }
+
+    /// <summary>The welcome menu's new-project button opens the save browser in the folder it opened last for projects.</summary>
+    private static FileBrowser OpenNewProjectBrowser(string root)
+    {
+        Singleton<SettingsManager>.Instance.SetSetting("MediaPaths", FileManager.FileBrowserFilter.VRXONLY.ToString(), root);
+        ControllerManager.Instance.GetItem("Button_NewVRX").OnClick.Invoke();
+        TestEnv.Step(2);
+        return UnityEngine.Object.FindObjectOfType<FileBrowser>();
     }
 
     /// <summary>A sphere button's sub-button, as the user's click on it calls it.</summary>
