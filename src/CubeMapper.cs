@@ -241,7 +241,7 @@ public class CubeMapper : MonoBehaviour
             {
                 _cubeMapWorker.CancelAsync();
             }
-            _cubeMapWorker = new BackgroundWorker();
+            _cubeMapWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
 
             _cubeMapWorker.DoWork += new DoWorkEventHandler(
                     delegate (object o, DoWorkEventArgs args)
@@ -252,6 +252,15 @@ public class CubeMapper : MonoBehaviour
             _cubeMapWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
                     delegate (object o, RunWorkerCompletedEventArgs args)
                     {
+                        // A calculation that threw, for example on an unreadable file, ends here.
+                        if (args.Error != null)
+                        {
+                            IsRunning = false;
+                            if (ErrorAction != null)
+                            {
+                                ErrorAction();
+                            }
+                        }
                     }
                 );
             _cubeMapWorker.RunWorkerAsync("CubeMapWorker");

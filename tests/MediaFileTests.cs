@@ -91,6 +91,14 @@ public class MediaFileTests
             Assert.True(bottom.GetPixels().GetPixel(32, 32).ToColor().B < 50);
         }
         Assert.NotEmpty(mapper.PreviewImageString);
+
+        // A second calculation, of a file that can't be read, ends with the error action.
+        bool failed = false;
+        mapper.ErrorAction = () => failed = true;
+        mapper.MediafilePath = Path.Combine(root, "missing.jpg");
+        mapper.StartCubeMapCalculation();
+        WaitFor(() => { Engine.Step(); return failed; });
+        Assert.False(mapper.IsRunning);
         Assert.Empty(Engine.Exceptions);
     }
 
