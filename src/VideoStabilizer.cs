@@ -238,15 +238,15 @@ public class VideoStabilizer : MonoBehaviour
         {
 
 
-            _stabilizerWorker = new BackgroundWorker();
+            _stabilizerWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
             _stabilizerWorker.DoWork +=
                 delegate (object o, DoWorkEventArgs args)
                 {
-                    bool scanned = NativeStabilizerMethods.VRS_SUCCESS(NativeStabilizerMethods.HasAnalyzedData(_stabilizerContext));
+                    bool scanned = NativeStabilizerMethods.HasAnalyzedData(_stabilizerContext) == NativeStabilizerMethods.VRS_ERR_NO_ERROR;
                     if (!scanned)
                         RunStabilizerScan();
 
-                    scanned = NativeStabilizerMethods.VRS_SUCCESS(NativeStabilizerMethods.HasAnalyzedData(_stabilizerContext));
+                    scanned = NativeStabilizerMethods.HasAnalyzedData(_stabilizerContext) == NativeStabilizerMethods.VRS_ERR_NO_ERROR;
                     if (scanned)
                         RunStabilizerExport();
                 };
@@ -268,6 +268,16 @@ public class VideoStabilizer : MonoBehaviour
     // Starts the stabilization scan.
     public void StartStabilizationScan()
     {
+        if (_stabilizerContext == IntPtr.Zero)
+        {
+            int status = NativeStabilizerMethods.CreateInstance(out _stabilizerContext);
+            if (!NativeStabilizerMethods.VRS_SUCCESS(status))
+            {
+                if (_actionError != null)
+                    _actionError();
+            }
+        }
+
         if (!StabilizationRunning)
         {
            
@@ -281,7 +291,7 @@ public class VideoStabilizer : MonoBehaviour
                 _stabilizerWorker.CancelAsync();
             }
 
-            _stabilizerWorker = new BackgroundWorker();
+            _stabilizerWorker = new BackgroundWorker { WorkerSupportsCancellation = true };
             _stabilizerWorker.DoWork +=
                 delegate (object o, DoWorkEventArgs args)
                 {
@@ -308,6 +318,14 @@ public class VideoStabilizer : MonoBehaviour
 
     private void RunStabilizerExport()
     {
+        // Another stabilization is still running: its flag, context and data stay as they are.
+        if (StabilizationRunning)
+        {
+            if (_actionError != null)
+                _actionError();
+            return;
+        }
+
         IntPtr progressCallbackPointer = Marshal.GetFunctionPointerForDelegate(_progressCallbackDelegate);
         int status = 0;
         GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate);
@@ -450,6 +468,14 @@ public class VideoStabilizer : MonoBehaviour
 
     private void RunStabilizerScan()
     {
+        // Another stabilization is still running: its flag, context and data stay as they are.
+        if (StabilizationRunning)
+        {
+            if (_actionError != null)
+                _actionError();
+            return;
+        }
+
 
         IntPtr progressCallbackPointer = Marshal.GetFunctionPointerForDelegate(_progressCallbackDelegate);
         GCHandle managedObjectHandle = GCHandle.Alloc(_progressCallbackDelegate);

@@ -33,5 +33,11 @@ public class StabilizerTests
         Assert.False(stabilizer.StabilizationRunning);
         // The source's extension is added to the output name, as Player_MPMPVideoPlayer reads it back.
         Assert.Equal(File.ReadAllBytes(clip), File.ReadAllBytes(Path.Combine(root, "stabilized.mp4")));
+
+        // A scan after the export, which released the plug-in's context, scans again.
+        stabilizer.StartStabilizationScan();
+        for (int i = 0; i < 500 && finished < 3 && errors == 0; i++) { Thread.Sleep(10); Engine.Step(); }
+        Assert.Equal(0, errors);
+        Assert.Equal(3, finished);
     }
 }
