@@ -99,6 +99,7 @@ public class CubemappingQueueManager : MonoBehaviour
             foreach (Guid CurrentRoomGuid in RoomKeys)
             {
                 _actualRoomGuid = CurrentRoomGuid;
+                bool mapped = false;
                 CubemappingQueueManager.sCubemapperListItem item = _cubemappingList[CurrentRoomGuid];
                 Guid BackgroundGuid = item.Room.BackgroundMediaID;
                 PictureEnrichment picEnr = Singleton<Experience>.Instance.GetEnrichment(BackgroundGuid) as PictureEnrichment;
@@ -108,8 +109,8 @@ public class CubemappingQueueManager : MonoBehaviour
                     if (!string.IsNullOrEmpty(picEnr.MediaPath))
                     {
                         _actualEnrichmentGuid = BackgroundGuid;
-                        _initCubemapperRequest = true;
                         _currentEquirectPath = picEnr.MediaPath;
+                        _initCubemapperRequest = true;
 
                         // Waits for Update to build a fresh CubeMapper on the main thread. If the
                         // component is disabled or destroyed, Update stops running and this loop
@@ -127,6 +128,7 @@ public class CubemappingQueueManager : MonoBehaviour
                         // Side-by-side and top-bottom sources are handled as stereo pairs; every
                         // other camera mode is handled as mono.
                         _cubeMapper.StartCubeMapCalculation(picEnr.CameraMode, stereo);
+                        mapped = true;
                 }
                 }
                 else
@@ -145,11 +147,10 @@ public class CubemappingQueueManager : MonoBehaviour
                 }
 
                 // The room is looked up again because it may have been deleted while the
-                // conversion ran. _cubeMapper is still the last one created, and for a skipped
-                // room that can be null.
+                // conversion ran. A skipped room keeps its preview.
                 IRoomProps RoomProps = Singleton<Experience>.Instance.GetEnrichment(CurrentRoomGuid) as IRoomProps;
 
-                if (RoomProps != null)
+                if (mapped && RoomProps != null)
                 {
                     RoomProps.PreviewTextureString = _cubeMapper.PreviewImageString;
                     RoomProps.PreviewWidth = _cubeMapper.PreviewWidth;
@@ -162,8 +163,12 @@ public class CubemappingQueueManager : MonoBehaviour
             }
 
             _cubemappingList.Clear();
-            _cubeMapper.CancelCalculation();
-            _cubeMapper.Cleanup();
+            // No CubeMapper was made when every room was skipped or the queue was empty.
+            if (_cubeMapper != null)
+            {
+                _cubeMapper.CancelCalculation();
+                _cubeMapper.Cleanup();
+            }
             // Tells Update to destroy the CubeMapper component on the main thread.
             _cleanupRequested = true;
             return;

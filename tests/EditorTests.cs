@@ -95,6 +95,26 @@ public class EditorTests
     }
 
     [Fact]
+    public void CubemappingQueuePassesOverARoomWhosePictureWasMappedMeanwhile()
+    {
+        string root = TestEnv.Fresh();
+        Experience experience = StartProject(root);
+        IRoomProps hall = (IRoomProps)experience.GetEnrichment(Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg")));
+        IRoomProps garden = (IRoomProps)experience.GetEnrichment(Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Garden.jpg")));
+        string hallPreview = hall.PreviewTextureString;
+        Directory.CreateDirectory(Path.Combine(Application.temporaryCachePath, "Temp"));
+        CubemappingQueueManager queue = new GameObject("Queue").AddComponent<CubemappingQueueManager>();
+        Assert.True(queue.AddRoomToList(experience.GetFirstRoomID(), hall));
+        Assert.True(queue.AddRoomToList(hall.NextRoomID, garden));
+
+        ((PictureEnrichment)experience.GetEnrichment(hall.BackgroundMediaID)).IsCubeMapped = true;
+        queue.StartCubemapping();
+        TestEnv.StepUntil(() => ((PictureEnrichment)experience.GetEnrichment(garden.BackgroundMediaID)).IsCubeMapped);
+        Assert.Equal(hallPreview, hall.PreviewTextureString);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
     public void RoomDroppedRightAfterTheRoomItFollowsKeepsTheOrder()
     {
         string root = TestEnv.Fresh();
