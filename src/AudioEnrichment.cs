@@ -133,36 +133,35 @@ public class AudioEnrichment : EnrichmentPropsImpl, IAudioProps, IMediaLoaderPro
                     // The position, orientation, scale and clip values sit in attributes, so these
                     // cases read the attributes without moving the reader.
                     float px, py, pz = 0;
-                    // Convert.ToSingle uses the current culture, matching WriteXml which writes
-                    // with ToString() in the same culture; a file written under a culture with a
-                    // decimal comma will not parse under one with a point.
-                    px = Convert.ToSingle(reader["x"]);
-                    py = Convert.ToSingle(reader["y"]);
-                    pz = Convert.ToSingle(reader["z"]);
+                    // WriteXml writes with ToString() in the current culture; ToSingle reads a
+                    // decimal comma or point under any culture.
+                    px = ToSingle(reader["x"]);
+                    py = ToSingle(reader["y"]);
+                    pz = ToSingle(reader["z"]);
                     this.Position = new Vector3(px, py, pz);
                     break;
 
                 case "orientation":
                     float rx, ry, rz, rw = 0.0f;
-                    rx = Convert.ToSingle(reader["x"]);
-                    ry = Convert.ToSingle(reader["y"]);
-                    rz = Convert.ToSingle(reader["z"]);
-                    rw = Convert.ToSingle(reader["w"]);
+                    rx = ToSingle(reader["x"]);
+                    ry = ToSingle(reader["y"]);
+                    rz = ToSingle(reader["z"]);
+                    rw = ToSingle(reader["w"]);
                     this.Orientation = new Quaternion(rx, ry, rz, rw);
                     break;
 
                 case "scale":
                     float sx, sy, sz = 0.0f;
-                    sx = Convert.ToSingle(reader["x"]);
-                    sy = Convert.ToSingle(reader["y"]);
-                    sz = Convert.ToSingle(reader["z"]);
+                    sx = ToSingle(reader["x"]);
+                    sy = ToSingle(reader["y"]);
+                    sz = ToSingle(reader["z"]);
                     this.Scale = new Vector3(sx, sy, sz);
                     break;
 
                 case "clip":
-                    this.EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                    this.StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                    this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                    this.EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                    this.StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                    this.ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                     break;
 
                 case "visibility":
@@ -172,7 +171,7 @@ public class AudioEnrichment : EnrichmentPropsImpl, IAudioProps, IMediaLoaderPro
 
                 case "popup_delay":
                     reader.Read();
-                    this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                    this.PopupDelay = ToSingle(reader.Value.Trim());
                     break;
 
                 case "name":
@@ -199,7 +198,7 @@ public class AudioEnrichment : EnrichmentPropsImpl, IAudioProps, IMediaLoaderPro
 
                 case "volume":
                     reader.Read();
-                    this._volume = Convert.ToSingle(reader.Value.Trim());
+                    this._volume = ToSingle(reader.Value.Trim());
                     // Loading resets the initial volume as well, so a volume changed afterwards
                     // can be compared with the loaded one.
                     this.InitialVolume = this._volume;

@@ -245,39 +245,39 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                             float x, y, z = 0;
 
                             // A missing attribute makes the indexer return null, and
-                            // Convert.ToSingle(null) gives 0. Parsing uses the current culture,
-                            // matching the culture-dependent ToString in WriteXml.
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            // ToSingle(null) gives 0. A decimal comma or point from the
+                            // culture-dependent ToString in WriteXml reads under any culture.
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
 
                             this.Position = new Vector3(x, y, z);
                             break;
                         case "orientation":
                             float qx, qy, qz, qw = 0;
 
-                            qx = Convert.ToSingle(reader["x"]);
-                            qy = Convert.ToSingle(reader["y"]);
-                            qz = Convert.ToSingle(reader["z"]);
-                            qw = Convert.ToSingle(reader["w"]);
+                            qx = ToSingle(reader["x"]);
+                            qy = ToSingle(reader["y"]);
+                            qz = ToSingle(reader["z"]);
+                            qw = ToSingle(reader["w"]);
 
                             this.Orientation = new Quaternion(qx, qy, qz, qw);
                             break;
                         case "scale":
                             float sc_x, sc_y, sc_z = 0;
 
-                            sc_x = Convert.ToSingle(reader["x"]);
-                            sc_y = Convert.ToSingle(reader["y"]);
-                            sc_z = Convert.ToSingle(reader["z"]);
+                            sc_x = ToSingle(reader["x"]);
+                            sc_y = ToSingle(reader["y"]);
+                            sc_z = ToSingle(reader["z"]);
 
                             this.Scale = new Vector3(sc_x, sc_y, sc_z);
                             break;
                         case "clip":
                             // The order of these three assignments matches nothing in the file
                             // format, and the setters may depend on each other in the base class.
-                            this.EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                            this.StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                            this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                            this.EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                            this.StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                            this.ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                             break;
                         case "visibility":
                             reader.Read();
@@ -285,7 +285,7 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                             break;
                         case "popup_delay":
                             reader.Read();
-                            this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                            this.PopupDelay = ToSingle(reader.Value.Trim());
                             break;
                         case "name":
                             reader.Read();
@@ -303,11 +303,11 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                             break;
                         case "width":
                             reader.Read();
-                            this.Width = Convert.ToSingle(reader.Value);
+                            this.Width = ToSingle(reader.Value);
                             break;
                         case "height":
                             reader.Read();
-                            this.Height = Convert.ToSingle(reader.Value);
+                            this.Height = ToSingle(reader.Value);
                             break;
                         case "contained_enrichment":
                             reader.Read();
@@ -317,7 +317,7 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                             break;
                         case "background_transparency":
                             reader.Read();
-                            this.BackgroundTransparency = Convert.ToSingle(reader.Value.Trim());
+                            this.BackgroundTransparency = ToSingle(reader.Value.Trim());
                             break;
                         case "background_color":
                             // Starts at white so a missing attribute drops to 0 only for that
@@ -325,10 +325,10 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                             // transparent.
                             Color color = Color.white;
 
-                            color.r = Convert.ToSingle(reader["r"]);
-                            color.g = Convert.ToSingle(reader["g"]);
-                            color.b = Convert.ToSingle(reader["b"]);
-                            color.a = Convert.ToSingle(reader["a"]);
+                            color.r = ToSingle(reader["r"]);
+                            color.g = ToSingle(reader["g"]);
+                            color.b = ToSingle(reader["b"]);
+                            color.a = ToSingle(reader["a"]);
 
                             this.BackgroundColor = color;
                             break;
@@ -347,19 +347,19 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
                         case "child_rotation_center":
                             float rc_x, rc_y, rc_z = 0;
 
-                            rc_x = Convert.ToSingle(reader["x"]);
-                            rc_y = Convert.ToSingle(reader["y"]);
-                            rc_z = Convert.ToSingle(reader["z"]);
+                            rc_x = ToSingle(reader["x"]);
+                            rc_y = ToSingle(reader["y"]);
+                            rc_z = ToSingle(reader["z"]);
 
                             this.ChildRotationCenter = new Vector3(rc_x, rc_y, rc_z);
                             break;
                         case "child_rotation_angle":
                             float ra_x, ra_y, ra_z, ra_w = 0;
 
-                            ra_x = Convert.ToSingle(reader["x"]);
-                            ra_y = Convert.ToSingle(reader["y"]);
-                            ra_z = Convert.ToSingle(reader["z"]);
-                            ra_w = Convert.ToSingle(reader["w"]);
+                            ra_x = ToSingle(reader["x"]);
+                            ra_y = ToSingle(reader["y"]);
+                            ra_z = ToSingle(reader["z"]);
+                            ra_w = ToSingle(reader["w"]);
 
                             this.ChildRotationAngle = new Quaternion(ra_x, ra_y, ra_z, ra_w);
                             break;
@@ -405,7 +405,7 @@ public class ContainerEnrichment : EnrichmentPropsImpl, IContainerProps, IGraphi
         writer.WriteElementString("media_type", ((int)Type).ToString());
         writer.WriteStartElement("position");
         // Floats are written with the current culture, so a comma-decimal locale writes "1,5",
-        // which only reads back under a culture that parses it the same way.
+        // which ReadXml reads back under any culture.
         writer.WriteAttributeString("x", Position.x.ToString());
         writer.WriteAttributeString("y", Position.y.ToString());
         writer.WriteAttributeString("z", Position.z.ToString());

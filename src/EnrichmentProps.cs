@@ -145,36 +145,36 @@ public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IMediaLoade
                         case "position":
                             float x, y;
                             float z = 0;
-                            // A missing attribute returns null, and Convert.ToSingle(null) gives
+                            // A missing attribute returns null, and ToSingle(null) gives
                             // 0, so a "position" without "z" gets z = 0.
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
                             Position = new Vector3(x, y, z);
                             break;
                         case "orientation":
                             float xo, yo, zo;
                             float w = 0;
-                            xo = Convert.ToSingle(reader["x"]);
-                            yo = Convert.ToSingle(reader["y"]);
-                            zo = Convert.ToSingle(reader["z"]);
-                            w = Convert.ToSingle(reader["w"]);
+                            xo = ToSingle(reader["x"]);
+                            yo = ToSingle(reader["y"]);
+                            zo = ToSingle(reader["z"]);
+                            w = ToSingle(reader["w"]);
                             Orientation = new Quaternion(xo, yo, zo, w);
                             break;
                         case "scale":
                             float xs, ys;
                             float zs = 0;
-                            xs = Convert.ToSingle(reader["x"]);
-                            ys = Convert.ToSingle(reader["y"]);
-                            zs = Convert.ToSingle(reader["z"]);
+                            xs = ToSingle(reader["x"]);
+                            ys = ToSingle(reader["y"]);
+                            zs = ToSingle(reader["z"]);
                             Scale = new Vector3(xs, ys, zs);
                             break;
                         case "clip":
                             // Attributes are read by name, so their order in the file does not
                             // matter. The writer puts start_marker_position first.
-                            EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                            StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                            ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                            EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                            StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                            ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                             break;
                         case "visibility":
                             reader.Read();
@@ -182,7 +182,7 @@ public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IMediaLoade
                             break;
                         case "popup_delay":
                             reader.Read();
-                            PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                            PopupDelay = ToSingle(reader.Value.Trim());
                             break;
                         case "name":
                             reader.Read();
@@ -200,11 +200,11 @@ public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IMediaLoade
                             break;
                         case "width":
                             reader.Read();
-                            Width = Convert.ToSingle(reader.Value);
+                            Width = ToSingle(reader.Value);
                             break;
                         case "height":
                             reader.Read();
-                            Height = Convert.ToSingle(reader.Value);
+                            Height = ToSingle(reader.Value);
                             break;
                         case "background_media":
                             reader.Read();
@@ -237,7 +237,7 @@ public class PictureEnrichment : EnrichmentPropsImpl, IPictureProps, IMediaLoade
 							break;
 						case "transparency":
 							reader.Read();
-							Transparency = Convert.ToSingle(reader.Value.Trim());
+							Transparency = ToSingle(reader.Value.Trim());
 							break;
 						case "left":
 							if (IsCubeMapped)
@@ -659,32 +659,32 @@ public class RoomConnectorEnrichment : EnrichmentPropsImpl, IRoomConnectorProps,
                         case "position":
                             float x, y;
                             float z = 0;
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
                             Position = new Vector3(x, y, z);
                             break;
                         case "orientation":
                             float xo, yo, zo;
                             float w = 0;
-                            xo = Convert.ToSingle(reader["x"]);
-                            yo = Convert.ToSingle(reader["y"]);
-                            zo = Convert.ToSingle(reader["z"]);
-                            w = Convert.ToSingle(reader["w"]);
+                            xo = ToSingle(reader["x"]);
+                            yo = ToSingle(reader["y"]);
+                            zo = ToSingle(reader["z"]);
+                            w = ToSingle(reader["w"]);
                             Orientation = new Quaternion(xo, yo, zo, w);
                             break;
                         case "scale":
                             float xs, ys;
                             float zs = 0;
-                            xs = Convert.ToSingle(reader["x"]);
-                            ys = Convert.ToSingle(reader["y"]);
-                            zs = Convert.ToSingle(reader["z"]);
+                            xs = ToSingle(reader["x"]);
+                            ys = ToSingle(reader["y"]);
+                            zs = ToSingle(reader["z"]);
                             Scale = new Vector3(xs, ys, zs);
                             break;
                         case "clip":
-                            EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                            StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                            ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                            EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                            StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                            ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                             break;
                         case "visibility":
                             reader.Read();
@@ -695,19 +695,19 @@ public class RoomConnectorEnrichment : EnrichmentPropsImpl, IRoomConnectorProps,
                             // whose attribute is missing becomes 0, so a colour with no "a" reads
                             // back fully transparent.
                             Color color = UnityEngine.Color.white;
-                            color.r = Convert.ToSingle(reader["r"]);
-                            color.g = Convert.ToSingle(reader["g"]);
-                            color.b = Convert.ToSingle(reader["b"]);
-                            color.a = Convert.ToSingle(reader["a"]);
+                            color.r = ToSingle(reader["r"]);
+                            color.g = ToSingle(reader["g"]);
+                            color.b = ToSingle(reader["b"]);
+                            color.a = ToSingle(reader["a"]);
                             Color = color;
                             break;
                         case "transparency":
                             reader.Read();
-                            Transparency = Convert.ToSingle(reader.Value.Trim());
+                            Transparency = ToSingle(reader.Value.Trim());
                             break;
                         case "popup_delay":
                             reader.Read();
-                            base.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                            base.PopupDelay = ToSingle(reader.Value.Trim());
                             break;
                         case "name":
                             reader.Read();

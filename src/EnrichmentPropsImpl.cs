@@ -18,6 +18,20 @@ public class CubemapFaces {
 /// </summary>
 public class EnrichmentPropsImpl : IEnrichmentProps, IMediaPlayerProps, IMediaType
 {
+    /// <summary>
+    /// Reads a number that WriteXml wrote in any culture. The writers use no group separators, so
+    /// a comma or a point is the decimal separator. Null reads as 0, as with Convert.
+    /// </summary>
+    protected static float ToSingle(string value)
+    {
+        return System.Convert.ToSingle(value == null ? null : value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    protected static double ToDouble(string value)
+    {
+        return System.Convert.ToDouble(value == null ? null : value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     // Properties
 
     #region Basic Properties

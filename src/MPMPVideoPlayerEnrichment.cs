@@ -218,39 +218,39 @@ public class MPMPVideoPlayerEnrichment
                         case "position":
                             float x, y, z = 0;
 
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
 
                             this.Position = new Vector3(x, y, z);
                             break;
                         case "orientation":
                             float qx, qy, qz, qw = 0;
 
-                            qx = Convert.ToSingle(reader["x"]);
-                            qy = Convert.ToSingle(reader["y"]);
-                            qz = Convert.ToSingle(reader["z"]);
-                            qw = Convert.ToSingle(reader["w"]);
+                            qx = ToSingle(reader["x"]);
+                            qy = ToSingle(reader["y"]);
+                            qz = ToSingle(reader["z"]);
+                            qw = ToSingle(reader["w"]);
 
                             this.Orientation = new Quaternion(qx, qy, qz, qw);
                             break;
                         case "scale":
                             float sc_x, sc_y, sc_z = 0;
 
-                            sc_x = Convert.ToSingle(reader["x"]);
-                            sc_y = Convert.ToSingle(reader["y"]);
-                            sc_z = Convert.ToSingle(reader["z"]);
+                            sc_x = ToSingle(reader["x"]);
+                            sc_y = ToSingle(reader["y"]);
+                            sc_z = ToSingle(reader["z"]);
 
                             this.Scale = new Vector3(sc_x, sc_y, sc_z);
                             break;
                         case "clip":
-                            this.EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                            this.StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                            this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                            this.EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                            this.StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                            this.ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
 							// source_duration is written only by this class, so an older or
 							// foreign clip element without it sets the duration to 0. This assumes
 							// Clip is not null.
-							this.Clip.SourceDuration = Convert.ToDouble(reader["source_duration"]);
+							this.Clip.SourceDuration = ToDouble(reader["source_duration"]);
                             break;
                         case "visibility":
                             reader.Read();
@@ -258,7 +258,7 @@ public class MPMPVideoPlayerEnrichment
                             break;
                         case "popup_delay":
                             reader.Read();
-                            this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                            this.PopupDelay = ToSingle(reader.Value.Trim());
                             break;
                         case "name":
                             reader.Read();
@@ -278,17 +278,17 @@ public class MPMPVideoPlayerEnrichment
                             break;
                         case "width":
                             reader.Read();
-                            this.Width = Convert.ToSingle(reader.Value);
+                            this.Width = ToSingle(reader.Value);
                             break;
                         case "height":
                             reader.Read();
-                            this.Height = Convert.ToSingle(reader.Value);
+                            this.Height = ToSingle(reader.Value);
                             break;
                         case "volume":
                             reader.Read();
                             // The loaded volume is also taken as the initial level, so both start
                             // equal after a load.
-                            this.Volume = Convert.ToSingle(reader.Value.Trim());
+                            this.Volume = ToSingle(reader.Value.Trim());
                             // The private setter is reachable here because this code is inside the
                             // class.
                             this.InitialVolume = Volume;
@@ -311,7 +311,7 @@ public class MPMPVideoPlayerEnrichment
                             break;
                         case "transparency":
                             reader.Read();
-                            this.Transparency = Convert.ToSingle(reader.Value.Trim());
+                            this.Transparency = ToSingle(reader.Value.Trim());
                             break;
                         case "sortingOrder":
                             reader.Read();

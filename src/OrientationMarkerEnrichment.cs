@@ -66,30 +66,30 @@ public class OrientationMarkerEnrichment : EnrichmentPropsImpl, IOrientationMark
                         case "position":
                             float x, y, z = 0;
 
-                            // A missing attribute reads as 0. Numbers parse with the current
-                            // culture, which matches how WriteXml writes them.
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            // A missing attribute reads as 0. Numbers parse with a decimal comma
+                            // or point, whichever culture WriteXml wrote them in.
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
 
                             this.Position = new Vector3(x, y, z);
                             break;
                         case "orientation":
                             float qx, qy, qz, qw = 0;
 
-                            qx = Convert.ToSingle(reader["x"]);
-                            qy = Convert.ToSingle(reader["y"]);
-                            qz = Convert.ToSingle(reader["z"]);
-                            qw = Convert.ToSingle(reader["w"]);
+                            qx = ToSingle(reader["x"]);
+                            qy = ToSingle(reader["y"]);
+                            qz = ToSingle(reader["z"]);
+                            qw = ToSingle(reader["w"]);
 
                             this.Orientation = new Quaternion(qx, qy, qz, qw);
                             break;
                         case "scale":
                             float sc_x, sc_y, sc_z = 0;
 
-                            sc_x = Convert.ToSingle(reader["x"]);
-                            sc_y = Convert.ToSingle(reader["y"]);
-                            sc_z = Convert.ToSingle(reader["z"]);
+                            sc_x = ToSingle(reader["x"]);
+                            sc_y = ToSingle(reader["y"]);
+                            sc_z = ToSingle(reader["z"]);
 
                             this.Scale = new Vector3(sc_x, sc_y, sc_z);
                             break;

@@ -288,9 +288,8 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
                 {
                         case "media_type":
                             reader.Read();
-                            // Text values go through Convert with the current culture, the same
-                            // culture the writer's ToString uses; files are only portable between
-                            // matching cultures.
+                            // Whole numbers go through Convert; fractions through ToSingle and
+                            // ToDouble, which read the writer's ToString in any culture.
                             Type = (MediaType)Convert.ToInt32(reader.Value);
                             break;
                         
@@ -308,33 +307,33 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
                         // data sits on the start element itself.
                         case "position":
                             float x, y, z = 0.0f;
-                            x = Convert.ToSingle(reader["x"]);
-                            y = Convert.ToSingle(reader["y"]);
-                            z = Convert.ToSingle(reader["z"]);
+                            x = ToSingle(reader["x"]);
+                            y = ToSingle(reader["y"]);
+                            z = ToSingle(reader["z"]);
                             this.Position = new Vector3(x, y, z);
                             break;
 
                         case "orientation":
                             float x1, y1, z1, w1 = 0.0f;
-                            x1 = Convert.ToSingle(reader["x"]);
-                            y1 = Convert.ToSingle(reader["y"]);
-                            z1 = Convert.ToSingle(reader["z"]);
-                            w1 = Convert.ToSingle(reader["w"]);
+                            x1 = ToSingle(reader["x"]);
+                            y1 = ToSingle(reader["y"]);
+                            z1 = ToSingle(reader["z"]);
+                            w1 = ToSingle(reader["w"]);
                             this.Orientation = new Quaternion(x1, y1, z1, w1);
                             break;
 
                         case "scale":
                             float x2, y2, z2 = 0.0f;
-                            x2 = Convert.ToSingle(reader["x"]);
-                            y2 = Convert.ToSingle(reader["y"]);
-                            z2 = Convert.ToSingle(reader["z"]);
+                            x2 = ToSingle(reader["x"]);
+                            y2 = ToSingle(reader["y"]);
+                            z2 = ToSingle(reader["z"]);
                             this.Scale = new Vector3(x2, y2, z2);
                             break;
 
                         case "clip":
-                            this.EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                            this.StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                            this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                            this.EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                            this.StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                            this.ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                             break;
 
                         case "visibility":
@@ -351,7 +350,7 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
                             reader.Read();
                             // Trimmed because surrounding whitespace would make the float
                             // conversion fail.
-                            this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                            this.PopupDelay = ToSingle(reader.Value.Trim());
                             break;
 
                         case "name":
@@ -407,18 +406,18 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
 
                         case "child_rotation_center":
                             float x3, y3, z3 = 0.0f;
-                            x3 = Convert.ToSingle(reader["x"]);
-                            y3 = Convert.ToSingle(reader["y"]);
-                            z3 = Convert.ToSingle(reader["z"]);
+                            x3 = ToSingle(reader["x"]);
+                            y3 = ToSingle(reader["y"]);
+                            z3 = ToSingle(reader["z"]);
                             this.ChildRotationCenter = new Vector3(x3, y3, z3);
                             break;
 
                         case "child_rotation_angle":
                             float x4, y4, z4, w4= 0.0f;
-                            x4 = Convert.ToSingle(reader["x"]);
-                            y4 = Convert.ToSingle(reader["y"]);
-                            z4 = Convert.ToSingle(reader["z"]);
-                            w4 = Convert.ToSingle(reader["w"]);
+                            x4 = ToSingle(reader["x"]);
+                            y4 = ToSingle(reader["y"]);
+                            z4 = ToSingle(reader["z"]);
+                            w4 = ToSingle(reader["w"]);
                             this.ChildRotationAngle = new Quaternion(x4, y4, z4, w4);
                             break;
                         case "includeLanguage":
@@ -438,9 +437,9 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
 
                         case "orientationMarkerPosition":
                             float x5, y5, z5 = 0.0f;
-                            x5 = Convert.ToSingle(reader["x"]);
-                            y5 = Convert.ToSingle(reader["y"]);
-                            z5 = Convert.ToSingle(reader["z"]);
+                            x5 = ToSingle(reader["x"]);
+                            y5 = ToSingle(reader["y"]);
+                            z5 = ToSingle(reader["z"]);
                             // A stored zero vector still reads back as (0, 0, 0.5) through the
                             // property getter.
                             this.OrientationMarkerPosition = new Vector3(x5, y5, z5);
@@ -448,10 +447,10 @@ public class RoomEnrichment : EnrichmentPropsImpl, IRoomProps, IXmlSerializable,
 
                         case "orientationMarkerRotation":
                             float x6, y6, z6, w6 = 0.0f;
-                            x6 = Convert.ToSingle(reader["x"]);
-                            y6 = Convert.ToSingle(reader["y"]);
-                            z6 = Convert.ToSingle(reader["z"]);
-                            w6 = Convert.ToSingle(reader["w"]);
+                            x6 = ToSingle(reader["x"]);
+                            y6 = ToSingle(reader["y"]);
+                            z6 = ToSingle(reader["z"]);
+                            w6 = ToSingle(reader["w"]);
                             this.OrientationMarkerRotation = new Quaternion(x6, y6, z6, w6);
                             break;
                     }

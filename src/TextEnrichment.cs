@@ -168,17 +168,17 @@ public class TextEnrichment : EnrichmentPropsImpl, ITextProps, IXmlSerializable
 
                     case "text_transparency":
                         reader.Read();
-                        Transparency = Convert.ToSingle(reader.Value.Trim());
+                        Transparency = ToSingle(reader.Value.Trim());
                         break;
 
                     // Color starts as white, but all four channels are overwritten; a missing
                     // attribute converts as null and gives 0.
                     case "text_color":
                         Color colorToBe = Color.white;
-                        colorToBe.r = Convert.ToSingle(reader["r"]);
-                        colorToBe.g = Convert.ToSingle(reader["g"]);
-                        colorToBe.b = Convert.ToSingle(reader["b"]);
-                        colorToBe.a = Convert.ToSingle(reader["a"]);
+                        colorToBe.r = ToSingle(reader["r"]);
+                        colorToBe.g = ToSingle(reader["g"]);
+                        colorToBe.b = ToSingle(reader["b"]);
+                        colorToBe.a = ToSingle(reader["a"]);
                         Color = colorToBe;
                         break;
 
@@ -191,33 +191,33 @@ public class TextEnrichment : EnrichmentPropsImpl, ITextProps, IXmlSerializable
 
                     case "position":
                         float x, y, z = 0.0f;
-                        x = Convert.ToSingle(reader["x"]);
-                        y = Convert.ToSingle(reader["y"]);
-                        z = Convert.ToSingle(reader["z"]);
+                        x = ToSingle(reader["x"]);
+                        y = ToSingle(reader["y"]);
+                        z = ToSingle(reader["z"]);
                         this.Position = new Vector3(x, y, z);
                         break;
 
                     case "orientation":
                         float x1, y1, z1, w1 = 0.0f;
-                        x1 = Convert.ToSingle(reader["x"]);
-                        y1 = Convert.ToSingle(reader["y"]);
-                        z1 = Convert.ToSingle(reader["z"]);
-                        w1 = Convert.ToSingle(reader["w"]);
+                        x1 = ToSingle(reader["x"]);
+                        y1 = ToSingle(reader["y"]);
+                        z1 = ToSingle(reader["z"]);
+                        w1 = ToSingle(reader["w"]);
                         this.Orientation = new Quaternion(x1, y1, z1, w1);
                         break;
 
                     case "scale":
                         float x2, y2, z2 = 0.0f;
-                        x2 = Convert.ToSingle(reader["x"]);
-                        y2 = Convert.ToSingle(reader["y"]);
-                        z2 = Convert.ToSingle(reader["z"]);
+                        x2 = ToSingle(reader["x"]);
+                        y2 = ToSingle(reader["y"]);
+                        z2 = ToSingle(reader["z"]);
                         this.Scale = new Vector3(x2, y2, z2);
                         break;
 
                     case "clip":
-                        this.EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                        this.StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                        this.ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                        this.EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                        this.StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                        this.ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                         break;
 
                     case "visibility":
@@ -227,7 +227,7 @@ public class TextEnrichment : EnrichmentPropsImpl, ITextProps, IXmlSerializable
 
                     case "popup_delay":
                         reader.Read();
-                        this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                        this.PopupDelay = ToSingle(reader.Value.Trim());
                         break;
 
                     case "name":
@@ -247,12 +247,12 @@ public class TextEnrichment : EnrichmentPropsImpl, ITextProps, IXmlSerializable
 
                     case "width":
                         reader.Read();
-                        this.Width = Convert.ToSingle(reader.Value);
+                        this.Width = ToSingle(reader.Value);
                         break;
 
                     case "height":
                         reader.Read();
-                        Height = Convert.ToSingle(reader.Value);
+                        Height = ToSingle(reader.Value);
                         break;
 
                     case "includeLanguage":

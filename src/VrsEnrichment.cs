@@ -65,35 +65,35 @@ public class VrsEnrichment : EnrichmentPropsImpl, IVrsProps, IMediaLoaderProps, 
                         MediaPath = reader.Value.Trim();
                         break;
                     case "position":
-                        var x = Convert.ToSingle(reader["x"]);
-                        var y = Convert.ToSingle(reader["y"]);
+                        var x = ToSingle(reader["x"]);
+                        var y = ToSingle(reader["y"]);
                         var z = 0f;
-                        // A missing z attribute gives null, which Convert.ToSingle turns into 0,
+                        // A missing z attribute gives null, which ToSingle turns into 0,
                         // so a two-attribute position becomes (x, y, 0).
-                        z = Convert.ToSingle(reader["z"]);
+                        z = ToSingle(reader["z"]);
                         this.Position = new Vector3(x, y, z);
                         break;
                     case "orientation":
-                        var qx = Convert.ToSingle(reader["x"]);
-                        var qy = Convert.ToSingle(reader["y"]);
-                        var qz = Convert.ToSingle(reader["z"]);
+                        var qx = ToSingle(reader["x"]);
+                        var qy = ToSingle(reader["y"]);
+                        var qz = ToSingle(reader["z"]);
                         var qw = 0f;
                         // A missing w attribute also reads as 0, so an orientation written without
                         // w loads as a quaternion with w of 0 rather than identity.
-                        qw = Convert.ToSingle(reader["w"]);
+                        qw = ToSingle(reader["w"]);
                         this.Orientation = new Quaternion(qx, qy, qz, qw);
                         break;
                     case "scale":
-                        var sx = Convert.ToSingle(reader["x"]);
-                        var sy = Convert.ToSingle(reader["y"]);
+                        var sx = ToSingle(reader["x"]);
+                        var sy = ToSingle(reader["y"]);
                         var sz = 0f;
-                        sz = Convert.ToSingle(reader["z"]);
+                        sz = ToSingle(reader["z"]);
                         this.Scale = new Vector3(sx, sy, sz);
                         break;
                     case "clip":
-                        EndMarkerPosition = Convert.ToDouble(reader["end_marker_position"]);
-                        StartMarkerPosition = Convert.ToDouble(reader["start_marker_position"]);
-                        ArrangerStartOffset = Convert.ToDouble(reader["arranger_start_offset"]);
+                        EndMarkerPosition = ToDouble(reader["end_marker_position"]);
+                        StartMarkerPosition = ToDouble(reader["start_marker_position"]);
+                        ArrangerStartOffset = ToDouble(reader["arranger_start_offset"]);
                         break;
                     case "visibility":
                         reader.Read();
@@ -101,7 +101,7 @@ public class VrsEnrichment : EnrichmentPropsImpl, IVrsProps, IMediaLoaderProps, 
                         break;
                     case "popup_delay":
                         reader.Read();
-                        this.PopupDelay = Convert.ToSingle(reader.Value.Trim());
+                        this.PopupDelay = ToSingle(reader.Value.Trim());
                         break;
                     case "name":
                         reader.Read();
@@ -119,11 +119,11 @@ public class VrsEnrichment : EnrichmentPropsImpl, IVrsProps, IMediaLoaderProps, 
                         break;
                     case "width":
                         reader.Read();
-                        Width = Convert.ToSingle(reader.Value);
+                        Width = ToSingle(reader.Value);
                         break;
                     case "height":
                         reader.Read();
-                        Height = Convert.ToSingle(reader.Value);
+                        Height = ToSingle(reader.Value);
                         break;
                     case "background_media":
                         reader.Read();
@@ -151,9 +151,8 @@ public class VrsEnrichment : EnrichmentPropsImpl, IVrsProps, IMediaLoaderProps, 
         writer.WriteElementString("media_path", this.MediaPath);
 
         writer.WriteStartElement("position");
-        // Numbers are written with ToString and read back with Convert in the current culture, so
-        // a file written with a comma decimal separator, such as "1,5", only loads correctly under
-        // a culture that also uses commas.
+        // Numbers are written with ToString in the current culture, so "1,5" or "1.5"; the
+        // reader takes either under any culture.
         writer.WriteAttributeString("x", Position.x.ToString());
         writer.WriteAttributeString("y", Position.y.ToString());
         writer.WriteAttributeString("z", Position.z.ToString());

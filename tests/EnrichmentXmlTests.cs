@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using UnityEngine;
@@ -25,6 +26,33 @@ public class EnrichmentXmlTests
         Assert.Equal("Hello room", read.Content);
         Assert.Equal(42, read.FontSize);
         Assert.Equal(TextAnchor.LowerRight, read.Alignment);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void NumbersWrittenUnderADecimalCommaReadBackUnderADecimalPointAndTheReverse()
+    {
+        TestEnv.Fresh();
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        try
+        {
+            foreach (string[] cultures in new[] { new[] { "de-DE", "en-US" }, new[] { "en-US", "de-DE" } })
+            {
+                foreach (EnrichmentPropsImpl enrichment in new EnrichmentPropsImpl[] { new RoomEnrichment(), new ContainerEnrichment(), new VrsEnrichment() })
+                {
+                    enrichment.Position = new Vector3(1.5f, -2.25f, 3f);
+                    CultureInfo.CurrentCulture = new CultureInfo(cultures[0]);
+                    string xml = enrichment.SerializeToXml();
+                    CultureInfo.CurrentCulture = new CultureInfo(cultures[1]);
+                    EnrichmentPropsImpl read = (EnrichmentPropsImpl)new XmlSerializer(enrichment.GetType()).Deserialize(new StringReader(xml));
+                    Assert.Equal(new Vector3(1.5f, -2.25f, 3f), read.Position);
+                }
+            }
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.Empty(Engine.Exceptions);
     }
 }
