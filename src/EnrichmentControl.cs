@@ -550,15 +550,15 @@ using Assets.SharedElements.Scripts.Helper;
             {
                 this.GetSubButton("RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2").SetTexture(ControllerManager.Instance.GetIcon("ic_view_show"));
                 this.GetSubButton("RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2").SetColor(Colors.PressedBGColor);
-                enrichment.VisibilityMode = VisibilityMode.Visible;
-                enrichmentPlayer.SetDisabledMode(VisibilityMode.Visible);
+                enrichment.VisibilityMode = VisibilityMode.Disabled;
+                enrichmentPlayer.SetDisabledMode(VisibilityMode.Disabled);
             }
             else
             {
                 this.GetSubButton("RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2").SetTexture(ControllerManager.Instance.GetIcon("ic_view_hidden"));
                 this.GetSubButton("RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2").SetColor(Colors.DefaultIconColor);
-                enrichment.VisibilityMode = VisibilityMode.Disabled;
-                enrichmentPlayer.SetDisabledMode(VisibilityMode.Disabled);
+                enrichment.VisibilityMode = VisibilityMode.Visible;
+                enrichmentPlayer.SetDisabledMode(VisibilityMode.Visible);
             }
 
             // A room connector's background depends on visibility, so it is redrawn after the
@@ -882,10 +882,9 @@ using Assets.SharedElements.Scripts.Helper;
                          // and the sign is flipped. Example: 300 becomes 60, and 30 becomes -30.
                          angleX = (angleX >= 270) ? -(angleX - 360) : -angleX;
                          scrollControllerData.InitScrollValue = angleX / 1.8f;
-                         // Negative results are made positive without adding 50; positive ones get
-                         // the 50 centre offset. Example: x = 300 gives 60 / 1.8 = 33.3, then
-                         // 83.3. x = 30 gives -16.7, then 16.7.
-                         scrollControllerData.InitScrollValue = (scrollControllerData.InitScrollValue < 0) ? -scrollControllerData.InitScrollValue : scrollControllerData.InitScrollValue + 50;
+                         // The 50 centre offset is added, as for y and z. Example: x = 300 gives
+                         // 60 / 1.8 = 33.3, then 83.3. x = 30 gives -16.7, then 33.3.
+                         scrollControllerData.InitScrollValue = scrollControllerData.InitScrollValue + 50;
                          scrollControllerData.InitInputText = angleX.ToString("F2");
                      }
 
@@ -963,8 +962,8 @@ using Assets.SharedElements.Scripts.Helper;
         /// <summary>
         /// Turns the raw scroll value 0..100 into a rotation and hands it to the view model. The
         /// offsets here are not the same as in ConvertScrollValueToAngle. For scroll 75: x gives
-        /// 135 + 90 = 225 degrees, y gives 135 - 90 = 45 degrees, and z gives 135 * 2 - 180 = 90,
-        /// applied as Euler z = -90.
+        /// 90 - 135 = -45 degrees, y gives 135 - 90 = 45 degrees, and z gives 135 * 2 - 180 = 90,
+        /// applied as Euler z = -90. Like z, x is applied with the sign of its shown angle flipped.
         /// </summary>
         private void OnRotateChangedCallback(float value)
         {
@@ -977,7 +976,7 @@ using Assets.SharedElements.Scripts.Helper;
                 switch (this._axis)
                 {
                     case "x":
-                        value += 90;
+                        value = 90 - value;
                         quaternion = Quaternion.Euler(value, 0, 0);
                         break;
                     case "y":

@@ -223,9 +223,9 @@ public class RoomConnectorViewModel
             RoomConnectorEnrichment connectorEnrichment = Singleton<Experience>.Instance.GetEnrichment(_connectorId) as RoomConnectorEnrichment;
             if (enabledBackground != null && disabledBackground != null && connectorEnrichment != null)
             {
-                // Only the Invisible mode shows the disabled background; every other mode shows
-                // the normal one.
-                if (connectorEnrichment.VisibilityMode == VisibilityMode.InVisible)
+                // Only the Disabled mode, which the editor's visibility button sets, shows the
+                // disabled background; every other mode shows the normal one.
+                if (connectorEnrichment.VisibilityMode == VisibilityMode.Disabled)
                 {
                     enabledBackground.SetActive(false);
                     disabledBackground.SetActive(true);

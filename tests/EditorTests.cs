@@ -32,6 +32,17 @@ public class EditorTests
         List<Guid> texts = experience.EnumerateEnrichments(container, MediaType.Text);
         Assert.Single(texts);
 
+        // Its x-rotation scroller turns the container by the angle typed into its field.
+        Component containerPlayer = (Component)experience.GetEnrichmentPlayer(container);
+        EnrichmentControl control = containerPlayer.GetComponentInChildren<EnrichmentControl>();
+        control.GetComponent<InputItem>().OnEnter.Invoke();
+        foreach (string subButton in new[] { "RoomEdit_CT_RoomEnricht_COMMON_Edit", "RoomEdit_CT_RoomEnricht_COMMON_Rotate", "RoomEdit_CT_RoomEnricht_COMMON_Rotate_X" })
+        {
+            Array.Find(control.GetComponentsInChildren<SphereSubButton>(true), button => button.Id == subButton).InvokeCallback();
+        }
+        control.GetComponentInChildren<SphereScrollController>().GetComponentInChildren<InputField>().text = "30";
+        Assert.True(Quaternion.Angle(Quaternion.Euler(-30, 0, 0), containerPlayer.transform.Find("ChildContainer").localRotation) < 0.5f);
+
         // Back to the world scene, and back from there, which saves the tour.
         ClickSubButton("EDIT_" + room, "RoomEdit_CT_Back");
         TestEnv.Step(5);
@@ -44,6 +55,25 @@ public class EditorTests
         saved.Init(Path.Combine(root, "Tour.vrx"));
         Assert.Contains(texts[0], saved.GetEnrichmentRawData().Keys);
         Assert.Contains(container, saved.GetEnrichmentRawData().Keys);
+        Assert.Empty(Engine.Exceptions);
+    }
+
+    [Fact]
+    public void RoomConnectorsVisibilityButtonHidesItAndShowsItAgain()
+    {
+        string root = TestEnv.Fresh();
+        Guid hall, garden, toGarden, toHall;
+        Experience experience = StartProjectWithLinkedRooms(root, out hall, out garden, out toGarden, out toHall);
+        Singleton<EditSceneManager>.Instance.CurrentRoomID = hall;
+        Load("Edit");
+        IEnrichmentProps door = experience.GetEnrichment(experience.EnumerateEnrichments(toGarden, MediaType.RoomConnector)[0]);
+        EnrichmentControl control = ((Component)experience.GetEnrichmentPlayer(toGarden)).GetComponentInChildren<EnrichmentControl>();
+        SphereSubButton visibility = Array.Find(control.GetComponentsInChildren<SphereSubButton>(true), button => button.Id == "RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2");
+
+        visibility.InvokeCallback();
+        Assert.Equal(VisibilityMode.Disabled, door.VisibilityMode);
+        visibility.InvokeCallback();
+        Assert.Equal(VisibilityMode.Visible, door.VisibilityMode);
         Assert.Empty(Engine.Exceptions);
     }
 
@@ -142,11 +172,8 @@ public class EditorTests
     public void EditingARoomsNameRenamesTheRoomAndTheConnectorsCarryingItsOldName()
     {
         string root = TestEnv.Fresh();
-        Experience experience = StartProject(root);
-        Guid hall = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
-        Guid garden = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Garden.jpg"));
-        Guid toGarden, toHall;
-        experience.ConnectRooms(hall, garden, out toGarden, out toHall);
+        Guid hall, garden, toGarden, toHall;
+        Experience experience = StartProjectWithLinkedRooms(root, out hall, out garden, out toGarden, out toHall);
         // The hall's door shows the garden's name, the garden's door a name of its own.
         RoomConnectorEnrichment hallDoor = (RoomConnectorEnrichment)experience.GetEnrichment(experience.EnumerateEnrichments(toGarden, MediaType.RoomConnector)[0]);
         RoomConnectorEnrichment gardenDoor = (RoomConnectorEnrichment)experience.GetEnrichment(experience.EnumerateEnrichments(toHall, MediaType.RoomConnector)[0]);
@@ -323,6 +350,16 @@ public class EditorTests
         Experience experience = Singleton<Experience>.Instance;
         experience.FilePath = Path.Combine(root, "Tour.vrx");
         ExperienceSerializer.SaveExperience(experience);
+        return experience;
+    }
+
+    /// <summary>A new project with a hall and a garden, linked: each room holds a container with a door to the other.</summary>
+    private static Experience StartProjectWithLinkedRooms(string root, out Guid hall, out Guid garden, out Guid toGarden, out Guid toHall)
+    {
+        Experience experience = StartProject(root);
+        hall = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Hall.jpg"));
+        garden = Singleton<EditSceneManager>.Instance.AddNewRoomFromFile(MediaFile(root, "Garden.jpg"));
+        experience.ConnectRooms(hall, garden, out toGarden, out toHall);
         return experience;
     }
 
