@@ -33,6 +33,7 @@ public class RoomControl : SphereButton
 	public UnityEvent OnDisconnect = new UnityEvent();
 
 	private bool _refreshRoom;
+	private Texture2D _blankPreview;
 
 	private bool _isRoomDeleteMode;
 
@@ -376,6 +377,7 @@ public class RoomControl : SphereButton
 			if (_roomNameField != null)
 			{
 				_roomNameField.text = _enrichment.Name;
+				_roomNameField.onEndEdit.RemoveAllListeners();
 				_roomNameField.onEndEdit.AddListener(delegate
 				{
 					UpdateRoomName();
@@ -383,28 +385,33 @@ public class RoomControl : SphereButton
 				InputItem nameInputItem = _roomNameField.GetComponent<InputItem>();
 				if (nameInputItem != null)
 				{
-					// This and the listeners below are added on every Init and are never removed
-					// here, so repeated Init calls stack them.
-					nameInputItem.OnEnter.AddListener(delegate
-					{
-						InternalOnEnter();
-					});
+					// Init runs again after a cancelled removal, so each listener below is removed
+					// before it is added.
+					nameInputItem.OnEnter.RemoveListener(InternalOnEnter);
+					nameInputItem.OnEnter.AddListener(InternalOnEnter);
 				}
 			}
 		}
+		base.OnSphereButtonActivated.RemoveListener(InternalOnActivated);
 		base.OnSphereButtonActivated.AddListener(InternalOnActivated);
+		base.OnSphereButtonDeactivated.RemoveAllListeners();
 		base.OnSphereButtonDeactivated.AddListener(delegate
 		{
 			InternalOnDeactivated(roomid);
 		});
+		base.OnDragEnd.RemoveListener(InternalOnMoved);
 		base.OnDragEnd.AddListener(InternalOnMoved);
 		_defaultTextOverrideSortung = true;
 		_colorTextActive = Colors.HoverBGColor;
+		base.OnHoverSubButton.RemoveListener(OnHoverSubButtons);
 		base.OnHoverSubButton.AddListener(OnHoverSubButtons);
+		base.OnHover.RemoveListener(OnHoverRoomRemove);
+		base.OnHover.RemoveListener(OnHoverRoomControl);
 		base.OnHover.AddListener(OnHoverRoomControl);
 		base.ButtonActiveMovementZ = 10f;
 		if (Singleton<InputManager>.Instance.GetInputMode() == InputManager.InputMode.VRControllerMode)
 		{
+			base.OnClick.RemoveListener(InternalOnSubEditClick);
 			base.OnClick.AddListener(InternalOnSubEditClick);
 		}
 		// Without room props the control never loads a preview. Update checks this flag.
@@ -496,7 +503,11 @@ public class RoomControl : SphereButton
 		// returned.
 		if (string.IsNullOrEmpty(_roomEnrichment.PreviewTextureString))
 		{
-			Texture2D result = new Texture2D(10, 10);
+			// Update asks again each frame until a thumbnail is there, so the blank texture is
+			// made once.
+			if (_blankPreview == null)
+				_blankPreview = new Texture2D(10, 10);
+			Texture2D result = _blankPreview;
 			IMediaLoaderProps mediaLoaderProps = Singleton<Experience>.Instance.GetEnrichment(_roomEnrichment.BackgroundMediaID) as IMediaLoaderProps;
 			if (mediaLoaderProps != null)
 			{

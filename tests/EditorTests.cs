@@ -114,6 +114,14 @@ public class EditorTests
         Assert.Equal(new List<Guid> { hall }, experience.GetConnectedRooms(garden));
         Assert.Equal(2, experience.EnumerateAllEnrichments(MediaType.RoomConnector).Count);
 
+        // A removal begun and cancelled leaves the control as it was: it reports an activation once.
+        ClickSubButton(garden.ToString(), "WorldEdit_CT_RemoveRoom");
+        ClickSubButton(garden.ToString(), "WorldEdit_CT_RoomRemove_Cancel");
+        int activations = 0;
+        gardenControl.OnActivated.AddListener(() => activations++);
+        gardenControl.OnSphereButtonActivated.Invoke();
+        Assert.Equal(1, activations);
+
         // Removing the garden takes its connectors with it.
         gardenControl.OnSubRemoveClick.Invoke();
         TestEnv.Step(2);
