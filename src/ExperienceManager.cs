@@ -202,6 +202,7 @@ public class ExperienceManager : Singleton<ExperienceManager>
 			return;
 		}
 
+		bool found = false;
 		PresentationListener pl = FindObjectOfType<PresentationListener>();
 		if (pl != null)
 		{
@@ -209,6 +210,7 @@ public class ExperienceManager : Singleton<ExperienceManager>
 			{
 				if (GetVrxIdentifier(_userExperiences[i]) == pl.PresenterMessage.PresInfo.ExperienceID)
 				{
+					found = true;
 					UserExperience uExp = _userExperiences[i];
 					_userExperiences.RemoveAt(i);
 					uExp.IPAddressOfLivePresentation = pl.PresenterIP;
@@ -222,9 +224,8 @@ public class ExperienceManager : Singleton<ExperienceManager>
 			}
 		}
 
-		// Index 0 is used even when no identifier matched, so the first entry becomes the live one
-		// in that case too.
-		if (_userExperiences.Count > 0)
+		// The matched entry was moved to index 0. When none matched, no entry becomes the live one.
+		if (found && _userExperiences.Count > 0)
 		{
 			string filePath = _userExperiences[0].Path;
 			var controlItem = ControllerManager.Instance.GetItem(filePath);
@@ -356,7 +357,9 @@ public class ExperienceManager : Singleton<ExperienceManager>
 		{
 			FileInfo fi = new FileInfo(path);
 
-			var tempDir = Experience.CombinePath_hybrid(_tempPath, "tempvrproject/");
+			// Each archive gets a folder of its own, since archives are unpacked on threads of their
+			// own at the same time.
+			var tempDir = Experience.CombinePath_hybrid(_tempPath, "tempvrproject/" + Guid.NewGuid().ToString("D") + "/");
 			var filename = fi.Name;
 			// Example: "SeaVideo.vrx" becomes "Sea", so the first copy is named "Sea 1.mp4".
 			filename = filename.Replace("Video", string.Empty);
@@ -435,8 +438,6 @@ public class ExperienceManager : Singleton<ExperienceManager>
 				// Delete the temp directory
 				if (Directory.Exists(tempDir))
 				{
-					// The temp folder is shared by every archive, so it is removed afterwards; the
-					// next archive starts from an empty folder.
 					Directory.Delete(tempDir, true);
 				}
 			}
@@ -471,11 +472,12 @@ public class ExperienceManager : Singleton<ExperienceManager>
 	}
 
 	/// <summary>
-	/// Writes nothing when the list is empty, so the file on disk keeps its previous contents.
+	/// Writes nothing before the list was loaded, so the file on disk keeps its previous contents.
+	/// An empty loaded list is written, so a removed last experience stays removed.
 	/// </summary>
 	private void Save()
 	{
-		if (this._userExperiences.Count > 0)
+		if (_loaded)
 		{
 			XmlDocument xml = new XmlDocument();
 			XmlDeclaration xmlDeclaration = xml.CreateXmlDeclaration("1.0", "UTF-8", null);

@@ -245,6 +245,15 @@ public class ExperienceDataTests
         Assert.Equal("tour", manager.GetUserExperiences()[0].Name);
         string list = File.ReadAllText(Path.Combine(root, "Persistent", "experiences.vr"));
         Assert.True(list.IndexOf(tour) >= 0 && list.IndexOf(tour) < list.IndexOf(other));
+
+        // Removing both, the last one too, leaves neither in the stored list.
+        foreach (ExperienceManager.UserExperience entry in manager.GetUserExperiences().ToArray())
+        {
+            manager.RemoveExperience(entry);
+        }
+        list = File.ReadAllText(Path.Combine(root, "Persistent", "experiences.vr"));
+        Assert.DoesNotContain(tour, list);
+        Assert.DoesNotContain(other, list);
         Assert.Empty(Engine.Exceptions);
     }
 

@@ -57,6 +57,16 @@ public class LivePresentationTests
             NetworkServer.Shutdown();
             TestEnv.StepUntil(() => SceneManager.GetActiveScene().name == "PlayerWelcome");
             Assert.Equal(PlaySceneManager.NetworkingMode.Normal, Singleton<PlaySceneManager>.Instance.ActualNetworkingMode);
+
+            // A presentation of an experience that the viewer's list lacks marks none of its items.
+            Guid unknown = Guid.NewGuid();
+            new GameObject("Other presenter").AddComponent<PresentationNotifier>().SendPresentationStartMessage(IPAddress.Loopback, new PresentationInfo(unknown, FreeTcpPort()));
+            TestEnv.StepUntil(() => UnityEngine.Object.FindObjectOfType<PresentationListener>().PresenterMessage?.PresInfo.ExperienceID == unknown);
+            TestEnv.Step(2);
+            foreach (VRXControl item in UnityEngine.Object.FindObjectsOfType<VRXControl>())
+            {
+                Assert.False(item.IsLivePresented);
+            }
             Assert.Empty(Engine.Exceptions);
         }
         finally
