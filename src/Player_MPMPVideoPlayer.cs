@@ -507,6 +507,7 @@ public class Player_MPMPVideoPlayer : Player_Enrichment, IVideoPlayer, IEnrichme
 
 	private void OnMPMPError(MPMP instance)
 	{
+		OnError();
 	}
 
 	/// <summary>

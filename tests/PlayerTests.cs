@@ -17,6 +17,11 @@ public class PlayerTests
     {
         string root = TestEnv.Fresh();
         Guid room = AddRoom(root, eFinalRoomAction.ActionStop);
+        // A video that can't be read fails to load, and the room plays without it.
+        string brokenVideo = Path.Combine(root, "broken.mp4");
+        File.WriteAllBytes(brokenVideo, new byte[64]);
+        Guid videoContainer = Singleton<Experience>.Instance.AddEnrichmentToRoom(room, new ContainerEnrichment(), Guid.Empty);
+        Singleton<Experience>.Instance.AddEnrichmentToContainer(videoContainer, new MPMPVideoPlayerEnrichment { MediaPath = brokenVideo }, Guid.Empty);
         StartPlayer(root);
 
         Player_Room roomPlayer = (Player_Room)Singleton<Experience>.Instance.GetEnrichmentPlayer(room);
