@@ -198,7 +198,7 @@ public class InputFieldController : MonoBehaviour
     /// <summary>
     /// Builds the text as it will look after typing over a selection, for the per-character check.
     /// Example: "abcd" with anchor 3 and focus 1 removes "bc" from index 1 to give "ad", then
-    /// inserts the new char at charIndex.
+    /// inserts the new char at index 1, where the selection began.
     /// </summary>
     private string ReplaceSelectedText(string text, int charIndex, char addedChar)
     {
@@ -208,7 +208,7 @@ public class InputFieldController : MonoBehaviour
             int focusPosition = InputField.selectionFocusPosition;
             int selectionLength = Mathf.Abs(anchorPosition - focusPosition);
             int selectionStart = Mathf.Min(anchorPosition, focusPosition);
-            text = text.Remove(selectionStart, selectionLength).Insert(charIndex, string.Empty + addedChar);
+            text = text.Remove(selectionStart, selectionLength).Insert(selectionStart, string.Empty + addedChar);
         }
 
         return text;

@@ -1187,9 +1187,8 @@ public class SphereScrollController : MonoBehaviour
 			int selectDiffAbs = Math.Abs(startSelectionPos - endSelectionPos);
 			int selectMin = Math.Min(startSelectionPos, endSelectionPos);
 
-			// Removes the selection first, then inserts at charIndex, which Unity gives relative
-			// to the text before the removal.
-			text = text.Remove(selectMin, selectDiffAbs).Insert(charIndex, "" + addedChar);
+			// Removes the selection first, then inserts where it began, as the field itself does.
+			text = text.Remove(selectMin, selectDiffAbs).Insert(selectMin, "" + addedChar);
 		}
 
 		return text;
