@@ -24,12 +24,12 @@ public class EnrichmentPropsImpl : IEnrichmentProps, IMediaPlayerProps, IMediaTy
     /// </summary>
     protected static float ToSingle(string value)
     {
-        return System.Convert.ToSingle(value == null ? null : value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+        return System.Convert.ToSingle(value?.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     protected static double ToDouble(string value)
     {
-        return System.Convert.ToDouble(value == null ? null : value.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+        return System.Convert.ToDouble(value?.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
     }
 
     // Properties

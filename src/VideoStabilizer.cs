@@ -221,8 +221,8 @@ public class VideoStabilizer : MonoBehaviour
 
 
     //
-    // Starts the stabilization process.
-    public void StartVideoStabilization()
+    // Makes the plug-in's context when there is none, as after an export released it.
+    private void CreateStabilizerContext()
     {
         if (_stabilizerContext == IntPtr.Zero)
         {
@@ -233,6 +233,13 @@ public class VideoStabilizer : MonoBehaviour
                     _actionError();
             }
         }
+    }
+
+    //
+    // Starts the stabilization process.
+    public void StartVideoStabilization()
+    {
+        CreateStabilizerContext();
 
         if (!StabilizationRunning && _stabilizerContext != IntPtr.Zero)
         {
@@ -268,15 +275,7 @@ public class VideoStabilizer : MonoBehaviour
     // Starts the stabilization scan.
     public void StartStabilizationScan()
     {
-        if (_stabilizerContext == IntPtr.Zero)
-        {
-            int status = NativeStabilizerMethods.CreateInstance(out _stabilizerContext);
-            if (!NativeStabilizerMethods.VRS_SUCCESS(status))
-            {
-                if (_actionError != null)
-                    _actionError();
-            }
-        }
+        CreateStabilizerContext();
 
         if (!StabilizationRunning)
         {

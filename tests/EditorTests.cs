@@ -36,10 +36,9 @@ public class EditorTests
         Component containerPlayer = (Component)experience.GetEnrichmentPlayer(container);
         EnrichmentControl control = containerPlayer.GetComponentInChildren<EnrichmentControl>();
         control.GetComponent<InputItem>().OnEnter.Invoke();
-        foreach (string subButton in new[] { "RoomEdit_CT_RoomEnricht_COMMON_Edit", "RoomEdit_CT_RoomEnricht_COMMON_Rotate", "RoomEdit_CT_RoomEnricht_COMMON_Rotate_X" })
-        {
-            Array.Find(control.GetComponentsInChildren<SphereSubButton>(true), button => button.Id == subButton).InvokeCallback();
-        }
+        ClickSubButton(control, "RoomEdit_CT_RoomEnricht_COMMON_Edit");
+        ClickSubButton(control, "RoomEdit_CT_RoomEnricht_COMMON_Rotate");
+        ClickSubButton(control, "RoomEdit_CT_RoomEnricht_COMMON_Rotate_X");
         control.GetComponentInChildren<SphereScrollController>().GetComponentInChildren<InputField>().text = "30";
         Assert.True(Quaternion.Angle(Quaternion.Euler(-30, 0, 0), containerPlayer.transform.Find("ChildContainer").localRotation) < 0.5f);
 
@@ -68,11 +67,10 @@ public class EditorTests
         Load("Edit");
         IEnrichmentProps door = experience.GetEnrichment(experience.EnumerateEnrichments(toGarden, MediaType.RoomConnector)[0]);
         EnrichmentControl control = ((Component)experience.GetEnrichmentPlayer(toGarden)).GetComponentInChildren<EnrichmentControl>();
-        SphereSubButton visibility = Array.Find(control.GetComponentsInChildren<SphereSubButton>(true), button => button.Id == "RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2");
 
-        visibility.InvokeCallback();
+        ClickSubButton(control, "RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2");
         Assert.Equal(VisibilityMode.Disabled, door.VisibilityMode);
-        visibility.InvokeCallback();
+        ClickSubButton(control, "RoomEdit_CT_RoomEnricht_COMMON_Visibility_V2");
         Assert.Equal(VisibilityMode.Visible, door.VisibilityMode);
         Assert.Empty(Engine.Exceptions);
     }
@@ -341,7 +339,12 @@ public class EditorTests
     /// <summary>A sphere button's sub-button, as the user's click on it calls it.</summary>
     private static void ClickSubButton(string itemId, string subButtonId)
     {
-        foreach (SphereSubButton button in ControllerManager.Instance.GetItem(itemId).GetComponentsInChildren<SphereSubButton>(true))
+        ClickSubButton(ControllerManager.Instance.GetItem(itemId), subButtonId);
+    }
+
+    private static void ClickSubButton(Component item, string subButtonId)
+    {
+        foreach (SphereSubButton button in item.GetComponentsInChildren<SphereSubButton>(true))
         {
             if (button.Id == subButtonId)
             {
