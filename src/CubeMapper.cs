@@ -361,6 +361,7 @@ public class CubeMapper : MonoBehaviour
                 var eyeTiles = image.CropToTiles((uint)_sourceImageWidth, (uint)_sourceImageHeight);
 
                 bool previewGenerated = false;
+                bool faceWriteFailed = false;
                 foreach (var imageTile in eyeTiles)
                 {
                     // The preview is built from the first tile only, which is the left eye for
@@ -455,6 +456,7 @@ public class CubeMapper : MonoBehaviour
                                             }
                                             catch (Exception)
                                             {
+                                                faceWriteFailed = true;
                                             }
                                             imagePictureData.Dispose();
                                             lock (workerList) { workerList.Remove(worker); }
@@ -493,8 +495,11 @@ public class CubeMapper : MonoBehaviour
                     }
                 }
                 // Reset so the next run starts at the left eye. _isInternalFinnished is then
-                // picked up by Update.
+                // picked up by Update. A face that could not be written ends the run with the
+                // error action instead, so no path to a missing file is handed on.
                 _actualSubPano = 0;
+                if (faceWriteFailed)
+                    throw new Exception("A cube face could not be written.");
                 _isInternalFinnished = true;
             }
         }

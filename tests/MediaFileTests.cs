@@ -99,6 +99,15 @@ public class MediaFileTests
         mapper.StartCubeMapCalculation();
         WaitFor(() => { Engine.Step(); return failed; });
         Assert.False(mapper.IsRunning);
+
+        // A third, whose faces can't be written because their folder is gone, also ends with the error action.
+        Directory.Delete(Path.Combine(Application.temporaryCachePath, "Temp"), true);
+        failed = finished = false;
+        mapper.MediafilePath = panorama;
+        mapper.StartCubeMapCalculation();
+        WaitFor(() => { Engine.Step(); return failed || finished; });
+        Assert.True(failed);
+        Assert.False(finished);
         Assert.Empty(Engine.Exceptions);
     }
 
