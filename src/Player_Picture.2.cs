@@ -92,6 +92,7 @@ public class Player_Picture : Player_Enrichment, IPicturePlayer, IEnrichmentPlay
 
 	void OnErrorCubeMapping()
 	{
+        Singleton<InputManager>.Instance.ActivateWaitState(false, string.Format(_cubeMapperText, _cubeMapperProgress.ToString("0.0")), false);
 	}
 
 	/// <summary>
